@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace Application.Config.Views;
+/// <summary>
+/// ConfigView.xaml 的交互逻辑
+/// </summary>
+public partial class ConfigView : UserControl
+{
+    /// <summary>
+    /// Only loads the XAML layout; the dialog service pairs it with its view model.
+    /// </summary>
+    public ConfigView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace Application.Main.Views
+{
+    public partial class MainFunctionView : UserControl
+    {
+        public MainFunctionView()
+        {
+            // Builds the control from its XAML, so code that touches content must follow.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.CodeDom.Compiler;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+namespace Application.Record.Views;
+
+/// <summary>
+/// ResultView.xaml çš„äº¤äº’é€»è¾‘
+/// </summary>
+public partial class ResultView : UserControl
+{
+    public ResultView()
+    {
+        // Loads the XAML markup; named elements stay null until this runs.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Prirelin.Wpf.Barcodes.Assets.Helpers
+{
+    public static class DateExtensions
+    {
+        public static string ToDateTimeString(this DateTime? d)
+        {
+            // Null gives an empty string; otherwise a 24-hour value with seconds.
+            return d?.ToString("yyyy-MM-dd HH:mm:ss") ?? string.Empty;
+        }
+    }
+}

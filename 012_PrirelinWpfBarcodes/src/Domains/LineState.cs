@@ -1,0 +1,24 @@
+using Prirelin.Wpf.Barcodes.EntityHelper;
+using SqlSugar;
+
+namespace Prirelin.Wpf.Barcodes.Domains
+{
+    /// <summary>
+    /// 流水线状态
+    /// </summary>
+    [SugarTable("LineState", TableDescription = "流水线状态")]
+    [EntityOrm]
+    public class LineState : EntityBaseExt
+    {
+        /// <summary>
+        /// 模块位置
+        /// </summary>
+        [SugarColumn]
+        public bool ModuleInPosition { get; set; }
+        /// <summary>
+        /// 条码
+        /// </summary>
+        [SugarColumn(IsNullable = true, Length = 50)]
+        public string? Barcode { get; set; }
+    }
+}

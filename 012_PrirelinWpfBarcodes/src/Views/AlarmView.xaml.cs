@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Prirelin.Wpf.Barcodes.Views
+{
+    /// <summary>
+    /// AlarmView.xaml 的交互逻辑
+    /// </summary>
+    public partial class AlarmView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; this view holds no logic here.
+        /// </summary>
+        public AlarmView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Prirelin.Wpf.Barcodes.Assets.Languages;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Prirelin.Wpf.Barcodes.Views
+{
+    /// <summary>
+    /// LangView.xaml 的交互逻辑
+    /// </summary>
+    public partial class LangView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; this view holds no logic here.
+        /// </summary>
+        public LangView()
+        {
+            InitializeComponent();
+        }
+    }
+}

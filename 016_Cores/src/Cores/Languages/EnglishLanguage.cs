@@ -1,0 +1,15 @@
+namespace Cores.Languages
+{
+    /// <summary>
+    /// 英文。
+    /// </summary>
+    public class EnglishLanguage : DefaultLanguage
+    {
+        /// <summary>
+        /// 英文。
+        /// </summary>
+        public EnglishLanguage()
+        {
+        }
+    }
+}

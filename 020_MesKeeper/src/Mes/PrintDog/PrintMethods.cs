@@ -1,0 +1,69 @@
+using System;
+using System.Linq.Expressions;
+using System.Text;
+using System.Security.Cryptography;
+using System.IO;
+using System.Diagnostics;
+using Apewer;
+
+namespace MesKeeper.Mes.PrintDog
+{
+    internal class PrintMethods
+    {
+        /// <summary>
+        /// 打印条码。
+        /// </summary>
+        public static string PrintCode(string templateName, string code)
+        {
+            try
+            {
+                var folderPath = "c:\\LabelPrint";
+                var fileName = templateName + ".BTW";
+                if (!StorageUtility.AssureDirectory(folderPath))
+                {
+                    Logger.Write("PrintDog", "目录 " + folderPath + " 不存在，且无法创建。");
+                }
+                if (!File.Exists(folderPath + "\\" + fileName))
+                {
+                    return "未找到模版 [ " + templateName + " ]，请配置本地模板";
+                }
+
+                var encoding = Encoding.Default;
+
+                var codeFilePath = folderPath + "\\CellNumber.txt";
+                var codeBuffer = TextUtility.Bytes(code, encoding);
+                try
+                {
+                    File.WriteAllBytes(codeFilePath, codeBuffer);
+                    // The short pause, plus the read-back below, checks that the file really holds
+                    // the code before bartend is started.
+                    System.Threading.Thread.Sleep(300);
+                }
+                catch (Exception ex)
+                {
+                    return "保存条码文件失败：" + ex.Message;
+                }
+
+                var checkCode = TextUtility.Text(StorageUtility.ReadFile(codeFilePath, false), encoding);
+                // If the text does not come back the same after an encoding round trip, the call
+                // fails instead of printing wrong data.
+                if (checkCode.IsEmpty() || checkCode != code)
+                {
+                    return "保存条码文件失败。";
+                }
+
+                string exe = "bartend";
+                string args = "/F=\"C:\\Labelprint\\" + templateName + "\" /D=\"C:\\Labelprint\\CellNumber.txt\" /P /x";
+                // The process is not awaited, so the next call may rewrite CellNumber.txt while
+                // bartend is still reading it.
+                Process.Start(exe, args);
+                return null;
+            }
+            catch (Exception ex)
+            {
+                Logger.Write("PrintDog", ex);
+                return ex.Message;
+            }
+        }
+    }
+}
