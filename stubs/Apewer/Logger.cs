@@ -4,8 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Apewer.Models;
 
-namespace Apewer
+namespace Apewer.Models
 {
 
     /// <summary>One log line.</summary>
@@ -17,6 +18,11 @@ namespace Apewer
 
         public override string ToString() => Clock.Lucid() + " " + (Sender == null ? Content : Sender + " | " + Content);
     }
+
+}
+
+namespace Apewer
+{
 
     public class Logger
     {
