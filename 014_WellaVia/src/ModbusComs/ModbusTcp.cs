@@ -131,6 +131,8 @@ namespace WellaVia.ModbusComs
             {
                 case 0x01:
                 case 0x02:
+                case 0x05:
+                case 0x0F:
                     {
                         List<bool> datas = new List<bool>();
                         // Only the lowest bit of each byte decides the coil state, so 0x02 writes
@@ -163,9 +165,10 @@ namespace WellaVia.ModbusComs
                         result = WriteRegisters<byte>(Options.SlaveId, startAddr, value.ToList(), writeFunc);
                         break;
                     }
-                // Code 0x05 writes nothing and still returns success.
-                case 0x05:
+                default:
                     {
+                        result.IsSuccess = false;
+                        result.Message = $"不支持的写功能码:{writeFunc}";
                         break;
                     }
             }
@@ -290,10 +293,10 @@ namespace WellaVia.ModbusComs
         {
             PrirelinResult<T> result = new PrirelinResult<T>();
 
-            // The register count is derived from the size of T; reading 4 floats gives 4 * 4 / 2 =
-            // 8 registers.
-            int num = Marshal.SizeOf(typeof(T));
-            var pdu = CreateReadPDU(slaveNum, funcCode, startAddr, (ushort)(count * num / 2));
+            // The register count is derived from the size of T (a bool counts as one byte), rounded
+            // up; reading 4 floats gives 8 registers, 3 bytes give 2.
+            int num = typeof(T) == typeof(bool) ? 1 : Marshal.SizeOf(typeof(T));
+            var pdu = CreateReadPDU(slaveNum, funcCode, startAddr, (ushort)((count * num + 1) / 2));
             List<byte> request = new List<byte>();
             _tid++;
             _tid = _tid % 65536;
@@ -330,7 +333,7 @@ namespace WellaVia.ModbusComs
                         //将结果返回
                         var ds = resp.Datas.GetRange(3, resp.Datas.Count - 3);
                         result.DataBytes.AddRange(ds);
-                        result.Datas.AddRange(ReadValuesByBytes<T>(ds));
+                        result.Datas.AddRange(ReadValuesByBytes<T>(ds).Take(count));
                         callbackt?.Invoke(result);
                     }
                 });

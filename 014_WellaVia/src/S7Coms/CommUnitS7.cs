@@ -225,7 +225,7 @@ namespace WellaVia.S7Coms
                 
                 // Bytes 2 and 3 of the 4-byte header hold the total frame length, high byte first.
                 // They are swapped for BitConverter on a little-endian host: 0x00,0x1F gives 31.
-                ushort receivedDateLen = BitConverter.ToUInt16(new byte[] {buffer[3],buffer[2] });
+                ushort receivedDateLen = BitConverter.ToUInt16(new byte[] {buffer[3],buffer[2] }, 0);
                 // The total length includes the 4 header bytes, so anything shorter is malformed
                 // and would underflow in the subtraction below.
                 if (receivedDateLen < 4)

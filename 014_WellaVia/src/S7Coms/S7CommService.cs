@@ -82,9 +82,8 @@ namespace WellaVia.S7Coms
 
             }
 
-            // Enum.Parse throws if PlcName is null or does not match a SiemensPlcType name. That
-            // exception goes to the caller instead of coming back as a failed result.
-            switch ((SiemensPlcType)Enum.Parse(typeof(SiemensPlcType), connectionOptions.PlcName))
+            // A PlcName that is not a SiemensPlcType name (or none) takes the default case.
+            switch (Enum.TryParse(connectionOptions.PlcName, out SiemensPlcType plcType) ? plcType : (SiemensPlcType?)null)
             {
                 case SiemensPlcType.S7200:
                     {

@@ -17,6 +17,7 @@ namespace WellaVia.TcpComs
     /// <summary>
     /// 基于Tcp协议的通信的读写服务类
     /// </summary>
+    [ProtocolType(Utilities.ComTypes.ProtocolType.Tcp)]
     public class TcpCommService : CommReadWrite, ITcpCommService
     {
         private bool _disposed;

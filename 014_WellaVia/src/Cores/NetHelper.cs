@@ -1,14 +1,15 @@
+using System;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
-namespace Prirelin.Wpf.Barcodes.Sockets
+namespace WellaVia.Cores
 {
     /// <summary>
     /// Each attempt pings first and, only when needTcp is set, also opens a TCP connection. The
     /// first full success stops the loop. A trialCount of 0 or less tries nothing and returns
     /// false.
     /// </summary>
-    public static class ComNetHelper
+    public static class NetHelper
     {
         /// <summary>
         /// Ping主机是否通讯
