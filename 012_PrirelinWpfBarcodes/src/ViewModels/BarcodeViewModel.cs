@@ -291,7 +291,7 @@ public class BarcodeViewModel : ObservableObject
                                         readRes.Message);
                 if (ProjectInfo.InpositionAddressIsBool == true)
                 {
-                    ScanInposition = bool.TryParse(readRes.Result?.ToString(), out var b) && b ? 1 : 0;
+                    ScanInposition = bool.TryParse(readRes.Content?.ToString(), out var b) && b ? 1 : 0;
                     WorkState = ScanInposition == 1 ? "组件到位" : "组件未到位";
                 }
                 else
@@ -307,7 +307,7 @@ public class BarcodeViewModel : ObservableObject
                         break;
                     }
 
-                    ScanInposition = int.TryParse(readRes.Result?.ToString(), out var candInterPostion)
+                    ScanInposition = int.TryParse(readRes.Content?.ToString(), out var candInterPostion)
                         ? candInterPostion
                         : 0;
                     // The display compares against InpositionVal, but the cycle below starts only
@@ -329,9 +329,9 @@ public class BarcodeViewModel : ObservableObject
                                             readRes.Message);
 
                     if (ProjectInfo.ReleaseAddressIsBool == true)
-                        ScanFinish = bool.TryParse(readRes.Result?.ToString(), out var b) && b ? 1 : 0;
+                        ScanFinish = bool.TryParse(readRes.Content?.ToString(), out var b) && b ? 1 : 0;
                     else
-                        ScanFinish = int.TryParse(readRes.Result?.ToString(), out var i) ? i : 0;
+                        ScanFinish = int.TryParse(readRes.Content?.ToString(), out var i) ? i : 0;
                 }
 
                 if (ScanInposition == 1)
@@ -1412,7 +1412,7 @@ public class BarcodeViewModel : ObservableObject
                         LogInfo($"【放行写入】写入【" + ProjectInfo.ReleaseAddress + "】失败:" + rel.Message);
                     else
                     {
-                        LogInfo($"【放行读取】信号【{ProjectInfo.ReleaseAddress}】成功, 值为:{rel.Result}");
+                        LogInfo($"【放行读取】信号【{ProjectInfo.ReleaseAddress}】成功, 值为:{rel.Content}");
                         Task.Delay(100, _stoppingToken.Token).GetAwaiter().GetResult();
                     }
                 }
@@ -2649,7 +2649,7 @@ public class BarcodeViewModel : ObservableObject
             return;
         }
 
-        if (readRes.Result == null)
+        if (readRes.Content == null)
         {
             System.Windows.MessageBox.Show($"【写入到位信号】-> 读取到位地址" + ProjectInfo.InpositionAddress + "的值为空");
             return;
@@ -2662,7 +2662,7 @@ public class BarcodeViewModel : ObservableObject
             // A boolean in-position signal is inverted. A numeric one is written as 0 if it
             // currently equals InpositionVal, otherwise as InpositionVal, so repeated presses
             // toggle a simulated arrival.
-            v = !bool.Parse(readRes.Result.ToString());
+            v = !bool.Parse(readRes.Content.ToString());
             _commService.Write(ProjectInfo.InpositionAddress, (bool)v);
         }
         else
@@ -2673,7 +2673,7 @@ public class BarcodeViewModel : ObservableObject
                 return;
             }
 
-            v = readRes.Result.ToString() == ProjectInfo.InpositionVal.ToString()
+            v = readRes.Content.ToString() == ProjectInfo.InpositionVal.ToString()
                 ? 0
                 : int.Parse(ProjectInfo.InpositionVal);
             _commService.Write(ProjectInfo.InpositionAddress, (short)(int)v);

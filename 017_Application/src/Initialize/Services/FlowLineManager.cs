@@ -118,12 +118,10 @@ namespace Application.Initialize.Services
                             {
                                 LoggerService.LoggerInfo("【放行组件】写入成功，开始读取写入的值[1]",
                                   copy.Barcode);
-                                var read = _commService.ReadByAddress(_project.FLFeedbackAddr, 1);
+                                var read = _commService.ReadInt16(_project.FLFeedbackAddr);
                                 if (read.IsSuccess)
                                 {
-                                    // A null read result becomes an empty string, so int.Parse
-                                    // throws and the catch logs it as a failed attempt.
-                                    if (int.Parse(read.Result?.ToString() ?? string.Empty) != pendingValue)
+                                    if (read.Content != pendingValue)
                                     {
                                         LoggerService.LoggerInfo("【放行组件】写入值不相等读取值，写入放行操作失败，并重试一次",
                                             copy.Barcode);
