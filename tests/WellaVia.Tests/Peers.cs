@@ -17,7 +17,7 @@ public abstract class Peer : IDisposable
             {
                 Socket socket;
                 try { socket = await _listener.AcceptSocketAsync(); } catch { return; }
-                _ = Task.Run(() => { using (socket) { try { Serve(socket); } catch (Exception) { } } });
+                new Thread(() => { using (socket) { try { Serve(socket); } catch (Exception) { } } }) { IsBackground = true }.Start();
             }
         });
     }
