@@ -28,7 +28,7 @@ namespace MesKeeper
 		/// </summary>
 		static Config()
 		{
-			var configData = StorageUtility.ReadFile(RuntimeUtility.ApplicationPath + @"\Config.json", true).Text();
+			var configData = StorageUtility.ReadFile(StorageUtility.CombinePath(RuntimeUtility.ApplicationPath, "Config.json"), true).Text();
 			if (configData.NotEmpty())
 			{
 				var json = Json.From(configData);

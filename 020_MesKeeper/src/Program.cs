@@ -18,6 +18,7 @@ using System.Threading;
 using System.Windows.Forms;
 
 using MenuItem = Apewer.WinForm.MenuItem;
+using Process = System.Diagnostics.Process;
 
 namespace MesKeeper
 {

@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
+namespace MesKeeper.Mes;
+
 public class TcpScanner
 {
 
@@ -179,7 +181,7 @@ public class TcpScanner
 			{
 				// The retry value is passed to the client constructor as well as used as the
 				// reconnect delay.
-				using (var tcpClient = new TcpClient(remoteEP, retry))
+				using (var tcpClient = new Apewer.Network.TcpClient(remoteEP, retry))
 				{
 					shutdown = true;
 					Log("RunClient", $"EndPoint = " + remoteIpAndPort, $"Connected");

@@ -177,7 +177,26 @@ namespace Apewer
         public static Process[] PreviousProcess()
         {
             var current = Process.GetCurrentProcess();
-            return Process.GetProcessesByName(current.ProcessName).Where(x => x.Id != current.Id).ToArray();
+            var result = Process.GetProcessesByName(current.ProcessName).Where(x => x.Id != current.Id).ToList();
+            // Under Mono another managed program is named after the runtime ("mono"), so it is found by
+            // the program file that follows the runtime on its command line.
+            if (Type.GetType("Mono.Runtime") != null && Directory.Exists("/proc"))
+            {
+                var program = Path.GetFileName(RuntimeUtility.ExecutablePath);
+                foreach (var folder in Directory.GetDirectories("/proc"))
+                {
+                    if (!int.TryParse(Path.GetFileName(folder), out var id) || id == current.Id || result.Any(x => x.Id == id)) continue;
+                    try
+                    {
+                        var args = File.ReadAllText(Path.Combine(folder, "cmdline")).Split('\0');
+                        if (!Path.GetFileName(args[0]).StartsWith("mono")) continue;
+                        var file = args.Skip(1).FirstOrDefault(x => !x.StartsWith("-"));
+                        if (file != null && string.Equals(Path.GetFileName(file), program, StringComparison.OrdinalIgnoreCase)) result.Add(Process.GetProcessById(id));
+                    }
+                    catch (Exception) { }
+                }
+            }
+            return result.ToArray();
         }
 
 #if NETFRAMEWORK

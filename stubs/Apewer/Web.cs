@@ -169,7 +169,7 @@ namespace Apewer.Web
     {
 
         /// <summary>A segment of the URL path, counted from 1; null when absent.</summary>
-        public static string Segmental(ApiRequest request, int index, bool decode = false)
+        public static string Segmental(this ApiRequest request, int index, bool decode = false)
         {
             if (request?.Url == null || index < 1) return null;
             var segments = request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);

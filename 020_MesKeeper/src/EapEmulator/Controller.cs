@@ -1,7 +1,6 @@
 using Apewer;
 using Apewer.Network;
 using Apewer.Web;
-using Apewer.Web.Windows;
 using PlcComm;
 using System;
 using System.IO;

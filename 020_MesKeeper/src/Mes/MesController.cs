@@ -4,8 +4,6 @@ using System.Reflection;
 using System.Diagnostics;
 using Apewer;
 using Apewer.Web;
-using Apewer.Chattered;
-using Apewer.Internals;
 using Apewer.Surface;
 
 namespace MesKeeper.Mes

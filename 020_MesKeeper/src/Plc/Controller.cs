@@ -4,8 +4,6 @@ using System.Text;
 using Apewer;
 using Apewer.Web;
 using Apewer.Surface;
-using Apewer.Chattered;
-using Apewer.Internals;
 using System.Security.Cryptography;
 
 namespace MesKeeper.Plc

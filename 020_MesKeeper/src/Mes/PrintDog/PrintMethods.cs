@@ -23,7 +23,7 @@ namespace MesKeeper.Mes.PrintDog
                 {
                     Logger.Write("PrintDog", "目录 " + folderPath + " 不存在，且无法创建。");
                 }
-                if (!File.Exists(folderPath + "\\" + fileName))
+                if (!IsInsideDirectory(folderPath, templateName, folderPath + "\\" + fileName) || !File.Exists(folderPath + "\\" + fileName))
                 {
                     return "未找到模版 [ " + templateName + " ]，请配置本地模板";
                 }
@@ -64,6 +64,18 @@ namespace MesKeeper.Mes.PrintDog
                 Logger.Write("PrintDog", ex);
                 return ex.Message;
             }
+        }
+
+        /// <summary>
+        /// The template name goes into the path, so a name that leads out of the folder counts as
+        /// not found.
+        /// </summary>
+        private static bool IsInsideDirectory(string dirPath, string name, string filePath)
+        {
+            if (name.IndexOfAny(Path.GetInvalidPathChars()) >= 0) return false;
+            var baseFullPath = Path.GetFullPath(dirPath).TrimEnd('\\') + "\\";
+            var fileFullPath = Path.GetFullPath(filePath);
+            return fileFullPath.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
