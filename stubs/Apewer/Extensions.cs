@@ -69,7 +69,8 @@ public static class Extensions
 
     public static string Text(this byte[] bytes, Encoding encoding = null) => TextUtility.Text(bytes, encoding);
 
-    public static string ToX2(this byte[] bytes, string separator = "") => BytesUtility.ToX2(bytes, separator, false);
+    /// <summary>Bytes as upper-case two-digit hex, e.g. "01 AB".</summary>
+    public static string ToX2(this byte[] bytes, string separator = "") => BytesUtility.ToX2(bytes, separator, true);
 
     #endregion
 
