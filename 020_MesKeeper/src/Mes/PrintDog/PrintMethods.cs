@@ -17,7 +17,7 @@ namespace MesKeeper.Mes.PrintDog
         {
             try
             {
-                var folderPath = "c:\\LabelPrint";
+                var folderPath = Environment.GetEnvironmentVariable("SystemDrive") + "\\LabelPrint";
                 var fileName = templateName + ".BTW";
                 if (!StorageUtility.AssureDirectory(folderPath))
                 {
@@ -53,7 +53,7 @@ namespace MesKeeper.Mes.PrintDog
                 }
 
                 string exe = "bartend";
-                string args = "/F=\"C:\\Labelprint\\" + templateName + "\" /D=\"C:\\Labelprint\\CellNumber.txt\" /P /x";
+                string args = "/F=\"" + folderPath + "\\" + templateName + "\" /D=\"" + codeFilePath + "\" /P /x";
                 // The process is not awaited, so the next call may rewrite CellNumber.txt while
                 // bartend is still reading it.
                 Process.Start(exe, args);
@@ -73,7 +73,7 @@ namespace MesKeeper.Mes.PrintDog
         private static bool IsInsideDirectory(string dirPath, string name, string filePath)
         {
             if (name.IndexOfAny(Path.GetInvalidPathChars()) >= 0) return false;
-            var baseFullPath = Path.GetFullPath(dirPath).TrimEnd('\\') + "\\";
+            var baseFullPath = Path.GetFullPath(dirPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             var fileFullPath = Path.GetFullPath(filePath);
             return fileFullPath.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase);
         }
