@@ -11,6 +11,10 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+// A started program takes any other running MesKeeper.exe for a previous instance and exits, so the
+// test classes that start one run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MesKeeper.Tests
 {
     /// <summary>
@@ -42,7 +46,8 @@ namespace MesKeeper.Tests
             using (var first = Start("--port=" + BusyPort, output))
             {
                 Wait(() => Text(output).Contains("已被使用"), 20000);
-                first.Kill();
+                if (!first.HasExited) first.Kill();
+                first.WaitForExit(10000);
             }
             busy.Stop();
             BusyOutput = Text(output);
