@@ -111,7 +111,7 @@ namespace Apewer
         public Json GetProperty(string name)
         {
             var token = (_token as JObject)?[name];
-            return token == null ? null : new Json(token);
+            return token == null || token.Type == JTokenType.Null ? null : new Json(token);
         }
 
         /// <summary>Sets a property of this object to a value, a Json or an entity.</summary>
