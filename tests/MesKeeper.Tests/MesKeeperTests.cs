@@ -30,11 +30,8 @@ namespace MesKeeper.Tests
 
         public Station()
         {
-            Directory.CreateDirectory(Folder);
-            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => !f.EndsWith(".json")))
-                File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
             // No AutoVisit/ScannerAgent/EapSorting/EapEmulator settings here: their crons must let the start go on.
-            File.WriteAllText(Path.Combine(Folder, "Config.json"), $"{{\"listenAll\":false,\"webPort\":{MutexPort},\"webSocketPort\":{SocketPort}}}");
+            Copy(Folder, MutexPort, SocketPort);
             Directory.CreateDirectory(Path.Combine(Folder, "static", "docs"));
             File.WriteAllText(Path.Combine(Folder, "static", "index.html"), "<h1>MesKeeper</h1>");
             File.WriteAllText(Path.Combine(Folder, "static", "docs", "a.txt"), "static text");
@@ -45,7 +42,7 @@ namespace MesKeeper.Tests
             var output = new StringBuilder();
             using (var first = Start("--port=" + BusyPort, output))
             {
-                Wait(() => Text(output).Contains("已被使用"), 20000);
+                Wait(() => Text(output).Contains("已被使用"));
                 if (!first.HasExited) first.Kill();
                 first.WaitForExit(10000);
             }
@@ -53,7 +50,55 @@ namespace MesKeeper.Tests
             BusyOutput = Text(output);
 
             Program = Start("--port=" + Port, new StringBuilder());
-            Wait(() => { try { Get("/mes/info"); return true; } catch (WebException) { return false; } }, 20000);
+            Wait(() => Answers(Port, "/mes/info"));
+        }
+
+        /// <summary>Copies the program into the folder, with a Config.json on the given ports.</summary>
+        public static void Copy(string folder, int webPort, int socketPort)
+        {
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => !f.EndsWith(".json")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(folder, "Config.json"), $"{{\"listenAll\":false,\"webPort\":{webPort},\"webSocketPort\":{socketPort}}}");
+        }
+
+        /// <summary>Starts the program in the folder as the README does (mono MesKeeper.exe, MONO_IOMAP=all), with more environment as NAME=value.</summary>
+        public static Process Launch(string folder, string args, StringBuilder output, params string[] environment)
+        {
+            var info = new ProcessStartInfo("mono", "MesKeeper.exe " + args) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            foreach (var pair in environment) info.EnvironmentVariables[pair.Substring(0, pair.IndexOf('='))] = pair.Substring(pair.IndexOf('=') + 1);
+            var process = new Process { StartInfo = info };
+            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        /// <summary>Ends the program and removes its folder.</summary>
+        public static void Stop(Process program, string folder)
+        {
+            try { program.Kill(); program.WaitForExit(5000); } catch (InvalidOperationException) { }
+            program.Dispose();
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        public static string Get(int port, string path, string json = null)
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                if (json == null) return client.DownloadString($"http://127.0.0.1:{port}{path}");
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return client.UploadString($"http://127.0.0.1:{port}{path}", json);
+            }
+        }
+
+        /// <summary>True once the program answers the path.</summary>
+        public static bool Answers(int port, string path)
+        {
+            try { Get(port, path); return true; } catch (WebException) { return false; }
         }
 
         public static int FreePort()
@@ -67,37 +112,20 @@ namespace MesKeeper.Tests
 
         static string Text(StringBuilder output) { lock (output) return output.ToString(); }
 
-        static void Wait(Func<bool> done, int timeout)
+        public static bool Wait(Func<bool> done, int timeout = 20000)
         {
-            var end = DateTime.Now.AddMilliseconds(timeout);
-            while (!done() && DateTime.Now < end) Thread.Sleep(100);
+            for (var end = DateTime.Now.AddMilliseconds(timeout); !done(); Thread.Sleep(100))
+                if (DateTime.Now > end) return false;
+            return true;
         }
 
-        public Process Start(string args, StringBuilder output)
-        {
-            var info = new ProcessStartInfo("mono", "MesKeeper.exe " + args) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            var process = new Process { StartInfo = info };
-            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-            process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-            process.Start();
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-            return process;
-        }
+        public Process Start(string args, StringBuilder output) => Launch(Folder, args, output);
 
-        public string Get(string path)
-        {
-            using (var client = new WebClient { Encoding = Encoding.UTF8 }) return client.DownloadString($"http://127.0.0.1:{Port}{path}");
-        }
+        public string Get(string path) => Get(Port, path);
 
         public JObject Json(string path) => JObject.Parse(Get(path));
 
-        public void Dispose()
-        {
-            try { Program.Kill(); Program.WaitForExit(5000); } catch (InvalidOperationException) { }
-            Program.Dispose();
-            try { Directory.Delete(Folder, true); } catch (IOException) { }
-        }
+        public void Dispose() => Stop(Program, Folder);
     }
 
     public class MesKeeperTests : IClassFixture<Station>

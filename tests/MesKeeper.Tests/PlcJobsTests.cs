@@ -33,20 +33,13 @@ namespace MesKeeper.Tests
 				var barcode = (string)JObject.Parse(body)["Barcode"];
 				return barcode == "MSG" ? "{\"msg\":\"no such barcode\"}" : barcode == "ERR" ? "{\"data\":{\"err\":\"bin full\"}}" : "{\"data\":{\"sep_pos\":\"4|2\"}}";
 			};
-			Directory.CreateDirectory(Folder);
-			foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => !f.EndsWith(".json")))
-				File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
-			File.WriteAllText(Path.Combine(Folder, "Config.json"), $"{{\"webPort\":{Port},\"webSocketPort\":{Station.FreePort()}}}");
+			Station.Copy(Folder, Port, Station.FreePort());
 			WriteSorting(Folder, Mes.Url, Plc.Port);
 			File.WriteAllText(Path.Combine(Folder, "EapEmulator.json"), $@"{{""VirtualID"":{{""BackupUrl"":""{Mes.Url}api/virtualid?barcode={{barcode}}&wks={{wks}}"",
 				""Workstations"":[{{""WksId"":""WKS01"",""Protocol"":""ModbusTcp"",""IP"":""127.0.0.1"",""Port"":{Plc.Port},""Address"":""200"",""Type"":""String"",""Length"":16}}]}}}}");
 
-			var info = new ProcessStartInfo("mono", "MesKeeper.exe --port=" + Port) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			info.EnvironmentVariables["MONO_IOMAP"] = "all";
-			_program = Process.Start(info);
-			_program.BeginOutputReadLine();
-			_program.BeginErrorReadLine();
-			ScannerStation.Wait(() => { try { Get("/plc/protocols"); return true; } catch (WebException) { return false; } });
+			_program = Station.Launch(Folder, "--port=" + Port, new StringBuilder());
+			Station.Wait(() => Station.Answers(Port, "/plc/protocols"));
 		}
 
 		public static void WriteSorting(string folder, string mes, int plcPort)
@@ -71,10 +64,7 @@ namespace MesKeeper.Tests
 			}
 		}
 
-		public string Get(string path)
-		{
-			using (var client = new WebClient { Encoding = Encoding.UTF8 }) return client.DownloadString($"http://127.0.0.1:{Port}{path}");
-		}
+		public string Get(string path) => Station.Get(Port, path);
 
 		public JObject Json(string path) => JObject.Parse(Get(path));
 
@@ -82,11 +72,9 @@ namespace MesKeeper.Tests
 
 		public void Dispose()
 		{
-			try { _program.Kill(); _program.WaitForExit(5000); } catch (InvalidOperationException) { }
-			_program.Dispose();
+			Station.Stop(_program, Folder);
 			Plc.Dispose();
 			Mes.Dispose();
-			try { Directory.Delete(Folder, true); } catch (IOException) { }
 		}
 	}
 

@@ -66,9 +66,7 @@ namespace MesKeeper.Tests
             Drive = Path.Combine(Folder, "drive");
             BartendLog = Path.Combine(Folder, "bartend.log");
             Directory.CreateDirectory(Path.Combine(Drive, "LabelPrint"));
-            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => !f.EndsWith(".json")))
-                File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
-            File.WriteAllText(Path.Combine(Folder, "Config.json"), $"{{\"webPort\":{Port},\"webSocketPort\":{Station.FreePort()}}}");
+            Station.Copy(Folder, Port, Station.FreePort());
             File.WriteAllText(Path.Combine(Folder, "AutoVisit.json"), $@"{{""Enabled"":true,""Scanners"":[{{""IP"":""127.0.0.1"",""Port"":{AutoScanner.Port},
                 ""Webhooks"":[""{Webhooks.Url}hook1?barcode={{barcode}}"",""{Webhooks.Url}hook2?code={{barcode}}""]}}]}}");
             File.WriteAllText(Path.Combine(Folder, "ScannerAgent.json"), $@"{{""Agent"":{{""Port"":{AgentPort},""Command"":""READ"",""Empty"":""EMPTY"",""Manual"":0}},
@@ -76,37 +74,14 @@ namespace MesKeeper.Tests
 
             var repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(repo, "stubs", "bartend"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-            var info = new ProcessStartInfo("mono", "MesKeeper.exe --port=" + Port) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            info.EnvironmentVariables["SystemDrive"] = Drive;
-            info.EnvironmentVariables["BARTEND_LOG"] = BartendLog;
-            info.EnvironmentVariables["PATH"] = Path.Combine(repo, "stubs", "bartend") + ":" + Environment.GetEnvironmentVariable("PATH");
-            _program = Process.Start(info);
-            _program.OutputDataReceived += (s, e) => { };
-            _program.ErrorDataReceived += (s, e) => { };
-            _program.BeginOutputReadLine();
-            _program.BeginErrorReadLine();
-            Wait(() => { try { Get("/mes/info"); return true; } catch (WebException) { return false; } });
-            Wait(() => AutoScanner.Clients > 0 && AgentScanner.Clients > 0);
-            Wait(() => { try { new TcpClient("127.0.0.1", AgentPort).Close(); return true; } catch (SocketException) { return false; } });
+            _program = Station.Launch(Folder, "--port=" + Port, new StringBuilder(), "SystemDrive=" + Drive, "BARTEND_LOG=" + BartendLog,
+                "PATH=" + Path.Combine(repo, "stubs", "bartend") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Station.Wait(() => Station.Answers(Port, "/mes/info"));
+            Station.Wait(() => AutoScanner.Clients > 0 && AgentScanner.Clients > 0);
+            Station.Wait(() => { try { new TcpClient("127.0.0.1", AgentPort).Close(); return true; } catch (SocketException) { return false; } });
         }
 
-        public static bool Wait(Func<bool> done, int timeout = 20000)
-        {
-            for (var end = DateTime.Now.AddMilliseconds(timeout); !done(); Thread.Sleep(100))
-                if (DateTime.Now > end) return false;
-            return true;
-        }
-
-        public string Get(string path, string json = null)
-        {
-            using (var client = new WebClient { Encoding = Encoding.UTF8 })
-            {
-                if (json == null) return client.DownloadString($"http://127.0.0.1:{Port}{path}");
-                client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                return client.UploadString($"http://127.0.0.1:{Port}{path}", json);
-            }
-        }
+        public string Get(string path, string json = null) => Station.Get(Port, path, json);
 
         /// <summary>The error message of the reply; null when the reply is "ok".</summary>
         public string Error(string path, string json = null)
@@ -123,12 +98,10 @@ namespace MesKeeper.Tests
 
         public void Dispose()
         {
-            try { _program.Kill(); _program.WaitForExit(5000); } catch (InvalidOperationException) { }
-            _program.Dispose();
+            Station.Stop(_program, Folder);
             AutoScanner.Dispose();
             AgentScanner.Dispose();
             Webhooks.Dispose();
-            try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
     }
 
@@ -146,7 +119,7 @@ namespace MesKeeper.Tests
                 _station.AutoScanner.Send(barcode);
                 Thread.Sleep(300);
             }
-            Assert.True(ScannerStation.Wait(() => _station.Calls.Count >= 4));
+            Assert.True(Station.Wait(() => _station.Calls.Count >= 4));
             Thread.Sleep(300);
             Assert.Equal(new[] { "/hook1?barcode=A001", "/hook1?barcode=B 002&x", "/hook2?code=A001", "/hook2?code=B 002&x" }, _station.Calls.OrderBy(c => c, StringComparer.Ordinal));
         }
@@ -166,7 +139,7 @@ namespace MesKeeper.Tests
                 };
                 // A barcode that arrives while a poll is answered is cleared with it: the scan comes first, then the polls.
                 _station.AgentScanner.Send("AGENT-7");
-                Assert.True(ScannerStation.Wait(() => Directory.GetFiles(Path.Combine(_station.Folder, "logs")).Any(f => File.ReadAllText(f).Contains("Barcode = AGENT-7"))));
+                Assert.True(Station.Wait(() => Directory.GetFiles(Path.Combine(_station.Folder, "logs")).Any(f => File.ReadAllText(f).Contains("Barcode = AGENT-7"))));
                 Thread.Sleep(200);
                 Assert.Equal("AGENT-7", poll());
                 Assert.Equal("EMPTY", poll());
@@ -183,7 +156,7 @@ namespace MesKeeper.Tests
             Assert.Null(_station.Error("/mes/print?templateName=T1&code=C123"));
             Assert.Equal("C123", File.ReadAllText(Path.Combine(folder, "CellNumber.txt")));
             var expected = new[] { _station.Drive + "\\LabelPrint\\T1", _station.Drive + "\\LabelPrint\\CellNumber.txt", "C123" };
-            Assert.True(ScannerStation.Wait(() => _station.Printed().Any(p => p.SequenceEqual(expected))));
+            Assert.True(Station.Wait(() => _station.Printed().Any(p => p.SequenceEqual(expected))));
 
             foreach (var name in new[] { "NOPE", "../Outside" })
                 Assert.Equal($"未找到模版 [ {name} ]，请配置本地模板", _station.Error("/mes/print?templateName=" + Uri.EscapeDataString(name) + "&code=C1"));
@@ -197,9 +170,9 @@ namespace MesKeeper.Tests
 
             Assert.Null(_station.Error("/mes/print?btw=" + Uri.EscapeDataString(btw) + "&content=hello%20world"));
             string[] printed = null;
-            Assert.True(ScannerStation.Wait(() => (printed = _station.Printed().FirstOrDefault(p => p[0] == btw)) != null));
+            Assert.True(Station.Wait(() => (printed = _station.Printed().FirstOrDefault(p => p[0] == btw)) != null));
             Assert.Equal("hello world", printed[2]);
-            Assert.True(ScannerStation.Wait(() => !File.Exists(printed[1])), "the data file stays");
+            Assert.True(Station.Wait(() => !File.Exists(printed[1])), "the data file stays");
 
             var missing = Path.Combine(_station.Folder, "none.btw");
             Assert.Equal($"Bartend 模板文件 {missing} 不存在。", _station.Error("/mes/print?btwpath=" + Uri.EscapeDataString(missing) + "&text=x"));
@@ -229,7 +202,7 @@ namespace MesKeeper.Tests
                 downloader.Push(files.Url + "b.txt", "deep/b.txt");
                 downloader.Push(files.Url + "a.txt", "keep.txt", false);
                 downloader.Push(files.Url + "a.txt", "../escape.txt");
-                Assert.True(ScannerStation.Wait(() => results.Count == 4));
+                Assert.True(Station.Wait(() => results.Count == 4));
                 downloader.Break(true);
             }
             try
