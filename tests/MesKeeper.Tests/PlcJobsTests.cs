@@ -103,11 +103,16 @@ namespace MesKeeper.Tests
 			}
 			Assert.Equal(0xFF85, _station.Plc.Registers[10]);
 			Assert.Equal(8, _station.Plc.Registers[30]);
+			// A bool on a coil address (M10 on HuiChuan is coil 10) sets that coil alone.
+			var coil = _station.Json(Plc("write", "address=M10&type=bool&value=1&check=true").Replace("=ModbusTcp", "=HuiChuanModbusTcp"));
+			Assert.Equal(new[] { false, true, false }, _station.Plc.Coils.Skip(9).Take(3));
+			Assert.Equal("True", (string)coil["data"]["value"]);
 
 			Assert.Equal("HELLO", (string)_station.Json(Plc("write", "address=20&type=string&value=HELLO&check=true"))["data"]["text"]);
 			var text = _station.Json(Plc("read", "address=20&type=text&length=4"))["data"];
 			Assert.Equal("HELL", (string)text["text"]);
 			Assert.Equal("48454c4c", (string)text["hex"]);
+			Assert.Equal("HEL", (string)_station.Json(Plc("read", "address=20&type=text&length=3"))["data"]["text"]);
 
 			Assert.Equal("数据类型【nope】无效。", (string)_station.Json(Plc("write", "address=10&type=nope&value=1"))["message"]);
 			Assert.Equal("数据类型【nope】无效。", (string)_station.Json(Plc("read", "address=10&type=nope"))["message"]);

@@ -65,7 +65,7 @@ namespace MesKeeper.Plc
                     {
                         Int16 x; if (short.TryParse(value, out x))
                         {
-                            UsePlc(conn => conn.Write(address, x));
+                            UsePlc(conn => conn.Write(address, x != 0));
                             if (checks) { Read(address, type, 0); }
                             return;
                         }

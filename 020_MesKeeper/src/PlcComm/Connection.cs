@@ -82,7 +82,7 @@ namespace PlcComm
 		{
 			if (encoding == null) return Check(_service.ReadString(address, (ushort)length));
 			var units = _service is CommReadWrite rw && rw.WordLength == 0 ? (length + 1) / 2 : length;
-			return encoding.GetString(Check(_service.Read(address, (ushort)units))).TrimEnd('\0');
+			return encoding.GetString(Check(_service.Read(address, (ushort)units)).Take(length).ToArray()).TrimEnd('\0');
 		}
 
 		public override void Write(string address, bool value) { Check(_service.Write(address, value)); }
