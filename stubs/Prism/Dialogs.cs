@@ -107,6 +107,7 @@ namespace Prism.Services.Dialogs
             };
             var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) ?? Application.Current?.MainWindow;
             if (owner != null && owner != window && owner.IsLoaded) window.Owner = owner;
+            else window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             window.SetBinding(Window.TitleProperty, new Binding(nameof(IDialogAware.Title)) { Source = aware });
 
             IDialogResult? result = null;

@@ -7,21 +7,19 @@ namespace Prism.Ioc
     public interface IContainerRegistry
     {
         IContainerRegistry Register(Type from, Type to);
+        IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
         IContainerRegistry Register<T>(Func<IContainerProvider, T> factory);
         IContainerRegistry RegisterSingleton(Type from, Type to);
+        IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
         IContainerRegistry RegisterSingleton<T>(Func<IContainerProvider, T> factory);
         IContainerRegistry RegisterScoped(Type from, Type to);
         IContainerRegistry RegisterInstance(Type type, object instance);
-
-        IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
-        IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
         IContainerRegistry RegisterInstance<T>(T instance);
     }
 
     public interface IContainerProvider
     {
         object Resolve(Type type);
-
         T Resolve<T>();
     }
 

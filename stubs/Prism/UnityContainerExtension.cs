@@ -18,35 +18,15 @@ namespace Prism.Unity
             ContainerLocator.Current = this;
         }
 
-        public IContainerRegistry Register(Type from, Type to)
-        {
-            _container.RegisterType(from, to, new TransientLifetimeManager());
-            return this;
-        }
+        public IContainerRegistry Register(Type from, Type to) => Map(from, to, new TransientLifetimeManager());
+        public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom => Register(typeof(TFrom), typeof(TTo));
+        public IContainerRegistry Register<T>(Func<IContainerProvider, T> factory) => Factory(factory, new TransientLifetimeManager());
+        public IContainerRegistry RegisterSingleton(Type from, Type to) => Map(from, to, new ContainerControlledLifetimeManager());
+        public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom => RegisterSingleton(typeof(TFrom), typeof(TTo));
+        public IContainerRegistry RegisterSingleton<T>(Func<IContainerProvider, T> factory) => Factory(factory, new ContainerControlledLifetimeManager());
 
-        public IContainerRegistry Register<T>(Func<IContainerProvider, T> factory)
-        {
-            _container.RegisterFactory(typeof(T), _ => factory(this), new TransientLifetimeManager());
-            return this;
-        }
-
-        public IContainerRegistry RegisterSingleton(Type from, Type to)
-        {
-            _container.RegisterType(from, to, new ContainerControlledLifetimeManager());
-            return this;
-        }
-
-        public IContainerRegistry RegisterSingleton<T>(Func<IContainerProvider, T> factory)
-        {
-            _container.RegisterFactory(typeof(T), _ => factory(this), new ContainerControlledLifetimeManager());
-            return this;
-        }
-
-        public IContainerRegistry RegisterScoped(Type from, Type to)
-        {
-            _container.RegisterType(from, to, new HierarchicalLifetimeManager());
-            return this;
-        }
+        /// <summary>One instance per container scope (the root container: one instance); open generics allowed.</summary>
+        public IContainerRegistry RegisterScoped(Type from, Type to) => Map(from, to, new HierarchicalLifetimeManager());
 
         public IContainerRegistry RegisterInstance(Type type, object instance)
         {
@@ -54,14 +34,21 @@ namespace Prism.Unity
             return this;
         }
 
-        public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom => Register(typeof(TFrom), typeof(TTo));
-
-        public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom => RegisterSingleton(typeof(TFrom), typeof(TTo));
-
         public IContainerRegistry RegisterInstance<T>(T instance) => RegisterInstance(typeof(T), instance!);
 
         public object Resolve(Type type) => _container.Resolve(type);
-
         public T Resolve<T>() => (T)Resolve(typeof(T));
+
+        private IContainerRegistry Map(Type from, Type to, ITypeLifetimeManager lifetime)
+        {
+            _container.RegisterType(from, to, lifetime);
+            return this;
+        }
+
+        private IContainerRegistry Factory<T>(Func<IContainerProvider, T> factory, IFactoryLifetimeManager lifetime)
+        {
+            _container.RegisterFactory(typeof(T), _ => factory(this), lifetime);
+            return this;
+        }
     }
 }
