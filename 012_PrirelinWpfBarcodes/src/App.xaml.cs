@@ -1,5 +1,5 @@
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
-using Prirelin.Wpf.Barcodes.Assets.Languages;
+using Cores.Languages;
 using Prirelin.Wpf.Barcodes.ViewModels;
 using Prirelin.Wpf.Barcodes.Views;
 using Microsoft.Extensions.Configuration;

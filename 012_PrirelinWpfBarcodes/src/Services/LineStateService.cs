@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Prirelin.Wpf.Barcodes.Common;
 using Prirelin.Wpf.Barcodes.Domains;
 using Prirelin.Wpf.Barcodes.Interfaces;
 using Prirelin.Wpf.Barcodes.Interfaces.Dtos;

@@ -3,7 +3,6 @@ using Prirelin.Wpf.Barcodes.Repositories;
 using Prirelin.Wpf.Barcodes.ServiceHelper;
 using SqlSugar;
 using prirelin.net.vi.interfaces;
-using Prirelin.Wpf.Barcodes.Common;
 
 namespace Prirelin.Wpf.Barcodes.Services;
 

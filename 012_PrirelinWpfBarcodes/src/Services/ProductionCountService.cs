@@ -1,4 +1,3 @@
-using Prirelin.Wpf.Barcodes.Common;
 using Prirelin.Wpf.Barcodes.Domains;
 using Prirelin.Wpf.Barcodes.Interfaces;
 using Prirelin.Wpf.Barcodes.Models;

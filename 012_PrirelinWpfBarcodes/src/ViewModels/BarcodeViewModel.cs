@@ -15,6 +15,7 @@ using Prirelin.Wpf.Barcodes.Assets.Helpers;
 using Prirelin.Wpf.Barcodes.Domains;
 using Prirelin.Wpf.Barcodes.Events;
 using Prirelin.Wpf.Barcodes.HttpsExtends;
+using Cores.Https;
 using Prirelin.Wpf.Barcodes.Interfaces;
 using Prirelin.Wpf.Barcodes.Interfaces.Dtos;
 using Prirelin.Wpf.Barcodes.Models;

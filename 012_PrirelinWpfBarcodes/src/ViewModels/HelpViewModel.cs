@@ -1,5 +1,6 @@
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
-using Prirelin.Wpf.Barcodes.Cores.Liscenses;
+using Cores.Liscenses;
+using Cores.Extensions;
 using Prirelin.Wpf.Barcodes.Services.Printers;
 using Prirelin.Wpf.Barcodes.Views;
 using CommunityToolkit.Mvvm.ComponentModel;

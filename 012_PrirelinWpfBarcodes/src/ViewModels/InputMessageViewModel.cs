@@ -1,4 +1,4 @@
-using Prirelin.Wpf.Barcodes.Common;
+using Cores.Ioc;
 using CommunityToolkit.Mvvm.Input;
 using Prism.Commands;
 using Prism.Services.Dialogs;

@@ -1,6 +1,6 @@
-using Prirelin.Wpf.Barcodes.Assets.Enums;
+using Cores.Enums;
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
-using Prirelin.Wpf.Barcodes.Common;
+using Cores.Ioc;
 using Prirelin.Wpf.Barcodes.Views;
 using Prism.Commands;
 using Prism.Services.Dialogs;
@@ -53,7 +53,7 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
                         break;
 
                     case "US":
-                        PrismProvider.LanguageManager.Set(LanguageType.US);
+                        PrismProvider.LanguageManager.Set(LanguageType.EN);
                         break;
 
                     // Any other button name falls back to simplified Chinese.

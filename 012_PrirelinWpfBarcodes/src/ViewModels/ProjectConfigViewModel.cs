@@ -15,7 +15,8 @@ using Prirelin.Wpf.Barcodes.Domains;
 using Microsoft.Extensions.Options;
 using WellaVia.Utilities;
 using System.ComponentModel;
-using Prirelin.Wpf.Barcodes.Common;
+using Cores.Ioc;
+using Cores.Helpers;
 using Microsoft.Win32;
 
 namespace Prirelin.Wpf.Barcodes.ViewModels

@@ -1,4 +1,4 @@
-using Prirelin.Wpf.Barcodes.Assets.Languages;
+using Cores.Languages;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,4 @@
-using Prirelin.Wpf.Barcodes.Assets.Languages;
+using Cores.Languages;
 using Prirelin.Wpf.Barcodes.Assets.Services;
 using Prirelin.Wpf.Barcodes.Storages;
 using Prism.Events;

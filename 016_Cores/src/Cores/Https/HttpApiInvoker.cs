@@ -1,9 +1,10 @@
+using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 
-namespace Prirelin.Wpf.Barcodes.HttpsExtends
+namespace Cores.Https
 {
     /// <summary>
     /// 基于httpClient的请求带有一个连接池，设置有请求超时时间，防止数据库堵塞后的雪崩

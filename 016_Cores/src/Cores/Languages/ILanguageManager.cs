@@ -1,6 +1,6 @@
-using Prirelin.Wpf.Barcodes.Assets.Enums;
+using Cores.Enums;
 
-namespace Prirelin.Wpf.Barcodes.Assets.Languages
+namespace Cores.Languages
 {
     /// <summary>
     /// 定义语言管理的基本功能

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Prirelin.Wpf.Barcodes.Assets.Enums
+namespace Cores.Enums
 {
     /// <summary>
     /// 支持的语言类型
@@ -21,6 +21,6 @@ namespace Prirelin.Wpf.Barcodes.Assets.Enums
         /// 英语
         /// </summary>
         [Description("英文")]
-        US = 2
+        EN = 2
     }
 }

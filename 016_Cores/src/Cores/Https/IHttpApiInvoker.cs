@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace Prirelin.Wpf.Barcodes.HttpsExtends
+namespace Cores.Https
 {
     /// <summary>
     /// HttpClient API 调用联口

@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Prism.Services.Dialogs;
 using System;
 
-namespace Prirelin.Wpf.Barcodes.Common
+namespace Cores.Ioc
 {
     public class DialogViewModelBase : ObservableObject, IDialogAware
     {

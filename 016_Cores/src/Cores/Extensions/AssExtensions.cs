@@ -11,10 +11,7 @@ using System.Security.Cryptography;
 using System.Windows;
 using Prism.Ioc;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
-using NLog;
-using Prirelin.Wpf.Barcodes.Assets.Enums;
-namespace Prirelin.Wpf.Barcodes.Assets.Helpers
+namespace Cores.Extensions
 {
     public static class AssExtensions
     {

@@ -1,4 +1,4 @@
-namespace Prirelin.Wpf.Barcodes.HttpsExtends
+namespace Cores.Https
 {
     /// <summary>
     /// AddHttpInvoker sets the defaults before the caller's action can change them.

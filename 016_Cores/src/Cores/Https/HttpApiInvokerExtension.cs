@@ -2,7 +2,7 @@ using System;
 using Microsoft.Extensions.DependencyInjection;
 using Prism.Ioc;
 
-namespace Prirelin.Wpf.Barcodes.HttpsExtends
+namespace Cores.Https
 {
     public static class HttpApiInvokerExtension
     {
@@ -17,6 +17,8 @@ namespace Prirelin.Wpf.Barcodes.HttpsExtends
             // The options are built once, when registering. The action runs immediately, and every
             // resolve gets that same instance.
             services.Register<HttpApiInvokerOptions>(_ => options);
+            // HttpApiInvoker takes its IHttpClientFactory from this provider.
+            services.RegisterInstance(new ServiceCollection().AddHttpClient().BuildServiceProvider());
             services.Register<IHttpApiInvoker, HttpApiInvoker>();
         }
 

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Prirelin.Wpf.Barcodes.Common
+namespace Cores.Helpers
 {
     /// <summary>
     /// Json助手

@@ -1,0 +1,12 @@
+namespace Cores.Ioc
+{
+    /// <summary>
+    /// 服务生命周期
+    /// </summary>
+    public enum Lifetime
+    {
+        Transient,
+        Singleton,
+        Scoped
+    }
+}
