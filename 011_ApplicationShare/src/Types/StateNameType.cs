@@ -2,6 +2,7 @@ namespace Application.Share.Types
 {
     /// <summary>
     /// Stage names reported through StateEvent; members keep their Chinese identifiers as declared.
+    /// The English names used by publishers and subscribers are the same stages.
     /// </summary>
     public enum StateNameType
     {
@@ -18,5 +19,17 @@ namespace Application.Share.Types
 
         放行信号,
         开始流程,
+        CameraClear,
+
+        DeviceCommunication = 流水线,
+        FLInpositionSgin = 到位信号,
+        FLReleaseSign = 放行信号,
+        FlowLineControl = 开始流程,
+        Camera = 相机1,
+        Camera2 = 相机2,
+        Camera3 = 相机3,
+        CameraState1 = 相机1,
+        CameraState2 = 相机2,
+        CameraState3 = 相机3,
     }
 }

@@ -14,6 +14,7 @@ using Prirelin.Wpf.Barcodes.Assets.Enums;
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
 using Prirelin.Wpf.Barcodes.Domains;
 using Prirelin.Wpf.Barcodes.Events;
+using Application.Share.Events;
 using Prirelin.Wpf.Barcodes.HttpsExtends;
 using Cores.Https;
 using Prirelin.Wpf.Barcodes.Interfaces;

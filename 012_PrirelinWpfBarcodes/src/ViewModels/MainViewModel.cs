@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Prism.Events;
-using Prirelin.Wpf.Barcodes.Events;
+using Application.Share.Events;
 using Prism.Services.Dialogs;
 using Prism.Commands;
 using System.Windows;

@@ -4,7 +4,6 @@ using Application.Share.Models;
 using Application.Share.Types;
 using Cores.Ioc;
 using MvCamCtrl.NET;
-using PropertyChanged;
 using System.Runtime.InteropServices;
 
 namespace Hardware.Cameras.HK.Services;

@@ -73,7 +73,7 @@ public class HkCamera: CameraBase
         //设备数量
         if (pDeviceInfoList.nDeviceNum <= 0)
         {
-            return false;
+            throw new Exception($"【{CameraConfig.CameraId}】初始化失败, 未查询到相机");
         }
         
         //遍历设备

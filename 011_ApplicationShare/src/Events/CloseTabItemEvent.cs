@@ -1,6 +1,6 @@
 using Prism.Events;
 
-namespace Prirelin.Wpf.Barcodes.Events
+namespace Application.Share.Events
 {
     /// <summary>
     /// 关闭Tab页

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace Application.Share.Events
+{
+    /// <summary>
+    /// 流水线状态显示
+    /// </summary>
+    public class FlowLineDisplayEvent : PubSubEvent<string>
+    {
+    }
+}

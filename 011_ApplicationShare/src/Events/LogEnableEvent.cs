@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace Application.Share.Events
+{
+    /// <summary>
+    /// 日志显示开关
+    /// </summary>
+    public class LogEnableEvent : PubSubEvent<bool>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace Application.Share.Events
+{
+    /// <summary>
+    /// 最小化主窗口
+    /// </summary>
+    public class MiniViewEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace Application.Share.Events
+{
+    /// <summary>
+    /// 触发计数
+    /// </summary>
+    public class TriggerCountEvent : PubSubEvent
+    {
+    }
+}
