@@ -1,0 +1,34 @@
+using System;
+using Prirelin.Net.Repositories;
+using SqlSugar;
+
+namespace Prirelin.Net.Entities.Logs
+{
+    /// <summary>
+    /// 日志: one stored log line (006 writes it, shows it as LogRecord; 002 purges old ones by CreateTime).
+    /// </summary>
+    [EntityOrm]
+    public class Log : EntityBaseExt
+    {
+        [SugarColumn(IsNullable = true)]
+        public string? Application { get; set; }
+
+        [SugarColumn(IsNullable = true)]
+        public DateTime? LoggedTime { get; set; }
+
+        [SugarColumn(IsNullable = true)]
+        public string? Level { get; set; }
+
+        [SugarColumn(Length = 2048, IsNullable = true)]
+        public string? Message { get; set; }
+
+        [SugarColumn(IsNullable = true)]
+        public string? Logger { get; set; }
+
+        [SugarColumn(IsNullable = true)]
+        public string? Callsite { get; set; }
+
+        [SugarColumn(Length = 2048, IsNullable = true)]
+        public string? Exception { get; set; }
+    }
+}
