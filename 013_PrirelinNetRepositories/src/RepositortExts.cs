@@ -114,7 +114,7 @@ namespace Prirelin.Net.Repositories
                                  }
 
                                  //赋值更新时间
-                                 if (entityInfo.PropertyName == "UpdateTime")
+                                 if (entityInfo.PropertyName == "EditTime")
                                  {
                                      entityInfo.SetValue(Convert.ToDateTime(ToDateTimeString(DateTime.Now)));
                                  }
@@ -124,7 +124,7 @@ namespace Prirelin.Net.Repositories
                          case DataFilterType.UpdateByObject:
                              {
                                  // 赋值更新时间
-                                 if (entityInfo.PropertyName == "UpdateTime")
+                                 if (entityInfo.PropertyName == "EditTime")
                                      entityInfo.SetValue(Convert.ToDateTime(ToDateTimeString(DateTime.Now)));
                                  break;
                              }

@@ -61,7 +61,7 @@ namespace Prirelin.Net.Repositories
         public Task<bool> DeleteManyAsync(IEnumerable<TEntity> entities, bool autoSave = false,
             CancellationToken cancellationToken = default)
         {
-            return _db.Deleteable<TEntity>((object)entities).ExecuteCommandHasChangeAsync();
+            return _db.Deleteable<TEntity>(entities.ToList()).ExecuteCommandHasChangeAsync();
         }
 
         public Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate,
