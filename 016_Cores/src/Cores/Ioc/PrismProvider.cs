@@ -6,7 +6,7 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Prism.Services.Dialogs;
-
+using SqlSugar;
 
 namespace Cores.Ioc
 {
@@ -16,7 +16,7 @@ namespace Cores.Ioc
     public class PrismProvider
     {
         private static IContainerProvider _container;
-        
+        private static ISqlSugarClient _db;
 
         public PrismProvider(IContainerProvider container, IEventAggregator eventAggregator, IRegionManager regionManager,
             IDialogService dialogService, ILanguageManager languageManager)
@@ -40,7 +40,7 @@ namespace Cores.Ioc
         /// <summary>
         /// The database client is registered by the repository module after the start, so it is resolved on first use.
         /// </summary>
-        
+        public static ISqlSugarClient DB => _db ??= _container.Resolve<ISqlSugarClient>();
 
         public static Dispatcher Dispatcher => System.Windows.Application.Current.Dispatcher;
 
