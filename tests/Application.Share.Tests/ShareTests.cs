@@ -1,8 +1,13 @@
 using Application.Share.Events;
 using Application.Share.Loggers;
+using Application.Share.Models;
 using Application.Share.Prisms;
+using Application.Share.Types;
 using Cores.Enums;
+using Cores.Extensions;
 using Cores.Ioc;
+using Mapster;
+using Prirelin.Net.Entities.Projects;
 using Xunit;
 
 namespace Application.Share.Tests;
@@ -12,7 +17,7 @@ public class ShareTests
     [Fact]
     public void LoggerInfo_ReachesTheLogEventSubscribers_InTheLanguageOfTheScreen()
     {
-        Station.Start();
+        _ = Station.Container;
         var heard = new List<LogModel>();
         PrismProvider.EventAggregator.GetEvent<LogEvent>().Subscribe(heard.Add, true);
 
@@ -48,5 +53,59 @@ public class ShareTests
         var infos = QueueGradingInfo.GetTrayInfos();
         Assert.Equal((5, true), (infos[0].Layer, infos[0].IsFull));
         Assert.Equal((3, false), (infos[1].Layer, infos[1].IsFull));
+    }
+
+    [Fact]
+    public void ProjectInfo_LoadsTheEnabledProjectWithItsTrays_AndTheUpdateBeforeTheEventRefreshesIt()
+    {
+        _ = Station.Container;
+        var db = PrismProvider.DB;
+        db.Deleteable<ProjectConfig>().Where(m => m.Id > 0).ExecuteCommand();
+        var first = new ProjectConfig { ProjectName = "A", IsEnabled = true };
+        var second = new ProjectConfig { ProjectName = "B" };
+        db.Insertable(new List<ProjectConfig> { first, second }).ExecuteCommand();
+        db.Insertable(new List<GradingTray>
+        {
+            new GradingTray { ProjectConfigId = first.Id, DeviceIndex = 1, Index = 2 },
+            new GradingTray { ProjectConfigId = first.Id, DeviceIndex = 2, Index = 1 },
+            new GradingTray { ProjectConfigId = first.Id, DeviceIndex = 1, Index = 1 },
+        }).ExecuteCommand();
+
+        var loaded = ProjectInfo.OnUpdateProject();
+        Assert.Same(loaded, ProjectInfo.Project);
+        Assert.Equal("A", loaded!.ProjectName);
+        Assert.Equal(new[] { 1, 2 }, loaded.GradingTrays!.Select(t => t.Index));
+        Assert.Single(loaded.Grading2Trays!);
+
+        // Enabling another project as the project list does: the database, then the reload, then the event.
+        var heard = new List<string?>();
+        PrismProvider.EventAggregator.GetEvent<UpdateProjectEvent>().Subscribe(() => heard.Add(ProjectInfo.Project?.ProjectName));
+        db.Updateable<ProjectConfig>().SetColumns(it => new ProjectConfig() { IsEnabled = false }).Where(it => it.Id > 0).ExecuteCommand();
+        db.Updateable<ProjectConfig>().SetColumns(it => new ProjectConfig() { IsEnabled = true }).Where(it => it.Id == second.Id).ExecuteCommand();
+        Assert.Equal("A", ProjectInfo.Project!.ProjectName);
+        ProjectInfo.OnUpdateProject();
+        PrismProvider.EventAggregator.GetEvent<UpdateProjectEvent>().Publish();
+        Assert.Equal(new[] { "B" }, heard);
+
+        db.Updateable<ProjectConfig>().SetColumns(it => new ProjectConfig() { IsEnabled = false }).Where(it => it.Id > 0).ExecuteCommand();
+        Assert.Null(ProjectInfo.OnUpdateProject());
+    }
+
+    [Fact]
+    public void ProcessContext_KeepsItsStepAndLists_ThroughDeepCopyAndAdapt()
+    {
+        var context = new ProcessContext { Barcode = "BC-0003", TrayNo = 2 };
+        context.TrayInfos.Add(new TrayInfo { TrayNo = 2, ActCount = 3, FlowLineCount = 2, MaxCount = 5 });
+        context.VirtualInfos.Add(new VirtualInfo { VirtualId = 7 });
+        context.SetNextProcess(ProcessEventType.FeedbackProcess);
+
+        var copy = context.DeepCopy();
+        var adapted = context.Adapt<ProcessContext>();
+
+        Assert.Equal((ProcessEventType.FeedbackProcess, "BC-0003", 2), (copy.CurrentEvent, copy.Barcode, copy.TrayNo));
+        Assert.True(copy.TrayInfos.Single().Full);
+        Assert.Equal(7, copy.VirtualInfos.Single().VirtualId);
+        Assert.Equal(ProcessEventType.FeedbackProcess, adapted.CurrentEvent);
+        Assert.Equal(7, adapted.VirtualInfos.Single().VirtualId);
     }
 }
