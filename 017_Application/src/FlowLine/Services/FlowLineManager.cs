@@ -733,6 +733,7 @@ public class FlowLineManager
                     context.ReleaseModule = false;
 
                 }
+                Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.StateEvent>().Publish(new Application.Share.Models.StateEventArg { State = context.ReleaseModule ? "1" : "0", StateName = StateNameType.FLReleaseSign });
                 // Polls once per second, with no time limit, until the in-position register stops
                 // reading 1. Only then are the release and option registers zeroed.
                 if (EapConfig.FlowLineResetComplete && _project.FLInpositionAddr.NotEmpty())
@@ -1273,6 +1274,7 @@ public class FlowLineManager
                         }
 
                         Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.InPositionDisplayEvent>().Publish(val3.ToString());
+                        Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.StateEvent>().Publish(new Application.Share.Models.StateEventArg { State = val3.ToString(), StateName = StateNameType.FLInpositionSgin });
                         // Set on every pass, so it holds the time of the last poll before the flow
                         // starts.
                         _context.StartTime = DateTime.Now;

@@ -1,5 +1,4 @@
 using Application.Share.Events;
-using Application.Share.Extensions;
 using Application.Share.Loggers;
 using Application.Share.Models;
 using Application.Share.Prisms;
@@ -25,7 +24,7 @@ namespace Application.Initialize.Services
     /// value or a manual request, and writes and verifies the release signal when the workflow
     /// reaches the release step.
     /// </summary>
-    [ExportedService(AutoIntilize = true)]
+    [ExportedService]
     public class FlowLineManager
     {
         private ProjectConfig? _project;
