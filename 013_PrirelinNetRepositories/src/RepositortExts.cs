@@ -86,50 +86,7 @@ namespace Prirelin.Net.Repositories
 
                  // Runs once for each column of each entity written, so each check tests a single
                  // property.
-                 db.Aop.DataExecuting = new Action<object, DataFilterModel>((oldValue, entityInfo) =>
-                 {
-                     switch (entityInfo.OperationType)
-                     {
-                         case DataFilterType.InsertByObject:
-                             {
-                                 //自动雪花ID
-                                 if (entityInfo.EntityColumnInfo.IsPrimarykey && entityInfo.EntityColumnInfo.PropertyInfo.PropertyType == typeof(long))
-                                 {
-                                     var id = entityInfo.EntityColumnInfo.PropertyInfo.GetValue(entityInfo.EntityValue);
-                                     // Only a key of 0 gets a new id; a caller-supplied id is kept
-                                     // as is, so insert order never overwrites it.
-                                     if (id == null || (long)id == 0)
-                                     {
-                                         long x = YitIdHelper.NextId();
-                                         entityInfo.SetValue(x);
-                                     }
-                                 }
-
-                                 //赋值创建时间
-                                 if (entityInfo.PropertyName == "CreateTime")
-                                 {
-                                     // Formatting and parsing again drops the sub-second part,
-                                     // e.g. 12:30:45.678 is stored as 12:30:45.
-                                     entityInfo.SetValue(Convert.ToDateTime(ToDateTimeString(DateTime.Now)));
-                                 }
-
-                                 //赋值更新时间
-                                 if (entityInfo.PropertyName == "EditTime")
-                                 {
-                                     entityInfo.SetValue(Convert.ToDateTime(ToDateTimeString(DateTime.Now)));
-                                 }
-                                 break;
-                             }
-
-                         case DataFilterType.UpdateByObject:
-                             {
-                                 // 赋值更新时间
-                                 if (entityInfo.PropertyName == "EditTime")
-                                     entityInfo.SetValue(Convert.ToDateTime(ToDateTimeString(DateTime.Now)));
-                                 break;
-                             }
-                     }
-                 });
+                 db.Aop.DataExecuting = DataExecuting;
 
                  // Reads the diff fields into locals only; nothing is written or kept.
                  db.Aop.OnDiffLogEvent = it =>
@@ -153,6 +110,55 @@ namespace Prirelin.Net.Repositories
             services.RegisterScoped(typeof(IRepository<>), typeof(SqlSugarRepository<>));
 
             return services;
+        }
+
+        /// <summary>
+        /// The insert/update hook: stamps a snowflake Id on an object insert whose long key is 0, CreateTime on
+        /// inserts and EditTime on inserts and updates. 012 sets it on its own client too.
+        /// </summary>
+        public static void DataExecuting(object oldValue, DataFilterModel entityInfo)
+        {
+            switch (entityInfo.OperationType)
+            {
+                case DataFilterType.InsertByObject:
+                    {
+                        //自动雪花ID
+                        if (entityInfo.EntityColumnInfo.IsPrimarykey && entityInfo.EntityColumnInfo.PropertyInfo.PropertyType == typeof(long))
+                        {
+                            var id = entityInfo.EntityColumnInfo.PropertyInfo.GetValue(entityInfo.EntityValue);
+                            // Only a key of 0 gets a new id; a caller-supplied id is kept
+                            // as is, so insert order never overwrites it.
+                            if (id == null || (long)id == 0)
+                            {
+                                long x = YitIdHelper.NextId();
+                                entityInfo.SetValue(x);
+                            }
+                        }
+
+                        //赋值创建时间
+                        if (entityInfo.PropertyName == "CreateTime")
+                        {
+                            // Formatting and parsing again drops the sub-second part,
+                            // e.g. 12:30:45.678 is stored as 12:30:45.
+                            entityInfo.SetValue(Convert.ToDateTime(ToDateTimeString(DateTime.Now)));
+                        }
+
+                        //赋值更新时间
+                        if (entityInfo.PropertyName == "EditTime")
+                        {
+                            entityInfo.SetValue(Convert.ToDateTime(ToDateTimeString(DateTime.Now)));
+                        }
+                        break;
+                    }
+
+                case DataFilterType.UpdateByObject:
+                    {
+                        // 赋值更新时间
+                        if (entityInfo.PropertyName == "EditTime")
+                            entityInfo.SetValue(Convert.ToDateTime(ToDateTimeString(DateTime.Now)));
+                        break;
+                    }
+            }
         }
 
         /// <summary>
