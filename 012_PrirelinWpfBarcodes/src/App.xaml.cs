@@ -1,9 +1,16 @@
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
 using Cores.Languages;
+using Cores.Ioc;
+using Cores.Https;
+using Cores.Liscenses;
+using Prirelin.Wpf.Barcodes.Extensions;
+using Prirelin.Wpf.Barcodes.Sockets;
 using Prirelin.Wpf.Barcodes.ViewModels;
 using Prirelin.Wpf.Barcodes.Views;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using NLog.Extensions.Logging;
 using Prism.Ioc;
 using Prism.Unity;
 using System;
@@ -24,6 +31,23 @@ namespace Prirelin.Wpf.Barcodes
         /// Title text comes from Config and is reused in the duplicate-start message.
         /// </summary>
         public static string Title => Config.AppTitle;
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            // dbconfig (logSavedDays, initTables); registered before the database client, whose factory reads it.
+            containerRegistry.RegisterInstance<IConfigurationRoot>(new ConfigurationBuilder()
+                .SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json", true).Build());
+            // NLog writes where nlog.config says (DataLogs beside the program).
+            containerRegistry.RegisterInstance<ILogger>(LoggerFactory.Create(b => b.AddNLog()).CreateLogger("Barcodes"));
+            containerRegistry.AddHttpInvoker();
+            containerRegistry.AddSqlSugarClient();
+            containerRegistry.AddRawTcpSocketService();
+            containerRegistry.RegisterSingleton<ILicenseService, LicenseService>();
+            containerRegistry.RegisterSingleton<ILanguageManager, LanguageManager>();
+            containerRegistry.RegisterSingleton<PrismProvider, PrismProvider>();
+            containerRegistry.RegisterDialog<LangView>();
+            containerRegistry.RegisterDialog<InputMessageView>();
+            containerRegistry.RegisterDialog<AlarmView>();
+        }
         protected override Window CreateShell()
         {
             // Resolved only so it exists before the shell; the returned instance is not kept.

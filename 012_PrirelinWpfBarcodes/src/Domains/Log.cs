@@ -1,4 +1,4 @@
-using Prirelin.Wpf.Barcodes.EntityHelper;
+using Prirelin.Net.Repositories;
 using SqlSugar;
 using System;
 

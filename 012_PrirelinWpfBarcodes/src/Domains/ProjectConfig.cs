@@ -1,4 +1,4 @@
-using Prirelin.Wpf.Barcodes.EntityHelper;
+using Prirelin.Net.Repositories;
 using CommunityToolkit.Mvvm.ComponentModel;
 using SqlSugar;
 

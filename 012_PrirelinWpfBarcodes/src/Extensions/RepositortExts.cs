@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Prirelin.Wpf.Barcodes.EntityHelper;
-using Prirelin.Wpf.Barcodes.Repositories;
-using Prirelin.Wpf.Barcodes.ServiceHelper;
+using Application.FlowLine.Services;
+using Prirelin.Net.Entities.Systems;
+using Prirelin.Net.Repositories;
 using Microsoft.Extensions.Configuration;
 using SqlSugar;
 using Prism.Ioc;
@@ -68,6 +68,9 @@ namespace Prirelin.Wpf.Barcodes.Extensions
                     {
                     };
 
+                    // Snowflake ids for new rows (a second insert with Id 0 would clash), CreateTime and EditTime.
+                    db.Aop.DataExecuting = Prirelin.Net.Repositories.RepositortExts.DataExecuting;
+
                     db.Aop.OnDiffLogEvent = it =>//SQL执行完事件
                     {
                         var beforeData = it.BeforeData;
@@ -121,7 +124,8 @@ namespace Prirelin.Wpf.Barcodes.Extensions
                 }
 
                 //定义一个对象的数组
-                var entityTypeArry = Assembly.GetExecutingAssembly().GetTypes()
+                // The line state table, shared with the grading program, has its entity in Prirelin.Net.Entities.
+                var entityTypeArry = Assembly.GetExecutingAssembly().GetTypes().Append(typeof(LineState))
                     .Where(p => p.IsDefined(typeof(EntityOrmAttribute))).ToArray();
 
                 //设置数据的默认字符串默认长度
@@ -146,7 +150,7 @@ namespace Prirelin.Wpf.Barcodes.Extensions
         public static bool AddServices(this IContainerRegistry services)
         {
             //1，先找服务类型，这就是类型数组
-            IEnumerable<Type> serviceTypes = Assembly.GetExecutingAssembly().GetTypes()
+            IEnumerable<Type> serviceTypes = Assembly.GetExecutingAssembly().GetTypes().Append(typeof(LineStateService))
                 .Where(x => x.IsDefined(typeof(ServiceOrmAttribute)));
 
             //2，遍历服务类型

@@ -1,5 +1,4 @@
-using Prirelin.Wpf.Barcodes.EntityHelper;
-using Prirelin.Wpf.Barcodes.ResultHelpers;
+using Prirelin.Net.Repositories;
 using SqlSugar;
 using System;
 using System.Configuration;

@@ -1,6 +1,5 @@
 using Prirelin.Wpf.Barcodes.Domains;
-using Prirelin.Wpf.Barcodes.Repositories;
-using Prirelin.Wpf.Barcodes.ServiceHelper;
+using Prirelin.Net.Repositories;
 using SqlSugar;
 using prirelin.net.vi.interfaces;
 

@@ -1,8 +1,7 @@
 using Prirelin.Wpf.Barcodes.Domains;
 using Prirelin.Wpf.Barcodes.Interfaces;
 using Prirelin.Wpf.Barcodes.Models;
-using Prirelin.Wpf.Barcodes.Repositories;
-using Prirelin.Wpf.Barcodes.ServiceHelper;
+using Prirelin.Net.Repositories;
 using Mapster;
 using SqlSugar;
 

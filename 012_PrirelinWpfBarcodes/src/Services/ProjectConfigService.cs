@@ -1,7 +1,6 @@
 using Prirelin.Wpf.Barcodes.Domains;
 using Prirelin.Wpf.Barcodes.Interfaces;
-using Prirelin.Wpf.Barcodes.Repositories;
-using Prirelin.Wpf.Barcodes.ServiceHelper;
+using Prirelin.Net.Repositories;
 using SqlSugar;
 
 namespace Prirelin.Wpf.Barcodes.Services

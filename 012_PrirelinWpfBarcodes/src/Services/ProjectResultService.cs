@@ -1,7 +1,6 @@
 using Prirelin.Wpf.Barcodes.Domains;
 using Prirelin.Wpf.Barcodes.Interfaces;
-using Prirelin.Wpf.Barcodes.Repositories;
-using Prirelin.Wpf.Barcodes.ServiceHelper;
+using Prirelin.Net.Repositories;
 using SqlSugar;
 
 namespace Prirelin.Wpf.Barcodes.Services
@@ -25,6 +24,12 @@ namespace Prirelin.Wpf.Barcodes.Services
         public ProjectResultService(ISqlSugarClient sqlSugarClient) : base(sqlSugarClient)
         {
             _db = sqlSugarClient;
+        }
+
+        public Task<PageInfo<List<ProjectResult>>> GetPagedInfoListAsync(long pageIndex, long pageSize)
+        {
+            // Ids come from the snowflake generator and grow with time, so the highest Id is the newest record.
+            return GetPagedInfoListAsync(pageIndex, pageSize, "Id", true);
         }
     }
 }

@@ -17,10 +17,11 @@ using Prirelin.Wpf.Barcodes.Events;
 using Application.Share.Events;
 using Prirelin.Wpf.Barcodes.HttpsExtends;
 using Cores.Https;
+using Cores.Ioc;
 using Prirelin.Wpf.Barcodes.Interfaces;
-using Prirelin.Wpf.Barcodes.Interfaces.Dtos;
+using Application.FlowLine.Interfaces;
+using Application.FlowLine.Interfaces.Dtos;
 using Prirelin.Wpf.Barcodes.Models;
-using Prirelin.Wpf.Barcodes.ResultHelpers;
 using Prirelin.Wpf.Barcodes.Sockets;
 using WellaVia.Cores;
 using WellaVia.Utilities.ComTypes;
@@ -891,12 +892,11 @@ public class BarcodeViewModel : ObservableObject
             case EProcessState.扫码2:
             {
                 WorkState = EProcessState.扫码2.ToString();
-                // Scanners 2, 3 and the anti-counterfeit scanner are all triggered with
-                // Scanner1TriggerCommand, so all of them require that command to be configured.
-                if (string.IsNullOrWhiteSpace(projectConfig.Scanner1TriggerCommand))
+                // Each scanner is triggered with its own configured command.
+                if (string.IsNullOrWhiteSpace(projectConfig.Scanner2TriggerCommand))
                 {
-                    LogInfo($"【主任务】未配置扫码命令1");
-                    throw new Exception("【主任务】未配置扫码命令1");
+                    LogInfo($"【主任务】未配置扫码命令2");
+                    throw new Exception("【主任务】未配置扫码命令2");
                 }
 
                 for (var i = 0; i <= projectConfig.ScannerTrial; i++)
@@ -905,7 +905,7 @@ public class BarcodeViewModel : ObservableObject
                     Barcode2Cache = string.Empty;
                     try
                     {
-                        if (_tcpClient2.SendMsgAsync(projectConfig.Scanner1TriggerCommand).GetAwaiter()
+                        if (_tcpClient2.SendMsgAsync(projectConfig.Scanner2TriggerCommand).GetAwaiter()
                             .GetResult())
                             LogInfo($"【扫码枪2】-> 发送触发扫码命令成功");
                         else
@@ -1015,10 +1015,10 @@ public class BarcodeViewModel : ObservableObject
             case EProcessState.扫码3:
             {
                 WorkState = EProcessState.扫码3.ToString();
-                if (string.IsNullOrWhiteSpace(projectConfig.Scanner1TriggerCommand))
+                if (string.IsNullOrWhiteSpace(projectConfig.Scanner3TriggerCommand))
                 {
-                    LogInfo($"【主任务】未配置扫码命令1");
-                    throw new Exception("【主任务】未配置扫码命令1");
+                    LogInfo($"【主任务】未配置扫码命令3");
+                    throw new Exception("【主任务】未配置扫码命令3");
                 }
 
                 for (var i = 0; i <= projectConfig.ScannerTrial; i++)
@@ -1027,7 +1027,7 @@ public class BarcodeViewModel : ObservableObject
                     Barcode3Cache = string.Empty;
                     try
                     {
-                        if (_tcpClient3.SendMsgAsync(projectConfig.Scanner1TriggerCommand).GetAwaiter()
+                        if (_tcpClient3.SendMsgAsync(projectConfig.Scanner3TriggerCommand).GetAwaiter()
                             .GetResult())
                             LogInfo($"【扫码枪3】-> 发送触发扫码命令成功");
                         else
@@ -1135,10 +1135,10 @@ public class BarcodeViewModel : ObservableObject
             case EProcessState.扫防伪码:
             {
                 WorkState = EProcessState.扫防伪码.ToString();
-                if (string.IsNullOrWhiteSpace(projectConfig.Scanner1TriggerCommand))
+                if (string.IsNullOrWhiteSpace(projectConfig.SecurityScannerTriggerCommand))
                 {
-                    LogInfo($"【主任务】未配置扫码命令1");
-                    throw new Exception("【主任务】未配置扫码命令1");
+                    LogInfo($"【主任务】未配置扫码命令4");
+                    throw new Exception("【主任务】未配置扫码命令4");
                 }
 
                 // Inside this loop, forced release breaks right after polling. That happens before
@@ -1150,7 +1150,7 @@ public class BarcodeViewModel : ObservableObject
                     Barcode4Cache = string.Empty;
                     try
                     {
-                        if (_tcpClient4.SendMsgAsync(projectConfig.Scanner1TriggerCommand).GetAwaiter()
+                        if (_tcpClient4.SendMsgAsync(projectConfig.SecurityScannerTriggerCommand).GetAwaiter()
                             .GetResult())
                             LogInfo($"【扫防伪码】-> 发送触发扫码命令成功");
                         else
@@ -1384,9 +1384,23 @@ public class BarcodeViewModel : ObservableObject
                     .GetAwaiter().GetResult();
                 LogInfo($"【更新组件状态】开始更新档位信号结果位:{res}");
                 
-                // When grading release is enabled the next state is 扫描条码组件, which has no case in
-                // this switch. The machine then stays in that state and each step does nothing.
+                // When grading release is enabled the grading program releases the part; 扫描条码组件
+                // waits for it to reset the line state.
                 _curProcessState = ProjectInfo.IsReleaseByGrading ? EProcessState.扫描条码组件 : EProcessState.放行;
+                break;
+            }
+            case EProcessState.扫描条码组件:
+            {
+                WorkState = EProcessState.扫描条码组件.ToString();
+                // The grading program writes ModuleInPosition false once it has taken the part.
+                var state = _lineStateService.GetLineStateAsync().GetAwaiter().GetResult();
+                if (state != null && state.ModuleInPosition)
+                {
+                    Task.Delay(100, _stoppingToken.Token).GetAwaiter().GetResult();
+                    break;
+                }
+                LogInfo($"【分档放行】分档机已取走组件");
+                _curProcessState = EProcessState.记录;
                 break;
             }
             case EProcessState.放行:
@@ -1529,7 +1543,7 @@ public class BarcodeViewModel : ObservableObject
                         using SoundPlayer player = new SoundPlayer(Path.Combine(Environment.CurrentDirectory, "Assets", "chord.wav"));
                         player.Load();
                         player.PlayLooping();
-                        Application.Current.Dispatcher.Invoke(() =>
+                        System.Windows.Application.Current.Dispatcher.Invoke(() =>
                             {
                                 _dialogService.ShowDialog("AlarmView", null, res => { });
                             }
@@ -1642,7 +1656,7 @@ public class BarcodeViewModel : ObservableObject
                 try
                 {
                     if (canGo == 0)
-                        Task.Delay(100, _stoppingToken.Token);
+                        Task.Delay(100, _stoppingToken.Token).GetAwaiter().GetResult();
                 }
                 catch
                 {
@@ -1976,7 +1990,7 @@ public class BarcodeViewModel : ObservableObject
                 // ignored
             }
 
-            Application.Current?.Dispatcher?.Invoke(() =>
+            System.Windows.Application.Current?.Dispatcher?.Invoke(() =>
             {
                 try
                 {
@@ -2002,7 +2016,7 @@ public class BarcodeViewModel : ObservableObject
     private void RefreshRecords(long pageIndex)
     {
         var records = _proResultService.GetPagedInfoListAsync(pageIndex, PageSize).GetAwaiter().GetResult();
-        Application.Current?.Dispatcher.Invoke(() =>
+        System.Windows.Application.Current?.Dispatcher.Invoke(() =>
         {
             RecordModels.Clear();
             var index = 1;
@@ -2493,10 +2507,10 @@ public class BarcodeViewModel : ObservableObject
         }
         else
         {
-            if (_tcpClient2.SendMsgAsync(ProjectInfo.Scanner1TriggerCommand ?? string.Empty).GetAwaiter().GetResult())
-                LogInfo($"【测试扫码枪2】-> 发送触发扫码命令[{ProjectInfo.Scanner1TriggerCommand}]成功");
+            if (_tcpClient2.SendMsgAsync(ProjectInfo.Scanner2TriggerCommand ?? string.Empty).GetAwaiter().GetResult())
+                LogInfo($"【测试扫码枪2】-> 发送触发扫码命令[{ProjectInfo.Scanner2TriggerCommand}]成功");
             else
-                LogInfo($"【测试扫码枪2】-> 发送触发扫码命令[{ProjectInfo.Scanner1TriggerCommand}]失败");
+                LogInfo($"【测试扫码枪2】-> 发送触发扫码命令[{ProjectInfo.Scanner2TriggerCommand}]失败");
         }
     });
 
@@ -2538,10 +2552,10 @@ public class BarcodeViewModel : ObservableObject
         }
         else
         {
-            if (_tcpClient3.SendMsgAsync(ProjectInfo.Scanner1TriggerCommand ?? string.Empty).GetAwaiter().GetResult())
-                LogInfo($"【测试扫码枪3】-> 发送触发扫码命令[{ProjectInfo.Scanner1TriggerCommand}]成功");
+            if (_tcpClient3.SendMsgAsync(ProjectInfo.Scanner3TriggerCommand ?? string.Empty).GetAwaiter().GetResult())
+                LogInfo($"【测试扫码枪3】-> 发送触发扫码命令[{ProjectInfo.Scanner3TriggerCommand}]成功");
             else
-                LogInfo($"【测试扫码枪3】-> 发送触发扫码命令[{ProjectInfo.Scanner1TriggerCommand}]失败");
+                LogInfo($"【测试扫码枪3】-> 发送触发扫码命令[{ProjectInfo.Scanner3TriggerCommand}]失败");
         }
     });
 
@@ -2583,10 +2597,10 @@ public class BarcodeViewModel : ObservableObject
         }
         else
         {
-            if (_tcpClient4.SendMsgAsync(ProjectInfo.Scanner1TriggerCommand ?? string.Empty).GetAwaiter().GetResult())
-                LogInfo($"【测试防伪码扫码枪】-> 发送触发扫码命令[{ProjectInfo.Scanner1TriggerCommand}]成功");
+            if (_tcpClient4.SendMsgAsync(ProjectInfo.SecurityScannerTriggerCommand ?? string.Empty).GetAwaiter().GetResult())
+                LogInfo($"【测试防伪码扫码枪】-> 发送触发扫码命令[{ProjectInfo.SecurityScannerTriggerCommand}]成功");
             else
-                LogInfo($"【测试防伪码扫码枪】-> 发送触发扫码命令[{ProjectInfo.Scanner1TriggerCommand}]失败");
+                LogInfo($"【测试防伪码扫码枪】-> 发送触发扫码命令[{ProjectInfo.SecurityScannerTriggerCommand}]失败");
         }
     });
 

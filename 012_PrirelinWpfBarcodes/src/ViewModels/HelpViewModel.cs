@@ -1,7 +1,7 @@
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
 using Cores.Liscenses;
 using Cores.Extensions;
-using Prirelin.Wpf.Barcodes.Services.Printers;
+using Cores.Dialogs;
 using Prirelin.Wpf.Barcodes.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

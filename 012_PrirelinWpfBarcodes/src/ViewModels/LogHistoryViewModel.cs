@@ -1,5 +1,4 @@
-using Prirelin.Wpf.Barcodes.Repositories;
-using Prirelin.Wpf.Barcodes.ResultHelpers;
+using Prirelin.Net.Repositories;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Mapster;

@@ -6,7 +6,6 @@ using Prism.Commands;
 using System.Windows;
 using System;
 using System.Windows.Input;
-using Prirelin.Wpf.Barcodes.ViewModels.Dialogs;
 using Prirelin.Wpf.Barcodes.Models;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +16,7 @@ using Microsoft.Extensions.Logging;
 using System.Threading;
 using System.Threading.Tasks;
 using Cores.Liscenses;
+using Cores.Ioc;
 using Prirelin.Wpf.Barcodes.Interfaces;
 using System.IO;
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
@@ -430,7 +430,7 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
             _stopToken.Cancel();
             StopDataBaseTask();
             Thread.Sleep(100);
-            Application.Current.Shutdown();
+            System.Windows.Application.Current.Shutdown();
         }
 
         /// <summary>

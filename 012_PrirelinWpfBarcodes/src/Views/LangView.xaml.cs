@@ -10,11 +10,12 @@ namespace Prirelin.Wpf.Barcodes.Views
     public partial class LangView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML; this view holds no logic here.
+        /// Loads the XAML; once shown, hands itself to its view model, which hooks the CN and US buttons.
         /// </summary>
         public LangView()
         {
             InitializeComponent();
+            Loaded += (_, _) => (DataContext as ViewModels.LangViewModel)?.LoadedEventCommand.Execute(this);
         }
     }
 }

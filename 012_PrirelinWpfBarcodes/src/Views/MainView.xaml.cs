@@ -1,6 +1,4 @@
 using Cores.Languages;
-using Prirelin.Wpf.Barcodes.Assets.Services;
-using Prirelin.Wpf.Barcodes.Storages;
 using Prism.Events;
 using System.Windows;
 using System.Windows.Controls;

@@ -32,7 +32,12 @@ namespace Prirelin.Wpf.Barcodes.Assets.Enums
 
         记录 = 50,
 
-        更新组件状态 = 60
+        更新组件状态 = 60,
+
+        /// <summary>
+        /// 分档放行：等待分档机取走组件(产线状态复位)
+        /// </summary>
+        扫描条码组件 = 70
 
     }
 }

@@ -1,10 +1,9 @@
 using System.Threading.Tasks;
-using Prirelin.Wpf.Barcodes.Domains;
-using Prirelin.Wpf.Barcodes.Interfaces.Dtos;
-using Prirelin.Wpf.Barcodes.Repositories;
-using Prirelin.Wpf.Barcodes.ServiceHelper;
+using Application.FlowLine.Interfaces.Dtos;
+using Prirelin.Net.Entities.Systems;
+using Prirelin.Net.Repositories;
 
-namespace Prirelin.Wpf.Barcodes.Interfaces
+namespace Application.FlowLine.Interfaces
 {
     /// <summary>
     /// 产线状态服务接口规范
@@ -18,5 +17,10 @@ namespace Prirelin.Wpf.Barcodes.Interfaces
         /// <param name="lineState"></param>
         /// <returns></returns>
         Task<bool> UpdateLineStateAsync(LineStateDto lineState);
+
+        /// <summary>
+        /// 读取产线状态: the single state row, or null while none has been written.
+        /// </summary>
+        Task<LineState> GetLineStateAsync();
     }
 }

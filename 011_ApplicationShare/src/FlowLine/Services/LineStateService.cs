@@ -1,14 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using Prirelin.Wpf.Barcodes.Domains;
-using Prirelin.Wpf.Barcodes.Interfaces;
-using Prirelin.Wpf.Barcodes.Interfaces.Dtos;
-using Prirelin.Wpf.Barcodes.Repositories;
-using Prirelin.Wpf.Barcodes.ServiceHelper;
+using Application.FlowLine.Interfaces;
+using Application.FlowLine.Interfaces.Dtos;
+using Prirelin.Net.Entities.Systems;
+using Prirelin.Net.Repositories;
 using Mapster;
 using SqlSugar;
 
-namespace Prirelin.Wpf.Barcodes.Services;
+namespace Application.FlowLine.Services;
 
 [ServiceOrm]
 public class LineStateService : SqlSugarRepository<LineState>,ILineStateService
@@ -35,5 +34,10 @@ public class LineStateService : SqlSugarRepository<LineState>,ILineStateService
         model.ModuleInPosition = lineState.ModuleInPosition;
         model.Barcode = lineState.Barcode;
         return await _db.CopyNew().Updateable(model).ExecuteCommandAsync()>0;
+    }
+
+    public Task<LineState> GetLineStateAsync()
+    {
+        return _db.CopyNew().Queryable<LineState>().FirstAsync(m => m.Id > 0);
     }
 }

@@ -1,4 +1,4 @@
-namespace Prirelin.Wpf.Barcodes.Interfaces.Dtos
+namespace Application.FlowLine.Interfaces.Dtos
 {
     public class LineStateDto
     {

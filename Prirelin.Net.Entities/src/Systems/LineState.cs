@@ -1,7 +1,7 @@
-using Prirelin.Wpf.Barcodes.EntityHelper;
+using Prirelin.Net.Repositories;
 using SqlSugar;
 
-namespace Prirelin.Wpf.Barcodes.Domains
+namespace Prirelin.Net.Entities.Systems
 {
     /// <summary>
     /// 流水线状态

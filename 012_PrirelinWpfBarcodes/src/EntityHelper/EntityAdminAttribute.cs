@@ -1,9 +1,0 @@
-using System;
-
-namespace Prirelin.Wpf.Barcodes.EntityHelper
-{
-    /// <summary>
-    /// Marker attribute with no members.
-    /// </summary>
-    public class EntityAdminAttribute : Attribute { }
-}
