@@ -5,7 +5,6 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
-using Application.Share.AreasModule;
 using System.Reflection;
 namespace Application.GradingModule;
 

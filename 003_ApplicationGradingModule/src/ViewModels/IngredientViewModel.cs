@@ -170,7 +170,7 @@ public class IngredientViewModel : ObservableObject
                 //从数据记录里面查询到最相近的虚拟号
                 var max = PrismProvider.DB.Queryable<VirtualIdRecord>().OrderByDescending(m => m.CreateTime).First();
                 // The next id follows the newest record and wraps within 1..9999. For example, 42
-                // gives 43, 9999 gives 1, and no record gives 1.
+                // gives 43, 9999 gives 1, and no record gives 2.
                 _context.VirtualId = (max == null ? 1 : max.VirId) % 9999 + 1;
                 Logger.Write("Application.GradingModule", nameof(IngredientViewModel), $"Current Barcode = {_context.Barcode}");
                 //保存分配的虚拟号 ,用于Barcode没读取上的备用虚拟号
@@ -302,7 +302,7 @@ public class IngredientViewModel : ObservableObject
                     trays.Clear();
                     trays.AddRange(_trayInfos.OrderBy(m => m.TrayNo).ToList().DeepCopy());
                     LoggerService.LoggerInfo($"【配方】分层失败 --> 档位号:{TrayNo}的上次层号为【{_layerCache[_context.TrayNo]}】, 本次层号应该为【{next_layer}】，实际计算层号为【{_context.Layer}】", _context.Barcode, message2: $"【Ingre】Grading failed --> Tray no:{TrayNo} has layer【{_layerCache[_context.TrayNo]}】, and this time layer shall be【{next_layer}】，however, this time layer【{_context.Layer}】is not corrent");
-                    LoggerService.LoggerInfo($"【配方】本次[{k + 1}/{ProjectData.LayerFailedCount}]分层失败，重新读取数量信息，等待1秒后，再次计算层号", _context.Barcode, message2: $"【Ingre】Layer no [{k + 1}/{ProjectData.LayerFailedCount}] is invalid，it will calculate again after waiting 1 seconds");
+                    LoggerService.LoggerInfo($"【配方】本次[{k + 1}/{max_count}]分层失败，重新读取数量信息，等待1秒后，再次计算层号", _context.Barcode, message2: $"【Ingre】Layer no [{k + 1}/{max_count}] is invalid，it will calculate again after waiting 1 seconds");
                     // A delay of 0 means 1000 ms. Wait blocks the thread running this handler.
                     Task.Delay(ProjectData.LayerFailedDelayMs == 0 ? 1000 : ProjectData.LayerFailedDelayMs).Wait();
 
@@ -390,7 +390,7 @@ public class IngredientViewModel : ObservableObject
                     grading = ProjectData.Grading2Trays[trayNoIndex];
                 }
 
-                LoggerService.LoggerInfo($"【配方】获取挡位[{_context.TrayNo}]忽略配方成功 -> {(grading.IsIgnore ? "不是忽略挡位" : "是忽略挡位")}", _context.Barcode, message2: $"【Ingre】Tray No [{_context.TrayNo}] is -> {(grading.IsIgnore ? " not NG tray" : "NG tray")}");
+                LoggerService.LoggerInfo($"【配方】获取挡位[{_context.TrayNo}]忽略配方成功 -> {(grading.IsIgnore ? "是忽略挡位" : "不是忽略挡位")}", _context.Barcode, message2: $"【Ingre】Tray No [{_context.TrayNo}] is -> {(grading.IsIgnore ? "NG tray" : "not NG tray")}");
 
                 //护角
                 if (grading.IsIgnore && grading.IsAngle == false)
