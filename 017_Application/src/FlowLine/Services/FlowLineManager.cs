@@ -1421,6 +1421,7 @@ public class FlowLineManager
                             // triggers and manual grading are checked only on passes without a new
                             // arrival edge.
                             _triggerFlow = false;
+                            Cores.Ioc.PrismProvider.ManulTriggerFlow = false;
                             if (_project.ScannerEnabled)
                             {
                                 Share.Loggers.LoggerService.LoggerInfo("【流水线】手动触发流程工作", null, $"{nameof(_flowLineTask)}", "【FlowLine】Manual workflow is workding");
