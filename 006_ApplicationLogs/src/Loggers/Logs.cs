@@ -16,5 +16,7 @@ namespace Loggers
         {
             LogManager.GetLogger(callsite).Error(exception);
         }
+
+        public static void LogError(this Exception ex, string callsite) => LogError(ex.ToString(), callsite);
     }
 }
