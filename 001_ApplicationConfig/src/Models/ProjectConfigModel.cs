@@ -1160,8 +1160,8 @@ namespace Application.Config.Models
         /// Defaults to 10 attempts. Paired with DataWriteFailedDelayMs, the defaults of 10 × 1000
         /// give about 10000 ms of waiting if each failure waits once.
         /// </summary>
-        private int dataWriteFailedCount = 10;
-        public int DataWriteFailedCount
+        private uint dataWriteFailedCount = 10;
+        public uint DataWriteFailedCount
         {
             get => dataWriteFailedCount;
             set
@@ -1173,11 +1173,11 @@ namespace Application.Config.Models
         }
 
         /// <summary>
-        /// Delay in milliseconds per the name. It is not validated, so negative values can be
-        /// stored.
+        /// Delay in milliseconds per the name. It is not validated beyond being unsigned, as the
+        /// entity stores it.
         /// </summary>
-        private int dataWriteFailedDelayMs = 1000;
-        public int DataWriteFailedDelayMs
+        private uint dataWriteFailedDelayMs = 1000;
+        public uint DataWriteFailedDelayMs
         {
             get => dataWriteFailedDelayMs;
             set

@@ -2,7 +2,6 @@ using System.Windows;
 using Cores.Dialogs;
 using Prism.Commands;
 using Prism.Services.Dialogs;
-using UIs.Controls;
 
 namespace Application.Config.ViewModels;
 

@@ -48,20 +48,20 @@ namespace Application.Config.ViewModels
                 _password = value;
                 // A password change re-notifies every command binding and the Password itself,
                 // which makes the view re-read them.
-                OnPropertyChanged(r.FlowLineCommand);
-                OnPropertyChanged(r.FlowLineCopyCommand);
-                OnPropertyChanged(r.FlowLineUpdateCommand);
-                OnPropertyChanged(r.FlowLineDeleteCommand);
-                OnPropertyChanged(r.GradingCommand);
-                OnPropertyChanged(r.Grading2Command);
-                OnPropertyChanged(r.GradingCopyCommand);
-                OnPropertyChanged(r.GradingUpdateCommand);
-                OnPropertyChanged(r.Grading2CopyCommand);
-                OnPropertyChanged(r.Grading2UpdateCommand);
-                OnPropertyChanged(r.GradingDeleteCommand);
-                OnPropertyChanged(r.Grading2DeleteCommand);
-                OnPropertyChanged(r.ConfirmCommand);
-                OnPropertyChanged(r.Password);
+                OnPropertyChanged(nameof(FlowLineCommand));
+                OnPropertyChanged(nameof(FlowLineCopyCommand));
+                OnPropertyChanged(nameof(FlowLineUpdateCommand));
+                OnPropertyChanged(nameof(FlowLineDeleteCommand));
+                OnPropertyChanged(nameof(GradingCommand));
+                OnPropertyChanged(nameof(Grading2Command));
+                OnPropertyChanged(nameof(GradingCopyCommand));
+                OnPropertyChanged(nameof(GradingUpdateCommand));
+                OnPropertyChanged(nameof(Grading2CopyCommand));
+                OnPropertyChanged(nameof(Grading2UpdateCommand));
+                OnPropertyChanged(nameof(GradingDeleteCommand));
+                OnPropertyChanged(nameof(Grading2DeleteCommand));
+                OnPropertyChanged(nameof(ConfirmCommand));
+                OnPropertyChanged(nameof(Password));
             }
         }
 
@@ -80,7 +80,7 @@ namespace Application.Config.ViewModels
                     return;
                 }
                 _flowLineDeviceCatelogInfos = value;
-                OnPropertyChanged(r.FlowLineDeviceCatelogInfos);
+                OnPropertyChanged(nameof(FlowLineDeviceCatelogInfos));
             }
         }
 
@@ -99,7 +99,7 @@ namespace Application.Config.ViewModels
                     return;
                 }
                 _gradingDeviceCatelogInfos = value;
-                OnPropertyChanged(r.GradingDeviceCatelogInfos);
+                OnPropertyChanged(nameof(GradingDeviceCatelogInfos));
             }
         }
 
@@ -119,7 +119,7 @@ namespace Application.Config.ViewModels
                     return;
                 }
                 _gradingDevice2CatelogInfos = value;
-                OnPropertyChanged(r.GradingDevice2CatelogInfos);
+                OnPropertyChanged(nameof(GradingDevice2CatelogInfos));
             }
         }
 
@@ -140,21 +140,21 @@ namespace Application.Config.ViewModels
                 _layers = value;
                 // Replacing the Layers collection re-notifies the command bindings, including
                 // SetMaxLayersCommand.
-                OnPropertyChanged(r.FlowLineCommand);
-                OnPropertyChanged(r.FlowLineCopyCommand);
-                OnPropertyChanged(r.FlowLineUpdateCommand);
-                OnPropertyChanged(r.FlowLineDeleteCommand);
-                OnPropertyChanged(r.GradingCommand);
-                OnPropertyChanged(r.Grading2Command);
-                OnPropertyChanged(r.GradingCopyCommand);
-                OnPropertyChanged(r.GradingUpdateCommand);
-                OnPropertyChanged(r.Grading2CopyCommand);
-                OnPropertyChanged(r.Grading2UpdateCommand);
-                OnPropertyChanged(r.GradingDeleteCommand);
-                OnPropertyChanged(r.Grading2DeleteCommand);
-                OnPropertyChanged(r.ConfirmCommand);
-                OnPropertyChanged(r.SetMaxLayersCommand);
-                OnPropertyChanged(r.Layers);
+                OnPropertyChanged(nameof(FlowLineCommand));
+                OnPropertyChanged(nameof(FlowLineCopyCommand));
+                OnPropertyChanged(nameof(FlowLineUpdateCommand));
+                OnPropertyChanged(nameof(FlowLineDeleteCommand));
+                OnPropertyChanged(nameof(GradingCommand));
+                OnPropertyChanged(nameof(Grading2Command));
+                OnPropertyChanged(nameof(GradingCopyCommand));
+                OnPropertyChanged(nameof(GradingUpdateCommand));
+                OnPropertyChanged(nameof(Grading2CopyCommand));
+                OnPropertyChanged(nameof(Grading2UpdateCommand));
+                OnPropertyChanged(nameof(GradingDeleteCommand));
+                OnPropertyChanged(nameof(Grading2DeleteCommand));
+                OnPropertyChanged(nameof(ConfirmCommand));
+                OnPropertyChanged(nameof(SetMaxLayersCommand));
+                OnPropertyChanged(nameof(Layers));
             }
         }
 
@@ -179,26 +179,26 @@ namespace Application.Config.ViewModels
                 _data = value;
                 // A new Data object changes Id-dependent visibility and every command that reads
                 // Data, so all of them are re-notified.
-                OnPropertyChanged(r.ShowItemFlag);
-                OnPropertyChanged(r.ShowCreateButtonFlag);
-                OnPropertyChanged(r.FlowLineCommand);
-                OnPropertyChanged(r.FlowLineCopyCommand);
-                OnPropertyChanged(r.FlowLineUpdateCommand);
-                OnPropertyChanged(r.FlowLineDeleteCommand);
-                OnPropertyChanged(r.GradingCommand);
-                OnPropertyChanged(r.Grading2Command);
-                OnPropertyChanged(r.GradingCopyCommand);
-                OnPropertyChanged(r.GradingUpdateCommand);
-                OnPropertyChanged(r.Grading2CopyCommand);
-                OnPropertyChanged(r.Grading2UpdateCommand);
-                OnPropertyChanged(r.GradingDeleteCommand);
-                OnPropertyChanged(r.Grading2DeleteCommand);
-                OnPropertyChanged(r.ConfirmCommand);
-                OnPropertyChanged(r.CreateProjectCommand);
-                OnPropertyChanged(r.SetMaxLayersCommand);
-                OnPropertyChanged(r.ExportProjectCommand);
-                OnPropertyChanged(r.TcpTestCommand);
-                OnPropertyChanged(r.Data);
+                OnPropertyChanged(nameof(ShowItemFlag));
+                OnPropertyChanged(nameof(ShowCreateButtonFlag));
+                OnPropertyChanged(nameof(FlowLineCommand));
+                OnPropertyChanged(nameof(FlowLineCopyCommand));
+                OnPropertyChanged(nameof(FlowLineUpdateCommand));
+                OnPropertyChanged(nameof(FlowLineDeleteCommand));
+                OnPropertyChanged(nameof(GradingCommand));
+                OnPropertyChanged(nameof(Grading2Command));
+                OnPropertyChanged(nameof(GradingCopyCommand));
+                OnPropertyChanged(nameof(GradingUpdateCommand));
+                OnPropertyChanged(nameof(Grading2CopyCommand));
+                OnPropertyChanged(nameof(Grading2UpdateCommand));
+                OnPropertyChanged(nameof(GradingDeleteCommand));
+                OnPropertyChanged(nameof(Grading2DeleteCommand));
+                OnPropertyChanged(nameof(ConfirmCommand));
+                OnPropertyChanged(nameof(CreateProjectCommand));
+                OnPropertyChanged(nameof(SetMaxLayersCommand));
+                OnPropertyChanged(nameof(ExportProjectCommand));
+                OnPropertyChanged(nameof(TcpTestCommand));
+                OnPropertyChanged(nameof(Data));
             }
         }
 
