@@ -145,7 +145,7 @@ public class IngredientViewModel : ObservableObject
         {
             _virtualInfos = virs.DeepCopy();
         }, true);
-        // Handles only events whose CurrentEvent is Calculate (see the filter below). It runs the
+        // Handles the read barcode with MES off (PLC read, or the scanner's PlateFinished) and GradingProcess, a tray given by MES or the operator (see the filter below). It runs the
         // whole calculation synchronously and publishes the next step itself.
         PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Subscribe((context) =>
         {
@@ -249,10 +249,10 @@ public class IngredientViewModel : ObservableObject
                     LoggerService.LoggerInfo($"【配方】挡位信息数量:{trays.Count}, 数据:{trays.ToJson()}", null,
                         message2: $"【Ingre】Tray count:{trays.Count}, data :{trays.ToJson()}");
 
-                    // Without an MES request, the first tray not marked Full is chosen. If every
-                    // tray is full, tray 1 is used. With MES enabled, the TrayNo already in the
+                    // For a read barcode (MES off), the first tray not marked Full is chosen. If every
+                    // tray is full, tray 1 is used. With GradingProcess (MES or manual grading), the TrayNo already in the
                     // context is kept.
-                    if (ProjectData.MesRequestEnabled == false)
+                    if (_context.CurrentEvent != ProcessEventType.GradingProcess)
                     {
                         _context.TrayNo = 1;
                         var json = JsonConvert.SerializeObject(trays);
@@ -437,9 +437,9 @@ public class IngredientViewModel : ObservableObject
                 {
                     LoggerService.LoggerInfo("【配方】保存虚拟号失败", _context.Barcode, message2: "【Ingre】save virtual id failed");
                 }
-                // Changing the event type to Write keeps this handler's Calculate filter from
-                // picking the published context up again.
-                _context.SetNextProcess(ProcessEventType.Write);
+                // FeedbackProcess hands the values to the flow line, which writes them to the PLC; this
+                // handler's filter does not pick the published context up again.
+                _context.SetNextProcess(ProcessEventType.FeedbackProcess);
                 LoggerService.LoggerInfo("【配方】处理完毕，开始写入数据", _context.Barcode, message2: "【Ingre】Process done and start to write data to plc");
                 PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Publish(_context);
             }
@@ -447,7 +447,7 @@ public class IngredientViewModel : ObservableObject
             {
                 LoggerService.LoggerInfo("【配方】出错:" + ex.Message, _context?.Barcode ?? string.Empty, message2: "【Ingre】error: " + ex.Message);
             }
-        }, arg => arg.CurrentEvent == ProcessEventType.Calculate);
+        }, arg => arg.CurrentEvent == ProcessEventType.GradingProcess || ProjectData?.MesRequestEnabled == false && (arg.CurrentEvent == ProcessEventType.PlateFinished || arg.CurrentEvent == ProcessEventType.ReadBarcodeProcess && !ProjectData.ScannerEnabled));
     }
 
     /// <summary>
