@@ -10,7 +10,7 @@ namespace Application.Images.Views
     {
         public CameraView()
         {
-            // Loads CameraView.xaml, whose grid starts empty, so the control draws nothing.
+            // Loads CameraView.xaml: the three cameras' states and times, bound to CameraViewModel.
             InitializeComponent();
         }
     }
