@@ -150,7 +150,7 @@ public class ProjectViewModel : DialogViewModelBase
                         return;
                     // Cancel aborts; the text says "stop" when the row is currently enabled and
                     // "start" otherwise, so one command toggles the state.
-                    if (MessageBox.Show($"{PrismProvider.LanguageManager["是否"]}{(m.IsEnabled ? PrismProvider.LanguageManager["停用"] : PrismProvider.LanguageManager["启用"])}{PrismProvider.LanguageManager["项目"]}{m.ProjectName}? \r\n${PrismProvider.LanguageManager["项目操作提醒"]}。", PrismProvider.LanguageManager["项目提醒"], MessageBoxButton.OKCancel, MessageBoxImage.Information) == MessageBoxResult.Cancel)
+                    if (MessageBox.Show($"{PrismProvider.LanguageManager["是否"]}{(m.IsEnabled ? PrismProvider.LanguageManager["停用"] : PrismProvider.LanguageManager["启用"])}{PrismProvider.LanguageManager["项目"]}{m.ProjectName}? \r\n{PrismProvider.LanguageManager["项目操作提醒"]}。", PrismProvider.LanguageManager["项目提醒"], MessageBoxButton.OKCancel, MessageBoxImage.Information) == MessageBoxResult.Cancel)
                         return;
                     if (m.IsEnabled)
                     {
