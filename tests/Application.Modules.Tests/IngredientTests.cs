@@ -20,6 +20,7 @@ public class IngredientTests
     [Fact]
     public void Ingredient_LoadsTheEnabledProjectOnUpdate_AndItsLayerRulesWrapAtTheTraysMaxCount()
     {
+        _ = Share.Tests.Station.Container;
         var db = PrismProvider.DB;
         db.Deleteable<ProjectConfig>().Where(m => m.Id > 0).ExecuteCommand();
         db.Deleteable<GradingTray>().Where(m => m.Id > 0).ExecuteCommand();

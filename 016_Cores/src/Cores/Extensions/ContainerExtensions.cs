@@ -17,7 +17,7 @@ namespace Cores.Extensions
         /// </summary>
         public static void RegisterAssembly(this IContainerRegistry registry, Assembly assembly)
         {
-            foreach (var type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract))
+            foreach (var type in LoadableTypes(assembly).Where(t => t.IsClass && !t.IsAbstract))
             {
                 var attribute = type.GetCustomAttribute<ExportedServiceAttribute>();
                 if (attribute is null)
@@ -47,7 +47,7 @@ namespace Cores.Extensions
         /// </summary>
         public static void InitilizaAssembly(this IContainerProvider provider, Assembly assembly)
         {
-            foreach (var type in assembly.GetTypes())
+            foreach (var type in LoadableTypes(assembly))
             {
                 var attribute = type.GetCustomAttribute<ExportedServiceAttribute>();
                 if (attribute is null || !attribute.AutoIntilize)
@@ -58,6 +58,21 @@ namespace Cores.Extensions
                     if (!_initialized.Contains(instance))
                         _initialized.Add(instance);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The assembly's types; where some cannot be loaded (a view whose framework is missing), the others.
+        /// </summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t is not null)!;
             }
         }
     }
