@@ -84,7 +84,7 @@ namespace Application.Mes.Services
                 {
                     LoggerService.LoggerInfo("【包装条码】保存条码数据出错:" + ex.Message, context.Barcode, ".ctor", "Save barcode data err:" + ex.Message);
                 }
-            }, (arg) => arg.CurrentEvent == Application.Share.Types.ProcessEventType.ConveyorLine);
+            }, (arg) => arg.CurrentEvent == Application.Share.Types.ProcessEventType.UploadCompleteProcess);
 
             //满盘数据上报
             PrismProvider.EventAggregator.GetEvent<GradingEvent>().Subscribe(async (trays) =>

@@ -66,9 +66,9 @@ namespace Application.Mes.Services
                 _virtualInfos = virtualInfoTemps;
             }, true);
 
-            // This runs on a Prism background thread and only for contexts whose CurrentEvent is
-            // BarcodeMesRequestWait. The handler publishes the same event type again, so it
-            // depends on that filter not matching the context it publishes.
+            // This runs on a Prism background thread, with MES on, for the read barcode: the flow line's
+            // PLC read (ReadBarcodeProcess) or the scanner's (PlateFinished). It hands on GradingProcess or
+            // TrayErrorWait, which the filter does not match.
             PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Subscribe(context =>
             {
                 _processContext = context.DeepCopy();
@@ -284,7 +284,7 @@ namespace Application.Mes.Services
 
                             // The status is only stored. Routing after the loop depends on TrayNo,
                             // so a non-1 status with an assigned tray still goes on to
-                            // TrayOrigationWait.
+                            // GradingProcess.
                             _processContext.MesRequestResult = mesResponse.status == 1;
                             _processContext.Description = mesResponse.msg;
                             _processContext.Power = mesResponse.data.mod_power;
@@ -329,7 +329,7 @@ namespace Application.Mes.Services
 
 
                     LoggerService.LoggerInfo($"【分档】档位信息分配到{_processContext.TrayNo}", enMessage: $"【MES】Assign tray no to {_processContext.TrayNo} successfully");
-                    _processContext.SetNextProcess(ProcessEventType.TrayOrigationWait);
+                    _processContext.SetNextProcess(ProcessEventType.GradingProcess);
                     //驱动继续流转
                     PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Publish(_processContext);
                     return;
@@ -342,7 +342,7 @@ namespace Application.Mes.Services
                 _processContext.SetNextProcess(ProcessEventType.TrayErrorWait);
                 PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Publish(_processContext);
 
-            }, Prism.Events.ThreadOption.BackgroundThread, true, arg => arg.CurrentEvent == ProcessEventType.BarcodeMesRequestWait);
+            }, Prism.Events.ThreadOption.BackgroundThread, true, arg => ProjectInfo.Project?.MesRequestEnabled == true && (arg.CurrentEvent == ProcessEventType.PlateFinished || arg.CurrentEvent == ProcessEventType.ReadBarcodeProcess && !ProjectInfo.Project.ScannerEnabled));
         }
 
         //获取到MES的主侧, 从主侧的满托得到档位
