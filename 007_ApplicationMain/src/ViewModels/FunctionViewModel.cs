@@ -3,14 +3,10 @@ using Prirelin.Net.Repositories;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Cores;
-using Cores.Collections;
 using Cores.Dialogs;
 using Cores.Enums;
-using Cores.Expressions;
 using Cores.Ioc;
 using Cores.Languages;
-using Cores.Metadata;
-using Cores.Queries;
 using Prism.Commands;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -21,7 +17,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
-using UIs.Controls;
 
 namespace Application.Main.ViewModels
 {
@@ -267,8 +262,8 @@ namespace Application.Main.ViewModels
                     Share.Loggers.LoggerService.LoggerInfo("【" + PrismProvider.LanguageManager["触发流程"] + "】" + PrismProvider.LanguageManager["成功手动触发流程"]);
                     PrismProvider.ManulTriggerFlow = true;
                     var context = new Share.Models.ProcessContext();
-                    // Manual flow starts at AllocatePlate, the first step of the process chain.
-                    context.SetNextProcess(Share.Types.ProcessEventType.AllocatePlate);
+                    // The manual trigger step the flow line's poll loop takes (it clears ManulTriggerFlow then).
+                    context.SetNextProcess(Share.Types.ProcessEventType.ManualTriggerProcess);
                     PrismProvider.EventAggregator.GetEvent<Share.Events.ProcessEvent>().Publish(context);
                 });
             }

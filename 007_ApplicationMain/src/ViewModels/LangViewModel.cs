@@ -93,6 +93,8 @@ namespace Application.Main.ViewModels
                         PrismProvider.LanguageManager.Set(LanguageType.CN);
                         break;
                 }
+                // Saved, so the dialog opens on this choice next time instead of setting the file's again.
+                JsonHelper.Save(new LanaguageConfig { Lanaguage = (int)PrismProvider.LanguageManager.Current }, _languageConfigPath);
             }
         }
     }

@@ -2,7 +2,6 @@ using Application.Main.Models;
 using Application.Main.Views;
 using Application.Share.Attributes;
 using Application.Share.Events;
-using Application.Share.Invokes;
 using Application.Share.Loggers;
 using Prirelin.Net.Entities;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -14,7 +13,6 @@ using Cores.Liscenses;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
-using PropertyChanged;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -377,9 +375,9 @@ namespace Application.Main.ViewModels
 
             if (page == null)
             {
-                // Only the executing assembly is searched, so TargetView must name a type in this
-                // assembly.
-                Type type = Assembly.GetExecutingAssembly().GetType(menu.TargetView);
+                // Every referenced assembly is searched, as OpenMenu does, so TargetView may name a
+                // view of any module.
+                Type type = AssExtensions.GetReferanceAssemblies().Select(a => a.GetType(menu.TargetView)).FirstOrDefault(t => t != null);
                 if (type == null)
                 {
                     MessageBox.Show(PrismProvider.LanguageManager["无页面视图"] + " " + menu.TargetView);

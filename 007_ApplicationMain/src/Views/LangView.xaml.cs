@@ -9,6 +9,8 @@ namespace Application.Main.Views
         {
             // The CN and US radio buttons stay null until InitializeComponent runs.
             InitializeComponent();
+            // The view model's Loaded command takes the view itself.
+            Loaded += (_, _) => (DataContext as ViewModels.LangViewModel)?.LoadedEventCommand.Execute(this);
         }
     }
 }

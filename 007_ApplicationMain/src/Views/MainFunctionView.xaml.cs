@@ -8,6 +8,8 @@ namespace Application.Main.Views
         {
             // Builds the control from its XAML, so code that touches content must follow.
             InitializeComponent();
+            // The view model's Loaded command takes the view itself.
+            Loaded += (_, _) => (DataContext as ViewModels.MainFunctionViewModel)?.LoadedEventCommand.Execute(this);
         }
     }
 }

@@ -9,6 +9,8 @@ namespace Application.Main.Views
         {
             // tabControl stays null until InitializeComponent has loaded the XAML.
             InitializeComponent();
+            // The view model's Loaded command takes the view itself.
+            Loaded += (_, _) => (DataContext as ViewModels.MainWorkViewModel)?.LoadedEventCommand.Execute(this);
         }
     }
 }
