@@ -1,5 +1,6 @@
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
 using Cores.Languages;
+using Cores.Dialogs.Views;
 using Cores.Ioc;
 using Cores.Https;
 using Cores.Liscenses;

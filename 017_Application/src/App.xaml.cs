@@ -10,6 +10,7 @@ using Application.Mes;
 using Application.Record.Views;
 using Application.Scanner.Views;
 using Application.Views;
+using Cores.Dialogs.Views;
 using Cores.Https;
 using Cores.Ioc;
 using Cores.Languages;
@@ -35,6 +36,7 @@ namespace Application
             containerRegistry.RegisterSingleton<ILanguageManager, LanguageManager>();
             containerRegistry.AddHttpInvoker();
             containerRegistry.Register<ILineStateService, LineStateService>();
+            containerRegistry.RegisterDialog<InputMessageView>();
         }
 
         /// <summary>

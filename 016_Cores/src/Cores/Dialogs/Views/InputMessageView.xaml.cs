@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Prirelin.Wpf.Barcodes.Views
+namespace Cores.Dialogs.Views
 {
     /// <summary>
     /// InputMessageView.xaml 的交互逻辑

@@ -5,7 +5,7 @@ using Prism.Services.Dialogs;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace Prirelin.Wpf.Barcodes.ViewModels
+namespace Cores.Dialogs.ViewModels
 {
     public class InputMessageViewModel : DialogViewModelBase
     {
