@@ -1,0 +1,144 @@
+using Application.FlowLine.Interfaces;
+using Application.FlowLine.Interfaces.Dtos;
+using Application.FlowLine.ViewModels;
+using Application.Share.Events;
+using Application.Share.Models;
+using Application.Share.Types;
+using Cores.Ioc;
+using Xunit;
+using static Application.FlowLine.Tests.Line;
+
+namespace Application.FlowLine.Tests;
+
+public class FeedbackTests
+{
+    private static ProcessContext Graded(string barcode)
+    {
+        var context = new ProcessContext { Barcode = barcode, VirtualId = 321, TrayNo = 2, Layer = 1, IngredientAngle = "11", IngredientFlip = "1", IngredientRotate = "0" };
+        return context;
+    }
+
+    private static ushort[] Written => Plc.Registers[VirId..(Release + 1)];
+
+    [Fact]
+    public void Feedback_WritesEachValueWithReadBack_ReleasesTheModule_ClearsTheLineState_AndPublishesUploadComplete()
+    {
+        Leave();
+        var lineState = Container.Resolve<ILineStateService>();
+        var arrived = Steps(ProcessEventType.ReadBarcodeProcess);
+        var done = Steps(ProcessEventType.UploadCompleteProcess);
+        Array.Clear(Plc.Registers, VirId, 6);
+        Plc.SetText(Barcode, "BC-FEED-01");
+        Project.BarcodeCheckFlag = true;
+        try
+        {
+            // With the barcode check on, the module's arrival is the line state in the database.
+            Assert.True(lineState.UpdateLineStateAsync(new LineStateDto(true, "BC-FEED-01")).Result);
+            Assert.True(Until(() => arrived.Count == 1));
+            Publish(Graded("BC-FEED-01"), ProcessEventType.FeedbackProcess);
+            Assert.True(Until(() => done.Count == 1));
+            Assert.Equal(new ushort[] { 321, 2, 11, 1, 0, 1 }, Written);
+            Assert.True(done[0].ReleaseModule);
+            Assert.Equal(("BC-FEED-01", 321, 2), (done[0].Barcode, done[0].VirtualId, done[0].TrayNo));
+            Assert.False(lineState.GetLineStateAsync().Result.ModuleInPosition);
+            Leave();
+        }
+        finally
+        {
+            Project.BarcodeCheckFlag = false;
+        }
+    }
+
+    [Fact]
+    public void Feedback_RetriesAReadBackThatDiffers_FailsTheReleaseWithThePlcOffline_AndStopsWithoutATrayAddress()
+    {
+        _ = Container;
+        var done = Steps(ProcessEventType.UploadCompleteProcess);
+        var hb = Project.FLHbAddr;
+        Project.FLHbAddr = "";
+        try
+        {
+            // The PLC misses three writes: each virtual-id write is read back unchanged and written again, three times in all.
+            Array.Clear(Plc.Registers, VirId, 6);
+            Thread.Sleep(300);
+            Plc.DropWrites = 3;
+            Publish(Graded("BC-FEED-02"), ProcessEventType.FeedbackProcess);
+            Assert.True(Until(() => done.Count == 1));
+            Assert.Equal(new ushort[] { 0, 2, 11, 1, 0, 1 }, Written);
+            Assert.Equal(0, Plc.DropWrites);
+            Assert.True(done[0].ReleaseModule);
+        }
+        finally
+        {
+            Plc.DropWrites = 0;
+            Project.FLHbAddr = hb;
+        }
+
+        int port = Project.FlowLineDevicePort;
+        Project.FlowLineDevicePort = WellaVia.Tests.Peer.ClosedPort();
+        try
+        {
+            Publish(Graded("BC-FEED-03"), ProcessEventType.FeedbackProcess);
+            Assert.True(Until(() => done.Count == 2, 20));
+            Assert.False(done[1].ReleaseModule);
+        }
+        finally
+        {
+            Project.FlowLineDevicePort = port;
+        }
+
+        var trayAddr = Project.FLTrayNoAddr;
+        Project.FLTrayNoAddr = "";
+        try
+        {
+            Publish(Graded("BC-FEED-04"), ProcessEventType.FeedbackProcess);
+            Thread.Sleep(1500);
+            Assert.Equal(2, done.Count);
+        }
+        finally
+        {
+            Project.FLTrayNoAddr = trayAddr;
+        }
+    }
+
+    [Fact]
+    public void StatusViews_ShowTheModuleInPosition_ThenTheReleaseResult()
+    {
+        Leave();
+        var inPosition = new FlowInPositionViewModel();
+        var release = new FlowLineReleaseViewModel();
+        var arrived = Steps(ProcessEventType.ReadBarcodeProcess);
+        var done = Steps(ProcessEventType.UploadCompleteProcess);
+
+        Plc.SetText(Barcode, "BC-VIEW-01");
+        Plc.Registers[InPosition] = 1;
+        Assert.True(Until(() => inPosition.State == "到位"));
+        Assert.NotEmpty(inPosition.DateTimeStr);
+        Assert.Equal("等待", release.State);
+        Assert.True(Until(() => arrived.Count == 1));
+        Publish(Graded("BC-VIEW-01"), ProcessEventType.FeedbackProcess);
+        Assert.True(Until(() => release.State == "成功"));
+        Assert.NotEmpty(release.DateTimeStr);
+
+        Leave();
+        Assert.Equal(("等待", ""), (inPosition.State, inPosition.DateTimeStr));
+        // The next arrival sets the release panel back to waiting.
+        Plc.SetText(Barcode, "BC-VIEW-02");
+        Plc.Registers[InPosition] = 1;
+        Assert.True(Until(() => release.State == "等待"));
+        Leave();
+
+        int port = Project.FlowLineDevicePort;
+        Project.FlowLineDevicePort = WellaVia.Tests.Peer.ClosedPort();
+        try
+        {
+            Publish(Graded("BC-VIEW-03"), ProcessEventType.FeedbackProcess);
+            Assert.True(Until(() => release.State == "失败", 20));
+        }
+        finally
+        {
+            Project.FlowLineDevicePort = port;
+        }
+        GC.KeepAlive(inPosition);
+    }
+}
