@@ -1416,7 +1416,7 @@ public class FlowLineManager
                             Share.Loggers.LoggerService.LoggerInfo("【手动触发流程开始】----------------", null, $"{nameof(_flowLineTask)}", "【FlowLine】Manual trigger is started ..................");
 
 
-                            // The flag is cleared before processing, so a failure below is not
+                            // The flags (this one and the toolbar's) are cleared before processing, so a failure below is not
                             // retried; another ManualTriggerProcess event is needed. Manual
                             // triggers and manual grading are checked only on passes without a new
                             // arrival edge.
