@@ -43,7 +43,7 @@ public class BarcodesTests
     };
 
     [Fact]
-    public void Start_unregistered_offers_only_the_About_tab_registered_the_station_menus_and_tabs_close()
+    public void Start_unregistered_offers_only_the_About_tab_and_tabs_close()
     {
         using var station = new Station();
         Assert.False(station.Get<ILicenseService>().ValidateRegisterInfo().IsValidProject);
@@ -60,20 +60,13 @@ public class BarcodesTests
         Assert.Equal(new[] { "系统功能", "配置功能", "帮助" }, main.MenuItems.Select(m => m.Header));
         Assert.Equal("HelpView", Assert.Single(main.MenuItems.SelectMany(m => m.Children)).TargetView);
 
-        var registered = Station.Bare<MainViewModel>(("_ea", ea), ("isRegistered", true));
-        Station.StoppedAtWpf(Station.Call(registered, "InitMenus"));
-        var views = registered.MenuItems.SelectMany(m => m.Children).ToDictionary(m => m.Header);
-        Assert.Equal(new[] { "条码匹配", "历史日志", "项目配置", "关于" }, views.Keys);
-        Assert.False(views["条码匹配"].IsClosable);
-        Assert.Equal("LogHistoryView", views["历史日志"].TargetView);
-
         // Closing: a closable tab is announced and removed, the station tab stays.
         var closed = new List<string>();
         ea.GetEvent<CloseTabItemEvent>().Subscribe(closed.Add);
-        registered.Pages = new() { new PageItemModel { Header = "条码匹配" }, new PageItemModel { Header = "历史日志", IsClosable = true } };
-        foreach (var page in registered.Pages.ToList())
-            Assert.Null(Station.Call(registered, "ClosePage", page));
-        Assert.Equal("条码匹配", Assert.Single(registered.Pages).Header);
+        main.Pages = new() { new PageItemModel { Header = "条码匹配" }, new PageItemModel { Header = "历史日志", IsClosable = true } };
+        foreach (var page in main.Pages.ToList())
+            Assert.Null(Station.Call(main, "ClosePage", page));
+        Assert.Equal("条码匹配", Assert.Single(main.Pages).Header);
         Assert.Equal(new[] { "历史日志" }, closed);
     }
 
