@@ -12,12 +12,13 @@ public class CycleTests
 {
     /// <summary>
     /// What the grading page publishes for the module: its handler (IngredientViewModel) names MessageBox and cannot
-    /// be compiled on Linux, so the test hands on its result: the next virtual id, the tray (MES's, or else the first
-    /// not full, tray 1), the layer after the tray's count (tray 1 holds 4, tray 2 holds 3), that layer's ingredient.
+    /// be compiled on Linux, so the test hands on its result: the next virtual id, the tray (MES's; for a read barcode the
+    /// first not full, tray 1, whatever tray the loop's context still holds), the layer after the tray's count (tray 1
+    /// holds 4, tray 2 holds 3), that layer's ingredient.
     /// </summary>
     private static void Grade(ProcessContext context, int virtualId)
     {
-        context.TrayNo = context.TrayNo == 0 ? 1 : context.TrayNo;
+        if (context.CurrentEvent != ProcessEventType.GradingProcess) context.TrayNo = 1;
         (context.VirtualId, context.Layer) = (virtualId, context.TrayNo == 1 ? 5 : 4);
         (context.IngredientAngle, context.IngredientFlip, context.IngredientRotate) = ("11", "1", "0");
         Publish(context, ProcessEventType.FeedbackProcess);

@@ -1,3 +1,4 @@
+using Application.Share.Events;
 using Application.Share.Models;
 using Application.Share.Types;
 using Cores.Ioc;
@@ -14,12 +15,17 @@ public class MesTests
     public static string Answer(params string[] trays)
         => JsonConvert.SerializeObject(new { status = 1, msg = "ok", data = new { sep_pos_list = trays, mod_power = "455", msg = "工单:WO-7|A" } });
 
-    /// <summary>The line's counts: no module on the positions, tray 1 holding 4 of 10 and tray 2 3 of 10.</summary>
+    /// <summary>
+    /// The line's counts: no module on the positions, tray 1 holding 4 of 10 and tray 2 3 of 10, as the loop reports
+    /// them (twice: the first report may come from a pass begun before they were set).
+    /// </summary>
     public static void Counts()
     {
         (Plc.Registers[Position1], Plc.Registers[Position2]) = (0, 0);
         (Plc.Registers[Tray1Act], Plc.Registers[Tray1Max], Plc.Registers[Tray2Act], Plc.Registers[Tray2Max]) = (4, 10, 3, 10);
-        Thread.Sleep(500);
+        var reports = 0;
+        PrismProvider.EventAggregator.GetEvent<GradingEvent>().Subscribe(_ => Interlocked.Increment(ref reports), true);
+        Assert.True(Until(() => reports >= 2));
     }
 
     [Fact]
