@@ -69,9 +69,22 @@ namespace Prism.Modularity
         /// <summary>Adds every concrete IModule class of the assemblies.</summary>
         public IModuleCatalog AddModules(params Assembly[] assemblies)
         {
-            foreach (var type in assemblies.SelectMany(a => a.GetTypes()))
+            foreach (var type in assemblies.SelectMany(LoadableTypes))
                 if (typeof(IModule).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract) AddModule(type);
             return this;
+        }
+
+        /// <summary>An assembly's types; where some cannot be loaded (a view whose framework is missing), the others.</summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.OfType<Type>();
+            }
         }
     }
 

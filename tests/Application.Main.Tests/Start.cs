@@ -57,8 +57,7 @@ public static class Start
     {
         var start = Assembly.Load("Application");
         var catalog = new ModuleCatalog();
-        foreach (var type in start.GetReferencedAssemblies().SelectMany(Load).Prepend(start).SelectMany(LoadableTypes))
-            if (typeof(IModule).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract) catalog.AddModule(type);
+        catalog.AddModules(start.GetReferencedAssemblies().SelectMany(Load).Prepend(start).ToArray());
         return catalog;
     }
 
@@ -71,18 +70,6 @@ public static class Start
         catch (FileNotFoundException)
         {
             return Array.Empty<Assembly>();
-        }
-    }
-
-    public static Type[] LoadableTypes(Assembly assembly)
-    {
-        try
-        {
-            return assembly.GetTypes();
-        }
-        catch (ReflectionTypeLoadException e)
-        {
-            return e.Types.OfType<Type>().ToArray();
         }
     }
 }
