@@ -1,4 +1,5 @@
 using Application.Logs.ViewModels;
+using Application.Share.Attributes;
 using Application.Logs.Views;
 using Cores.Extensions;
 using Prism.Ioc;
@@ -13,6 +14,7 @@ namespace Application.Logs
     /// startup.
     /// </summary>
     [Module(ModuleName = "ApplicationLogModule", OnDemand = true)]
+    [MenuItem(IsParent = true, Header = "日志功能", IconCode = "\uE8A7")]
     public class ApplicationLogsModule : IModule
     {
         public void OnInitialized(IContainerProvider containerProvider)

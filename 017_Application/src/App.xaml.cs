@@ -26,7 +26,7 @@ namespace Application
 {
     /// <summary>
     /// The grading program's start: the services the modules resolve, the catalog of every module assembly,
-    /// PrismProvider and the shell, then the modules loaded with ApplicationMainModule last.
+    /// PrismProvider and the shell, then the modules loaded with the cameras after ApplicationMainModule.
     /// </summary>
     public partial class App : PrismApplication
     {
@@ -75,8 +75,9 @@ namespace Application
             var modules = Container.Resolve<IModuleManager>();
             modules.LoadModule(nameof(ApplicationConfigModule));
             modules.LoadModule(nameof(ApplicationDataBaseModule));
-            modules.LoadModule(nameof(PhotoMachineModule));
             modules.LoadModule(nameof(ApplicationMainModule));
+            // The cameras report their state once, as they start: after the main page, so its camera panel hears it.
+            modules.LoadModule(nameof(PhotoMachineModule));
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Application.Main.Tests;
 public static class Start
 {
     /// <summary>The modules App.OnInitialized loads after the start, in its order.</summary>
-    public static readonly string[] LoadOrder = { "ApplicationConfigModule", "ApplicationDataBaseModule", "PhotoMachineModule", "ApplicationMainModule" };
+    public static readonly string[] LoadOrder = { "ApplicationConfigModule", "ApplicationDataBaseModule", "ApplicationMainModule", "PhotoMachineModule" };
 
     public static readonly ShownDialogs Dialogs = new();
 

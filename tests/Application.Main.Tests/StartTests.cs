@@ -81,10 +81,10 @@ public class StartTests
         foreach (var name in Start.LoadOrder) manager.LoadModule(name);
 
         // The repository module at the start; the config module (registration and project dialogs) before the main
-        // module, whose ten dependencies come before it; every module of the catalog once.
+        // module, whose ten dependencies come before it; the cameras after it; every module of the catalog once.
         Assert.Equal(15, catalog.Modules.Count());
-        Assert.Equal(new[] { "ApplicationRepositoryModule", "ApplicationConfigModule", "ApplicationDataBaseModule", "CamerasHkModule", "PhotoMachineModule" }, modules.Loaded.Take(5));
-        Assert.Equal("ApplicationMainModule", modules.Loaded.Last());
+        Assert.Equal(new[] { "ApplicationRepositoryModule", "ApplicationConfigModule", "ApplicationDataBaseModule" }, modules.Loaded.Take(3));
+        Assert.Equal(new[] { "ApplicationMainModule", "CamerasHkModule", "PhotoMachineModule" }, modules.Loaded.TakeLast(3));
         Assert.Equal(catalog.Modules.Select(m => m.ModuleName).Order(), modules.Loaded.Order());
 
         // What the modules that ran here registered, and the services the start registers for the others.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
+using Application.Share.Attributes;
 using Application.Share.Events;
 using Prirelin.Net.Entities.Logs;
 using Cores.Ioc;
@@ -38,6 +39,7 @@ namespace Application.Logs.ViewModels
     /// This dialog pages through stored logs, newest first by Id. When Barcode is set, it shows
     /// only rows whose Logger contains Barcode.
     /// </summary>
+    [MenuItem(Title = "日志功能", Header = "历史日志", TargetView = "Application.Logs.Views.LogHistoryView")]
     public class LogHistoryViewModel : DialogViewModelBase
     {
 

@@ -286,11 +286,12 @@ namespace Application.Main.ViewModels
         }
 
         /// <summary>
-        /// An existing tab with the same header is selected instead of opening a duplicate.
+        /// An existing tab with the same Chinese header is selected instead of opening a duplicate, whatever the
+        /// language.
         /// </summary>
         private void OpenMenu(string menuName)
         {
-            var goto_page = Pages.ToList().FirstOrDefault(p => p.Header == menuName);
+            var goto_page = Pages.ToList().FirstOrDefault(p => p.HeaderChinese == menuName);
             // The lookup scans only one level of children and takes the first parent whose
             // children contain the name.
             var menu = MenuItems.FirstOrDefault(p => p.Children.Any(m => m.Header == menuName))?.Children.FirstOrDefault(n => n.Header == menuName);
@@ -369,9 +370,8 @@ namespace Application.Main.ViewModels
         {
             HeaderTitle = menu.Title;
             HeaderChild =" /" + menu.Header;
-            // Tabs are matched by translated Header, so this dedupe depends on the current
-            // language being the one used when the tab opened.
-            var page = Pages.ToList().FirstOrDefault(p => p.Header == menu.Header);
+            // Tabs are matched by their Chinese header, which a language change leaves as it is.
+            var page = Pages.ToList().FirstOrDefault(p => p.HeaderChinese == menu.HeaderChinese);
 
             if (page == null)
             {

@@ -1,12 +1,13 @@
+using Application.Images.Views;
 using Prism.Ioc;
 using Prism.Modularity;
 
 namespace Application.Initialize
 {
     /// <summary>
-    /// The module name ApplicationMainModule depends on for hardware initialisation. 017's services (this folder's
-    /// older FlowLineManager among them) are registered and started once, by ApplicationFlowLineModule; nothing
-    /// fills "HardwareRegion" ("InitializeView" exists nowhere), so there is nothing more to do here.
+    /// The module name ApplicationMainModule depends on for hardware initialisation: the main page asks for
+    /// "InitializeView" in "HardwareRegion", which shows 004's camera status panel. 017's services (this folder's
+    /// older FlowLineManager among them) are registered and started once, by ApplicationFlowLineModule.
     /// </summary>
     [Module(ModuleName = "ApplicationInitializeModule", OnDemand = true)]
     public class ApplicationInitializeModule : IModule
@@ -17,6 +18,7 @@ namespace Application.Initialize
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<CameraView>("InitializeView");
         }
     }
 }
