@@ -3,6 +3,7 @@ using Application.FlowLine.Interfaces.Dtos;
 using Application.FlowLine.ViewModels;
 using Application.Share.Events;
 using Application.Share.Models;
+using Application.Share.Prisms;
 using Application.Share.Types;
 using Cores.Ioc;
 using Xunit;
@@ -47,6 +48,27 @@ public class FeedbackTests
         {
             Project.BarcodeCheckFlag = false;
         }
+    }
+
+    [Fact]
+    public void Feedback_EachReleasedModuleAddsOneToItsTraysQueue_FullAtItsMaximum_AFailedReleaseAddsNone()
+    {
+        // The queue panel sets the queues from the loop's first tray report; here they start again, tray 2 holding 2.
+        Assert.True(Until(() => QueueGradingInfo.InitDone));
+        QueueGradingInfo.InitInfos(new Dictionary<int, int> { [1] = 10, [2] = 2 });
+        Publish(Graded("BC-QUEUE-01"), ProcessEventType.FeedbackProcess);
+        Assert.True(Until(() => QueueGradingInfo.GetTrayInfo(2)!.Layer == 1));
+        Publish(Graded("BC-QUEUE-02"), ProcessEventType.FeedbackProcess);
+        Assert.True(Until(() => QueueGradingInfo.GetTrayInfo(2)!.Layer == 2));
+        Assert.True(QueueGradingInfo.GetTrayInfo(2)!.IsFull);
+        Assert.Equal((0, false), (QueueGradingInfo.GetTrayInfo(1)!.Layer, QueueGradingInfo.GetTrayInfo(1)!.IsFull));
+
+        // The flow line's step for a release that failed leaves the queue; the next module on the full tray is layer 1
+        // of a new one, as the grading page counts it.
+        Publish(new ProcessContext { Barcode = "BC-QUEUE-03", TrayNo = 2, ReleaseModule = false }, ProcessEventType.UploadCompleteProcess);
+        Assert.Equal(2, QueueGradingInfo.GetTrayInfo(2)!.Layer);
+        Publish(new ProcessContext { Barcode = "BC-QUEUE-03", TrayNo = 2, ReleaseModule = true }, ProcessEventType.UploadCompleteProcess);
+        Assert.Equal((1, false), (QueueGradingInfo.GetTrayInfo(2)!.Layer, QueueGradingInfo.GetTrayInfo(2)!.IsFull));
     }
 
     [Fact]

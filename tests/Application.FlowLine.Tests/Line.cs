@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Application.Config.ViewModels;
 using Application.FlowLine.Services;
 using Application.GradingModule.ViewModels;
 using Application.Mes;
@@ -99,6 +100,8 @@ static class Line
         new ModuleManager(catalog, container).LoadModule("ApplicationMesModule");
         // The grading page's view model, made by IngredientView's view-model locator.
         container.Resolve<IngredientViewModel>();
+        // The queue-grading panel's view model, made by QueueGradingView's view-model locator.
+        container.Resolve<QueueGradingViewModel>();
         Project.QueueGradingEnabled = false;
         return container;
     }

@@ -98,10 +98,12 @@ public class MesTests
         (Plc.Registers[Tray1Act], Plc.Registers[Tray1Max]) = (0, 2);
         try
         {
-            // Released modules (the flow line's UploadCompleteProcess): layer 1 starts a batch, layer 2 joins it.
+            // Released modules (the flow line's UploadCompleteProcess): layer 1 starts a batch, layer 2 joins it; a module
+            // whose release failed (then triggered again by hand) is not packed.
             Publish(new ProcessContext { Barcode = "BC-FULL-01", TrayNo = 1, Layer = 1, VirtualId = 11 }, ProcessEventType.UploadCompleteProcess);
+            Publish(new ProcessContext { Barcode = "BC-FULL-01", TrayNo = 1, Layer = 1, VirtualId = 11, ReleaseModule = true }, ProcessEventType.UploadCompleteProcess);
             Assert.True(Until(() => db.Queryable<BarcodeRecord>().Count() == 1));
-            Publish(new ProcessContext { Barcode = "BC-FULL-02", TrayNo = 1, Layer = 2, VirtualId = 12 }, ProcessEventType.UploadCompleteProcess);
+            Publish(new ProcessContext { Barcode = "BC-FULL-02", TrayNo = 1, Layer = 2, VirtualId = 12, ReleaseModule = true }, ProcessEventType.UploadCompleteProcess);
             Assert.True(Until(() => db.Queryable<BarcodeRecord>().Count() == 2));
             var rows = db.Queryable<BarcodeRecord>().OrderBy(m => m.Id).ToList();
             Assert.Equal(new[] { ("BC-FULL-01", 1, 1, 11), ("BC-FULL-02", 1, 2, 12) }, rows.Select(r => (r.Barcode, r.TrayNo, r.Layer, r.VirtualId)));

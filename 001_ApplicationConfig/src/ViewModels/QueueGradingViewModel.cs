@@ -62,6 +62,9 @@ public class QueueGradingViewModel : ObservableObject
             var _ = QueueGradingInfo.GetTrayInfos();
             LoggerService.LoggerInfo("【队列清线】清线后的数据:" + _.ToJson());
         });
+        //放行到档位的组件计入该档位的队列
+        PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Subscribe(ctx => QueueGradingInfo.AddModule(ctx.TrayNo),
+            arg => arg.CurrentEvent == Share.Types.ProcessEventType.UploadCompleteProcess && arg.ReleaseModule);
         Task.Run(() =>
         {
             // Waits three seconds so the active project can be loaded before it is checked.

@@ -36,7 +36,7 @@ namespace Application.Mes.Services
             _project = ProjectInfo.Project;
             if (_project == null || !_project.FullTrayRequestFlag || string.IsNullOrWhiteSpace(_project.FullTrayRequestUrl)) return;
 
-            //保存条码
+            //保存已放行组件的条码
             PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Subscribe(async (ctx) =>
             {
                 // The payload is deep-copied so that later changes by other subscribers or the
@@ -84,7 +84,7 @@ namespace Application.Mes.Services
                 {
                     LoggerService.LoggerInfo("【包装条码】保存条码数据出错:" + ex.Message, context.Barcode, ".ctor", "Save barcode data err:" + ex.Message);
                 }
-            }, (arg) => arg.CurrentEvent == Application.Share.Types.ProcessEventType.UploadCompleteProcess);
+            }, (arg) => arg.CurrentEvent == Application.Share.Types.ProcessEventType.UploadCompleteProcess && arg.ReleaseModule);
 
             //满盘数据上报
             PrismProvider.EventAggregator.GetEvent<GradingEvent>().Subscribe(async (trays) =>
