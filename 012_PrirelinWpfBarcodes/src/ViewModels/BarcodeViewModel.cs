@@ -1966,8 +1966,10 @@ public class BarcodeViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The lock serialises the database insert and the UI insert across the main task and scanner
-    /// tasks. The level and topic parameters are ignored, and every entry is stored as Information.
+    /// The lock serialises the database insert across the main task, the scanner tasks and the UI
+    /// thread; the UI insert is queued to the UI thread, not waited for, so no thread holds the lock
+    /// while waiting for the UI thread. The level and topic parameters are ignored, and every entry is
+    /// stored as Information.
     /// </summary>
     private void LogInfo(string msg, LogLevel logLevel = LogLevel.Information, string? topic = null, bool saveDb = true)
     {
@@ -1990,7 +1992,7 @@ public class BarcodeViewModel : ObservableObject
                 // ignored
             }
 
-            System.Windows.Application.Current?.Dispatcher?.Invoke(() =>
+            System.Windows.Application.Current?.Dispatcher?.InvokeAsync(() =>
             {
                 try
                 {

@@ -90,7 +90,7 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
                 var entity = ProConfig.Adapt<ProjectConfig>();
                 bool res = false;
                 // Id 0 means no stored row yet, so it is inserted; imported configs reach here
-                // with Id reset to 0 and are inserted as a new row.
+                // with the Id of the configuration they replace.
                 if (entity.Id == 0)
                     res = await _projectConfigService.InsertAsync(entity) != null;
                 else
@@ -179,9 +179,9 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
                         var result = MessageBox.Show("项目文件读取成功，是否导入当前项目的配置?", "保存项目提示", MessageBoxButton.OKCancel, MessageBoxImage.Warning);
                         if (result == MessageBoxResult.Cancel)
                             return;
-                        // The Id is cleared so that confirming the import inserts instead of
-                        // overwriting the stored row by the file's Id.
-                        config.Id = 0;
+                        // The imported settings take the Id of the configuration being edited, so
+                        // confirming saves them over it (the file's own Id overwrites nothing).
+                        config.Id = ProConfig.Id;
                         ProConfig = config.Adapt<ProjectConfigModel>();
                     }
                     else
