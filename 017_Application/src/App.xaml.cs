@@ -9,6 +9,7 @@ using Application.Main;
 using Application.Mes;
 using Application.Record.Views;
 using Application.Scanner.Views;
+using Application.Share.Prisms;
 using Application.Views;
 using Cores.Dialogs.Views;
 using Cores.Https;
@@ -26,7 +27,8 @@ namespace Application
 {
     /// <summary>
     /// The grading program's start: the services the modules resolve, the catalog of every module assembly,
-    /// PrismProvider and the shell, then the modules loaded with the cameras after ApplicationMainModule.
+    /// PrismProvider and the shell, then the modules loaded, the enabled project before ApplicationMainModule and
+    /// the cameras after it.
     /// </summary>
     public partial class App : PrismApplication
     {
@@ -75,6 +77,8 @@ namespace Application
             var modules = Container.Resolve<IModuleManager>();
             modules.LoadModule(nameof(ApplicationConfigModule));
             modules.LoadModule(nameof(ApplicationDataBaseModule));
+            // The main module's services read the enabled project as they are created.
+            ProjectInfo.OnUpdateProject();
             modules.LoadModule(nameof(ApplicationMainModule));
             // The cameras report their state once, as they start: after the main page, so its camera panel hears it.
             modules.LoadModule(nameof(PhotoMachineModule));

@@ -1,6 +1,7 @@
 using System.Reflection;
 using Application.FlowLine.Interfaces;
 using Application.FlowLine.Services;
+using Application.Share.Prisms;
 using Cores.Https;
 using Cores.Ioc;
 using Cores.Languages;
@@ -26,8 +27,15 @@ namespace Application.Main.Tests;
 /// </summary>
 public static class Start
 {
-    /// <summary>The modules App.OnInitialized loads after the start, in its order.</summary>
-    public static readonly string[] LoadOrder = { "ApplicationConfigModule", "ApplicationDataBaseModule", "ApplicationMainModule", "PhotoMachineModule" };
+    /// <summary>App.OnInitialized after the shell, step for step.</summary>
+    public static void OnInitialized(IModuleManager modules)
+    {
+        modules.LoadModule("ApplicationConfigModule");
+        modules.LoadModule("ApplicationDataBaseModule");
+        ProjectInfo.OnUpdateProject();
+        modules.LoadModule("ApplicationMainModule");
+        modules.LoadModule("PhotoMachineModule");
+    }
 
     public static readonly ShownDialogs Dialogs = new();
 

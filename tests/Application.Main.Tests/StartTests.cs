@@ -78,7 +78,7 @@ public class StartTests
         var manager = new ModuleManager(catalog, modules);
 
         manager.Run();
-        foreach (var name in Start.LoadOrder) manager.LoadModule(name);
+        Start.OnInitialized(manager);
 
         // The repository module at the start; the config module (registration and project dialogs) before the main
         // module, whose ten dependencies come before it; the cameras after it; every module of the catalog once.
