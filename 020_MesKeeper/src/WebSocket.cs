@@ -96,7 +96,7 @@ namespace MesKeeper
 		}
 
 		/// <summary>
-		/// 完成握手后登记客户端，然后读取客户端的帧：回应 Ping，收到 Close 或连接断开时移除客户端。
+		/// 登记客户端并完成握手，然后读取客户端的帧：回应 Ping，收到 Close 或连接断开时移除客户端。
 		/// </summary>
 		static void Serve(Socket socket)
 		{
@@ -124,9 +124,12 @@ namespace MesKeeper
 				}
 				string accept;
 				using (var sha1 = SHA1.Create()) accept = Convert.ToBase64String(sha1.ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
-				socket.Send(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n"));
-
-				lock (Clients) Clients.Add(socket);
+				// 先登记再回应握手，并持有该客户端的锁，其间推送的帧等待握手回应发出后再发送。
+				lock (socket)
+				{
+					lock (Clients) Clients.Add(socket);
+					socket.Send(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+				}
 				Logger.Write("WebSocket", $"客户端 {remote} 已连接。");
 
 				// 读取客户端的帧。
