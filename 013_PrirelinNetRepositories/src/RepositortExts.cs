@@ -176,11 +176,10 @@ namespace Prirelin.Net.Repositories
                 Type[] types = null;
                 foreach (var item in list)
                 {
-                    // Each matching assembly overwrites types, so only the last assembly whose
-                    // name contains "Entities" is migrated.
+                    // Every assembly whose name contains "Entities" adds its tagged types.
                     if (item.FullName.Contains("Entities"))
                     {
-                        types = item.GetTypes().Where(p => p.IsDefined(typeof(EntityOrmAttribute))).ToArray();
+                        types = (types ?? new Type[0]).Concat(item.GetTypes().Where(p => p.IsDefined(typeof(EntityOrmAttribute)))).ToArray();
                     }
                 }
                 if (types != null && types.Length > 0)

@@ -194,12 +194,12 @@ namespace Prirelin.Net.Repositories
                 // per page.
                 if (entities.Count() < 500)
                 {
-                    count = await _db.Insertable<TEntity>(entities as List<TEntity>).ExecuteCommandAsync();
+                    count = await _db.Insertable<TEntity>(entities.ToList()).ExecuteCommandAsync();
                 }
                 else
                 {
                     count = await _db.Fastest<TEntity>().PageSize(100000)
-                        .BulkCopyAsync(entities as List<TEntity>);
+                        .BulkCopyAsync(entities.ToList());
                 }
                 return count;
             }
@@ -219,7 +219,7 @@ namespace Prirelin.Net.Repositories
         public Task<int> InsertOrUpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false,
             CancellationToken cancellationToken = default)
         {
-            return _db.Storageable<TEntity>(entities as List<TEntity>).ExecuteCommandAsync();
+            return _db.Storageable<TEntity>(entities.ToList()).ExecuteCommandAsync();
         }
 
         public Task<bool> UpdateAsync(TEntity entity, bool autoSave = false,
@@ -239,7 +239,7 @@ namespace Prirelin.Net.Repositories
         {
             // Rows are matched by primary key and written in one bulk operation rather than one
             // statement per entity.
-            return _db.Fastest<TEntity>().BulkUpdateAsync(entities as List<TEntity>);
+            return _db.Fastest<TEntity>().BulkUpdateAsync(entities.ToList());
         }
 
         /// <summary>

@@ -4,6 +4,8 @@ using Prirelin.Net.Entities.Projects;
 using Prirelin.Net.Entities.Records;
 using Prirelin.Net.Entities.Systems;
 using Prism.Ioc;
+using System.Reflection;
+using System.Reflection.Emit;
 using Xunit;
 
 namespace Prirelin.Net.Repositories.Tests;
@@ -35,6 +37,43 @@ public class RepositoryTests : IDisposable
         Assert.Equal("kept", kept.Message);
         Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5), kept.CreateTime);
         Assert.Null(kept.Callsite);
+    }
+
+    [Fact]
+    public void Migration_creates_the_tables_of_every_assembly_named_entities()
+    {
+        // A second entity assembly, "Site.Entities" with one tagged type, and "Site.App" that uses it.
+        var entities = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("Site.Entities"), AssemblyBuilderAccess.Run);
+        var record = entities.DefineDynamicModule("Site.Entities").DefineType("SiteRecord", TypeAttributes.Public);
+        record.SetCustomAttribute(new CustomAttributeBuilder(typeof(EntityOrmAttribute).GetConstructor(Type.EmptyTypes)!, Array.Empty<object>()));
+        var field = record.DefineField("_id", typeof(long), FieldAttributes.Private);
+        var get = record.DefineMethod("get_Id", MethodAttributes.Public | MethodAttributes.SpecialName, typeof(long), Type.EmptyTypes);
+        var il = get.GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0); il.Emit(OpCodes.Ldfld, field); il.Emit(OpCodes.Ret);
+        var set = record.DefineMethod("set_Id", MethodAttributes.Public | MethodAttributes.SpecialName, null, new[] { typeof(long) });
+        il = set.GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0); il.Emit(OpCodes.Ldarg_1); il.Emit(OpCodes.Stfld, field); il.Emit(OpCodes.Ret);
+        var id = record.DefineProperty("Id", PropertyAttributes.None, typeof(long), null);
+        id.SetGetMethod(get);
+        id.SetSetMethod(set);
+        var recordType = record.CreateType();
+        var app = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("Site.App"), AssemblyBuilderAccess.Run);
+        var holder = app.DefineDynamicModule("Site.App").DefineType("Holder", TypeAttributes.Public);
+        holder.DefineField("Record", recordType, FieldAttributes.Public);
+        holder.CreateType();
+        ResolveEventHandler resolve = (_, e) => e.Name!.StartsWith("Site.Entities") ? entities : null;
+        AppDomain.CurrentDomain.AssemblyResolve += resolve;
+        try
+        {
+            _station.Start();
+        }
+        finally
+        {
+            AppDomain.CurrentDomain.AssemblyResolve -= resolve;
+        }
+
+        Assert.Contains("Id", _station.Columns("SiteRecord"));
+        Assert.Contains("CreateTime", _station.Columns("BarcodeRecord"));
     }
 
     [Fact]
@@ -182,6 +221,27 @@ public class RepositoryTests : IDisposable
         Assert.Equal(2, await repo.InsertOrUpdateManyAsync(new List<SystemConfig> { config, new() { LogKeepDays = 1 } }));
 
         Assert.Equal(new[] { 1, 30 }, (await repo.GetListAsync()).Select(c => c.LogKeepDays).Order());
+    }
+
+    [Fact]
+    public async Task Many_entities_given_as_an_array_or_a_query_are_inserted_saved_and_updated()
+    {
+        _station.Start();
+        var repo = _station.Container.Resolve<IRepository<BarcodeRecord>>();
+        Assert.Equal(2, await repo.InsertManyAsync(new[] { new BarcodeRecord { Barcode = "A1" }, new BarcodeRecord { Barcode = "A2" } }));
+        // From 500 rows on the bulk copy takes them.
+        Assert.Equal(500, await repo.InsertManyAsync(Enumerable.Range(0, 500).Select(i => new BarcodeRecord { Barcode = "Q" + i })));
+        Assert.Equal(502, await repo.GetCountAsync());
+
+        var two = await repo.GetListAsync(m => m.Barcode == "A1" || m.Barcode == "A2");
+        two.ForEach(r => r.BatchNo = "batch");
+        Assert.Equal(2, await repo.UpdateManyAsync(two.ToArray()));
+        two[0].Layer = 5;
+        Assert.Equal(2, await repo.InsertOrUpdateManyAsync(new[] { two[0], new BarcodeRecord { Barcode = "A3" } }));
+
+        Assert.Equal(new[] { "batch", "batch" }, (await repo.GetListAsync(m => m.Barcode == "A1" || m.Barcode == "A2")).Select(r => r.BatchNo));
+        Assert.Equal(5, (await repo.FindByKeyAsync(two[0].Id)).Layer);
+        Assert.Equal(503, await repo.GetCountAsync());
     }
 
     [Fact]
