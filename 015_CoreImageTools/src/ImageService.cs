@@ -64,8 +64,7 @@ namespace Core.ImageTools
                     //范围备注信息
                     Cv2.PutText(dstImage3, remark, new Point(img1_width, dst_height + 30), HersheyFonts.HersheySimplex, 1, Scalar.Red, 2);
                     //保存图片
-                    Cv2.ImWrite(filePath, dstImage3);
-                    return true;
+                    return Cv2.ImWrite(filePath, dstImage3);
                 }
             }
             catch (System.Exception ex)
@@ -143,8 +142,7 @@ namespace Core.ImageTools
                 Cv2.PutText(dst3, $"DateTime: {DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}", new Point(50, maxHeight - 150), HersheyFonts.HersheySimplex, 3, Scalar.Red, 4);
                 Cv2.PutText(dst3, remark, new Point(50, maxHeight - 60), HersheyFonts.HersheySimplex, 3, Scalar.Red, 4);
 
-                Cv2.ImWrite(filePath, dst3);
-                return true;
+                return Cv2.ImWrite(filePath, dst3);
             }
             catch (System.Exception ex)
             {

@@ -66,4 +66,18 @@ public class ImageServiceTests
         Assert.StartsWith("拼图出错:", ex.Message);
         Assert.False(File.Exists(path));
     }
+
+    [Fact]
+    public void WriteImagesToOne_IntoAMissingFolder_ReportsFalse()
+    {
+        var service = new ImageService();
+        var path = Path.Combine(Path.GetTempPath(), $"missing-{Guid.NewGuid():N}", "out.png");
+        Assert.False(service.WriteImagesToOne(
+            new Mat(10, 10, MatType.CV_8UC1),
+            new Mat(10, 10, MatType.CV_8UC1),
+            new Mat(10, 10, MatType.CV_8UC1),
+            "OK", path));
+        Assert.False(service.WriteImagesToOne(new List<Mat> { new Mat(200, 100, MatType.CV_8UC1) }, "remark", path));
+        Assert.False(File.Exists(path));
+    }
 }
