@@ -56,8 +56,7 @@ public static class EapConfig
     {
         get
         {
-            // Exact, case-sensitive comparison against the whole file text, so a trailing newline
-            // or spaces in Project.txt make this false.
+            // Exact, case-sensitive comparison against the name read from Project.txt.
             if (GetProjectName() == "valritra")
             {
                 return true;
@@ -183,7 +182,7 @@ public static class EapConfig
         {
             encode = Encoding.Default;
         }
-        // Returned text is not trimmed, so whitespace and line breaks stay part of the name.
-        return encode.GetString(bytes);
+        // A byte-order mark and leading or trailing line breaks are not part of the name.
+        return encode.GetString(bytes).Trim('\uFEFF', '\r', '\n');
     }
 }

@@ -19,6 +19,10 @@ public class EapConfigTests
             Assert.False(EapConfig.FlowLineResetFlip);
             Assert.Equal("valritra", EapConfig.ProjectName);
             Assert.True(EapConfig.AllowBarcodeNG);
+            // Saved by an editor, with a byte-order mark and a line break.
+            File.WriteAllText(Path.Combine(dir, "Project.txt"), "valritra\r\n", System.Text.Encoding.UTF8);
+            Assert.Equal("valritra", EapConfig.ProjectName);
+            Assert.True(EapConfig.AllowBarcodeNG);
 
             EapConfig.SavePreviousVid("B-0001", 42);
             Assert.True(EapConfig.LoadPreviousVid(out var barcode, out var vid));

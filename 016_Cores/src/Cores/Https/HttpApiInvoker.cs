@@ -35,9 +35,9 @@ namespace Cores.Https
                     var request = new HttpRequestMessage();
                     request.Method = HttpMethod.Get;
                     request.RequestUri = new Uri(url);
-                    // Send blocks this thread until the headers arrive. The status code is not
+                    // The caller's thread is free while the request runs. The status code is not
                     // checked, so error bodies come back as normal text.
-                    return await Instance.Send(request).Content.ReadAsStringAsync();
+                    return await (await Instance.SendAsync(request)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)
@@ -63,7 +63,7 @@ namespace Cores.Https
                 // This replaces the text/plain content type that StringContent sets by default.
                 request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-                var response = Instance.Send(request);
+                var response = await Instance.SendAsync(request);
                 var rawResult = await response.Content.ReadAsStringAsync();
                 return rawResult;
             }
