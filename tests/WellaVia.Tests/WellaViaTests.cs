@@ -110,6 +110,13 @@ public class WellaViaTests
         options.ModbusWriteFunc = 0x10;
         Assert.True(modbus.Write("52", (short)9).IsSuccess);
         Assert.Equal(new ushort[] { 7, 8, 9 }, plc.Holding[50..53]);
+        // Write code 10 with read code 04: a bit is set in the holding register as read back from it.
+        options.ModbusReadFunc = 0x04;
+        plc.Holding[31] = 0x00F0;
+        Assert.True(modbus.Write("31.2", true).IsSuccess);
+        Assert.Equal(0x00F4, plc.Holding[31]);
+        Assert.Equal(0x04, options.ModbusReadFunc);
+        options.ModbusReadFunc = 0;
         options.ModbusWriteFunc = 0x07;
         Assert.False(modbus.Write("54", (short)1).IsSuccess);
         Assert.Equal(0, plc.Holding[54]);
@@ -143,11 +150,40 @@ public class WellaViaTests
         Assert.Equal("未知异常码:12", modbus.ReadInt16("9999").Message);
         Assert.False(modbus.Write("20000", 1).IsSuccess);
         Assert.False(modbus.ReadInt16("abc").IsSuccess);
+        // The async read hands the exception reply to its callback.
+        var device = new ModbusTcp();
+        Assert.True(device.Connect(Options(plc.Port)).IsSuccess);
+        var done = new TaskCompletionSource<WellaVia.Utilities.Results.PrirelinResult<short>>();
+        device.ReadRegistersAsync<short>(1, 3, 20000, 1, r => done.SetResult(r));
+        Assert.True(done.Task.Wait(2000));
+        Assert.False(done.Task.Result.IsSuccess);
+        Assert.Equal("非法数据地址", done.Task.Result.Message);
+        device.Disconnect();
 
         var refused = CommServiceFactory.CreateService(ProtocolType.ModbusTcp).Content;
         Assert.False(refused.Connect(Options(Peer.ClosedPort())).IsSuccess);
         Assert.False(refused.IsConnected);
         Assert.False(refused.Connect(new ConnectionOptions { Ip = "localhost", Port = plc.Port }).IsSuccess);
+    }
+
+    [Fact]
+    public void ModbusTcp_ConnectToAnotherDeviceWhileConnected_UsesTheNewDevice()
+    {
+        using var first = new ModbusPeer();
+        using var second = new ModbusPeer();
+        first.Holding[1] = 11; second.Holding[1] = 22;
+        using var modbus = Connected(ProtocolType.ModbusTcp, Options(first.Port));
+        Assert.Equal(11, modbus.ReadInt16("1").Content);
+        Assert.True(modbus.Connect(Options(second.Port)).IsSuccess);
+        Assert.Equal(22, modbus.ReadInt16("1").Content);
+
+        var device = new ModbusTcp();
+        Assert.True(device.Connect(Options(first.Port)).IsSuccess);
+        Assert.True(device.Connect(Options(second.Port)).IsSuccess);
+        Assert.True(device.Write("2", new byte[] { 0, 5 }, 0).IsSuccess);
+        Assert.Equal(5, second.Holding[2]);
+        Assert.Equal(0, first.Holding[2]);
+        device.Disconnect();
     }
 
     [Fact]
@@ -234,9 +270,13 @@ public class WellaViaTests
         Assert.Equal("条码 ABC", (await tcp.ReceiveMsgAsync()).Content);
 
         var client = new TcpClient();
+        Assert.False(client.SendMsgc(new byte[] { 1 }).IsSuccess);
+        Assert.False(client.ReceiveMsg().IsSuccess);
         Assert.True(client.Connect(Options(peer.Port)).IsSuccess);
         Assert.True(client.SendMsgc(new byte[] { 1, 2, 3 }).IsSuccess);
         Assert.Equal(new byte[] { 1, 2, 3 }, client.ReceiveMsg().Datas);
+        // Nothing more comes: the receive times out as a failed result.
+        Assert.False(client.ReceiveMsg(200).IsSuccess);
         client.Disconnect();
         Assert.False(CommServiceFactory.CreateService(ProtocolType.Tcp).Content.Connect(Options(Peer.ClosedPort())).IsSuccess);
     }

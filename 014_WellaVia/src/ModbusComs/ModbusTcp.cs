@@ -33,6 +33,7 @@ namespace WellaVia.ModbusComs
         public PrirelinResult Connect(ConnectionOptions connectionOptions)
         {
             PrirelinResult resultModel = new PrirelinResult();
+            var previous = Options;
             Options = connectionOptions;
             // The IP must parse as an IP address; a host name is rejected here.
             if (string.IsNullOrEmpty(Options.Ip) || !IPAddress.TryParse(Options.Ip, out _))
@@ -48,16 +49,17 @@ namespace WellaVia.ModbusComs
                 return resultModel;
             }
 
-            // An existing live connection is kept and reported as success, without applying any
-            // new options to it.
-            if (IsConnected)
+            // An existing live connection to the same IP and port is kept and reported as
+            // success; the new options (e.g. the slave id) apply to it.
+            if (IsConnected && previous.Ip == Options.Ip && previous.Port == Options.Port)
             {
                 resultModel.IsSuccess = true;
                 resultModel.Message = $"Modbus【{Options.Ip}:{Options.Port}】的连接已经在线，不需要重复连接";
                 return resultModel;
             }
 
-            // A new communication unit replaces any previous one, which is not closed first.
+            // A new communication unit replaces any previous one, which is closed first.
+            _commUnit?.Close();
             _commUnit = new CommUnitModbusTcp(Options);
             PrirelinResult<bool> openPrirelinResult = _commUnit.Open(Options.ConnectTimeout);
             return openPrirelinResult;
@@ -312,21 +314,23 @@ namespace WellaVia.ModbusComs
             {
                 (_commUnit as CommUnitModbusTcp).SendAsync(request, resp =>
                 {
-                    // Failures inside the callback are thrown on the send path rather than passed
-                    // to callbackt, so callbackt only sees success or an open failure.
+                    // A failed send, a short reply or an exception reply reaches callbackt as a
+                    // failed result, as an open failure does.
                     if (!resp.IsSuccess)
                     {
-                        throw new Exception(resp.Message);
+                        callbackt?.Invoke(PrirelinResult.CreateFailedResult<T>(resp.Message));
+                        return;
                     }
                     if (resp.Datas == null || resp.Datas.Count < 9)
                     {
-                        throw new Exception("响应数据长度不足");
+                        callbackt?.Invoke(PrirelinResult.CreateFailedResult<T>("响应数据长度不足"));
+                        return;
                     }
                     resp.Datas.RemoveRange(0, 6);
                     if (resp.Datas[1] > 0x80)//错误码
                     {
                         byte errCode = resp.Datas[2];
-                        throw new Exception(ModbusErrors.Errors[errCode]);
+                        callbackt?.Invoke(PrirelinResult.CreateFailedResult<T>(ModbusErrors.Errors[errCode]));
                     }
                     else
                     {

@@ -39,10 +39,10 @@ namespace WellaVia.ModbusComs
         public PrirelinResult Connect(ConnectionOptions connectionOptions)
         {
             Options = connectionOptions;
-            if (IsConnected)
+            if (IsConnected && Plc.Options.Ip == connectionOptions.Ip && Plc.Options.Port == connectionOptions.Port && Plc.Options.SlaveId == connectionOptions.SlaveId)
             {
-                // On an existing connection only the byte order, string reversal and first address
-                // are refreshed; IP and port changes are ignored.
+                // On an existing connection to the same device only the byte order, string reversal
+                // and first address are refreshed; another IP, port or slave id connects anew.
                 _byteTransform.IsStringReverseByteWord = connectionOptions.StringReverse;
                 _byteTransform.EndianType = connectionOptions.EndianType;
                 if (Plc != null)
@@ -52,6 +52,7 @@ namespace WellaVia.ModbusComs
                 }
                 return new PrirelinResult { IsSuccess = true, Message = $"ModbusTcp【{Options.Ip}:{Options.Port}】的连接已经在线，不需要重复连接" };
             }
+            Plc?.Disconnect();
             Plc = new ModbusTcp();
             Plc.EndianType = connectionOptions.EndianType;
             Plc.FirstAddress = connectionOptions.FirstAddress;
@@ -161,7 +162,10 @@ namespace WellaVia.ModbusComs
         /// <param name="value"></param>
         public override PrirelinResult Write(string address, byte[] value)
         {
-            // Unlike the other writes, this one does not check for a missing Plc instance first.
+            if (Plc == null)
+            {
+                return new PrirelinResult(false, "PLC 实例为空");
+            }
             return Plc.Write(address, value, Options.ModbusWriteFunc);
         }
         /// <summary>
@@ -236,7 +240,15 @@ namespace WellaVia.ModbusComs
             if (ModbusExtensions.TryParseBitIndex(address, out var origAddress, out var bitIndex))
             {
                 address = origAddress.ToString();
+                int bakFunc = Options.ModbusReadFunc;
+                // As in the short overload, with write code 0x10 and read code 0x04 the register is
+                // read back with 0x03, so the other bits come from the holding register written.
+                if ((Options.ModbusWriteFunc == 0x10) && (Options.ModbusReadFunc == 0x04))
+                {
+                    Options.ModbusReadFunc = 0x03;
+                }
                 PrirelinResult<short> prirelinResult = base.ReadInt16(address);
+                Options.ModbusReadFunc = bakFunc;
                 if (!prirelinResult.IsSuccess)
                 {
                     return prirelinResult;

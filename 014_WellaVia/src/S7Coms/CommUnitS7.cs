@@ -134,6 +134,9 @@ namespace WellaVia.S7Coms
                         _timeoutObject.Reset();
                         _socket.BeginConnect(IP, Port, callback =>
                         {
+                            // A late callback of an attempt whose socket was replaced leaves the
+                            // new attempt's event and flag alone.
+                            if (callback.AsyncState != _socket) return;
                             _connectState = false; // 连接失败
                             if (callback.AsyncState is Socket obj)
                             {

@@ -144,6 +144,9 @@ namespace WellaVia.TcpComs
                         _timeoutObject.Reset();
                         _socket.BeginConnect(IP, Port, callback =>
                         {
+                            // A late callback of an attempt whose socket was replaced leaves the
+                            // new attempt's event and flag alone.
+                            if (callback.AsyncState != _socket) return;
                             // The callback writes the volatile flag and then sets the event, so
                             // the waiting thread reads the result only after the event has been
                             // signalled.
@@ -312,7 +315,17 @@ namespace WellaVia.TcpComs
                 // The timeout given here is set on the socket and stays there, overriding
                 // ReadTimeout for every later receive.
                 _socket.ReceiveTimeout = timeout;
-                int len = _socket.Receive(bytes, SocketFlags.None);
+                int len;
+                try
+                {
+                    len = _socket.Receive(bytes, SocketFlags.None);
+                }
+                catch (Exception ex)
+                {
+                    prirelinResult.IsSuccess = false;
+                    prirelinResult.Message = ex.Message;
+                    return prirelinResult;
+                }
                 if(len == 0)
                 {
                     prirelinResult.IsSuccess = false;

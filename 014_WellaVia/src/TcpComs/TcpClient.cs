@@ -65,8 +65,8 @@ namespace WellaVia.TcpComs
                 return result;
             }
 
-            // Each call builds a new unit. The previous unit is not closed here, so call
-            // Disconnect before reconnecting.
+            // Each call builds a new unit; the previous one is closed first.
+            _commUnit?.Close();
             _commUnit = new CommUnitTcp(Options.Ip, Options.Port);
             return _commUnit.Open(Options.ConnectTimeout);
         }
@@ -84,9 +84,7 @@ namespace WellaVia.TcpComs
         /// <returns></returns>
         public PrirelinResult SendMsgc(byte[] bytes, int timeout = 1500)
         {
-
-           // This throws NullReferenceException if Connect has never been called, because
-           // _commUnit is still null.
+           if (_commUnit == null) return new PrirelinResult(false, "Tcp未连接");
            return _commUnit.SendMsgc(bytes, timeout);
         }
 
@@ -96,6 +94,7 @@ namespace WellaVia.TcpComs
         /// <returns></returns>
         public PrirelinResult<byte> ReceiveMsg(int timeout = 2000, int bytesLen = 1024)
         {
+         if (_commUnit == null) return new PrirelinResult<byte>(false, "Tcp未连接");
          return _commUnit.ReceiveMsg(timeout, bytesLen);
         }
     }

@@ -99,7 +99,9 @@ namespace WellaVia.TcpComs
             try
             {
                 // The Apewer client connects inside its constructor using a fixed 1000 ms timeout,
-                // so Options.ConnectTimeout is not used on this path.
+                // so Options.ConnectTimeout is not used on this path. A previous client that went
+                // offline is disposed first.
+                Tcp?.Dispose();
                 Tcp = new Apewer.Network.TcpClient(Options.Ip, Options.Port, 1000);
                 return new PrirelinResult(true, $"TCP client {Options.Ip}:{Options.Port} connected.");
             }
