@@ -231,16 +231,16 @@ public class BarcodesTests
         Assert.NotEqual(edit.Id, copy.Id);
         Assert.Equal("W2", copy.Wks);
 
-        // The PLC connection test: refused while an address is empty; a first call only builds the client, a second opens it.
+        // The PLC connection test: refused while an address is empty; the first call with all three opens it, a later one keeps it.
         using var plc = new ModbusPeer();
         edit.PlcPort = plc.Port;
         edit.InpositionAddress = "3";
         edit.ReleaseAddress = "";
         Assert.Null(edit.ConnectPlc());
         edit.ReleaseAddress = "40";
-        Assert.Null(edit.ConnectPlc());
         var connected = edit.ConnectPlc()!;
         Assert.True(connected.IsConnected);
+        Assert.Same(connected, edit.ConnectPlc());
         connected.Close();
 
         // The station's own connection refuses a project with no PLC address before it tries.

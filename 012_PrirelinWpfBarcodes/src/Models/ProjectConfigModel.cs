@@ -497,12 +497,13 @@ namespace Prirelin.Wpf.Barcodes.Models
             {
                 return null;
             }
-            // First call only builds the object and reads IsConnected without opening, so it
-            // returns null; a later call finds it disconnected and opens a fresh one.
+            // The first call builds the object and opens it; a later call that finds it
+            // disconnected opens a fresh one.
             if (_plc == null)
             {
                 // Rack 0 and slot 0 are passed as fixed values; PlcPort defaults to 102.
                 _plc = new Plc(CpuType.S71500, PlcIp, PlcPort, 0, 0);
+                _plc.Open();
                 isConnect = _plc.IsConnected;
 
             }
