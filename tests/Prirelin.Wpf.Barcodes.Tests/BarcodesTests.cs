@@ -266,6 +266,17 @@ public class BarcodesTests
     }
 
     [Fact]
+    public async Task Station_repository_writes_arrays_and_queries_as_well_as_lists()
+    {
+        using var station = new Station();
+        var repository = new Prirelin.Wpf.Barcodes.Repositories.SqlSugarRepository<Log>(station.Get<SqlSugar.ISqlSugarClient>());
+        Assert.Equal(2, await repository.InsertManyAsync(new[] { new Log { Id = 1, Message = "a" }, new Log { Id = 2, Message = "b" } }));
+        Assert.Equal(2, await repository.UpdateManyAsync(new long[] { 1, 2 }.Select(id => new Log { Id = id, Message = "u" + id })));
+        Assert.Equal(2, await repository.InsertOrUpdateManyAsync(new[] { new Log { Id = 2, Message = "v2" }, new Log { Id = 3, Message = "v3" } }));
+        Assert.Equal(new[] { "u1", "v2", "v3" }, (await station.Get<ILogService>().GetListAsync()).OrderBy(l => l.Id).Select(l => l.Message));
+    }
+
+    [Fact]
     public void Language_switch_opens_the_dialog_in_the_current_language_and_relabels_the_run_time()
     {
         using var station = new Station();

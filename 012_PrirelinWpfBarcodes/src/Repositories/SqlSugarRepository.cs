@@ -327,16 +327,15 @@ namespace Prirelin.Wpf.Barcodes.Repositories
             {
                 var result = 0;
                 // Below 500 rows a normal parameterised insert is used; from 500 up the rows go
-                // through the Fastest bulk-copy path in pages of 100000. Both branches cast the
-                // sequence to List<TEntity>, so a caller must pass a real List, or the cast throws
-                // InvalidCastException before any row is written.
+                // through the Fastest bulk-copy path in pages of 100000. Both branches take the
+                // sequence as a List<TEntity>, so any sequence (an array, a query) is accepted.
                 if (entities.Count() < 500)
                 {
-                    result = await _db.CopyNew().Insertable<TEntity>((List<TEntity>)entities).ExecuteCommandAsync();
+                    result = await _db.CopyNew().Insertable<TEntity>(entities.ToList()).ExecuteCommandAsync();
                 }
                 else
                 {
-                    result = await _db.CopyNew().Fastest<TEntity>().PageSize(100000).BulkCopyAsync((List<TEntity>)entities);
+                    result = await _db.CopyNew().Fastest<TEntity>().PageSize(100000).BulkCopyAsync(entities.ToList());
                 }
                 return result;
             }
@@ -360,8 +359,8 @@ namespace Prirelin.Wpf.Barcodes.Repositories
 
         public Task<int> InsertOrUpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
         {
-            // Like InsertManyAsync, the sequence is cast to List<TEntity> and must be one.
-            return _db.CopyNew().Storageable((List<TEntity>)entities).ExecuteCommandAsync();
+            // Like InsertManyAsync, the sequence is taken as a List<TEntity>.
+            return _db.CopyNew().Storageable(entities.ToList()).ExecuteCommandAsync();
         }
 
 
@@ -401,9 +400,9 @@ namespace Prirelin.Wpf.Barcodes.Repositories
         /// <param name="cancellationToken">CancellationToken异步任务取消令牌</param>
         public Task<int> UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
         {
-            // Rows are matched on their primary key by the bulk update; the sequence must be a
-            // List<TEntity> for the cast.
-            return _db.CopyNew().Fastest<TEntity>().BulkUpdateAsync((List<TEntity>)entities);
+            // Rows are matched on their primary key by the bulk update; the sequence is taken as a
+            // List<TEntity>.
+            return _db.CopyNew().Fastest<TEntity>().BulkUpdateAsync(entities.ToList());
         }
         #endregion
 
