@@ -171,6 +171,31 @@ public class BarcodesTests
     }
 
     [Fact]
+    public async Task Scanner_client_ends_a_silent_wait_at_its_timeout_and_keeps_what_an_open_link_sent()
+    {
+        using var station = new Station();
+        using var silent = new SilentPeer();
+        using var scanner = new ScannerPeer("T1", "AB-123");
+        var client = (TcpRawClientService)station.Get<ITcpRawClientService>();
+
+        // A device that takes the command and never answers: each wait ends at its timeout argument.
+        Assert.True(await client.ConnectAsync("127.0.0.1", silent.Port));
+        foreach (var wait in new Func<Task>[] { () => client.ReceiveMsgAsync(300), () => client.SendAndReceiveMsgAsync("T1", 1024, 300) })
+        {
+            var task = wait();
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => task);
+        }
+        client.DisConnect();
+
+        // A scanner that keeps its link open: the stream read returns what it sent once the timeout passes.
+        Assert.True(await client.ConnectAsync("127.0.0.1", scanner.Port));
+        Assert.True(await client.SendMsgAsync("T1"));
+        Assert.Equal("AB-123", System.Text.Encoding.UTF8.GetString(client.ReceiveStreamAsync(300)!.ToArray()));
+        client.DisConnect();
+    }
+
+    [Fact]
     public void Ng_parts_fail_the_check_and_a_repeated_module_is_not_counted_again()
     {
         var project = Project(0, "", 0, 0, 0, 0);

@@ -122,3 +122,13 @@ public sealed class ScannerPeer(string trigger, string barcode) : Peer
             socket.Send(Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(buffer, 0, n) == trigger ? barcode : "NR"));
     }
 }
+
+/// <summary>A device on 127.0.0.1 that takes what it is sent, never answers and keeps the connection open.</summary>
+public sealed class SilentPeer : Peer
+{
+    protected override void Serve(Socket socket)
+    {
+        var buffer = new byte[256];
+        while (socket.Receive(buffer) > 0) { }
+    }
+}

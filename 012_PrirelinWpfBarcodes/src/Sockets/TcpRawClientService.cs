@@ -129,6 +129,8 @@ namespace Prirelin.Wpf.Barcodes.Sockets
                 return string.Empty;
             }
 
+            TcpClient.ReceiveTimeout = timeout;
+            TcpClient.SendTimeout = timeout;
             // A blocked send throws SocketException once SendTimeout expires; it does not return
             // 0.
             var sendRes = TcpClient.Send(bytes, SocketFlags.None);
@@ -164,7 +166,8 @@ namespace Prirelin.Wpf.Barcodes.Sockets
                 return string.Empty;
             }
 
-            // Timeouts set here stay on the socket and carry into later calls.
+            // Timeouts set here stay on the socket and carry into later calls. They do not apply
+            // to the async receive, which the timeout cancels (0 or less waits without limit).
             TcpClient.ReceiveTimeout = timeout;
             TcpClient.SendTimeout = timeout;
             var sendRes = await TcpClient.SendAsync(bytes, SocketFlags.None);
@@ -174,8 +177,9 @@ namespace Prirelin.Wpf.Barcodes.Sockets
             }
 
             byte[] received = new byte[bytesLen];
+            using var timeoutSource = new CancellationTokenSource(timeout > 0 ? timeout : Timeout.Infinite);
             // One read only, as in the synchronous overload, so long or split replies are cut.
-            var bytesNum = await TcpClient.ReceiveAsync(received, SocketFlags.None);
+            var bytesNum = await TcpClient.ReceiveAsync(received, SocketFlags.None, timeoutSource.Token);
             if (bytesNum == 0)
             {
                 return string.Empty;
@@ -201,8 +205,12 @@ namespace Prirelin.Wpf.Barcodes.Sockets
 
             TcpClient.ReceiveTimeout = timeout;
             byte[] received = new byte[bytesLen];
-            // Cancelling the token ends the wait with an exception rather than an empty string.
-            var bytesNum = await TcpClient.ReceiveAsync(received, SocketFlags.None, cancellationToken);
+            // The async receive ignores ReceiveTimeout, so the timeout cancels it (0 or less waits
+            // without limit). The timeout or the token ends the wait with an exception rather than
+            // an empty string.
+            using var timeoutSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            timeoutSource.CancelAfter(timeout > 0 ? timeout : Timeout.Infinite);
+            var bytesNum = await TcpClient.ReceiveAsync(received, SocketFlags.None, timeoutSource.Token);
             if (bytesNum == 0)
             {
                 return string.Empty;
@@ -287,8 +295,9 @@ namespace Prirelin.Wpf.Barcodes.Sockets
         }
 
         /// <summary>
-        /// This reads synchronously until the peer closes or ReceiveTimeout throws SocketException.
-        /// The stream is returned positioned at its end, so callers must seek to 0 before reading.
+        /// This reads synchronously until the peer closes or ReceiveTimeout expires, and returns what
+        /// arrived either way. The stream is returned positioned at its end, so callers must seek to 0
+        /// before reading.
         /// </summary>
         public MemoryStream? ReceiveStreamAsync(int timeout = 2000,
             int bytesLen = 1024, CancellationToken cancellationToken = default)
@@ -304,9 +313,16 @@ namespace Prirelin.Wpf.Barcodes.Sockets
             int bytesNum;
             var ms = new MemoryStream();
 
-            while ((bytesNum = TcpClient.Receive(received)) > 0)
+            try
             {
-                ms.Write(received, 0, bytesNum);
+                while ((bytesNum = TcpClient.Receive(received)) > 0)
+                {
+                    ms.Write(received, 0, bytesNum);
+                }
+            }
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut)
+            {
+                // A peer that keeps the connection open ends the read by the timeout.
             }
 
             return ms;
