@@ -210,7 +210,15 @@ public class BarcodeViewModel : ObservableObject
         var hasSaveDays = int.TryParse(_configurationRoot.GetSection("dbconfig:logSavedDays").Value, out saveDays);
         saveDays = hasSaveDays ? saveDays : 7;
         var saveDate = DateTime.Now.AddDays(-saveDays);
-        ClearDate(saveDate);
+        // The timer runs this on a pool thread, where an exception would end the program.
+        try
+        {
+            ClearDate(saveDate);
+        }
+        catch (Exception e)
+        {
+            LogInfo($"【日志清除】清除日志出错:" + e.Message);
+        }
     }
 
     /// <summary>
@@ -2099,6 +2107,11 @@ public class BarcodeViewModel : ObservableObject
             MessageBoxButton.YesNo, MessageBoxImage.Warning);
 
         var projectInfo = _projectConfigService.GetAsync(m => m.Id > 0).GetAwaiter().GetResult();
+        if (projectInfo == null)
+        {
+            System.Windows.MessageBox.Show("项目参数未配置，请配置参数");
+            return;
+        }
         var extProp = projectInfo.ExtraProperty?.Split(";")?.ToList() ?? new List<string>();
         string boxCF = extProp.FirstOrDefault(m => m.Contains("box"));
         if (rs == MessageBoxResult.Yes)
