@@ -89,10 +89,16 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
                     return;
                 var entity = ProConfig.Adapt<ProjectConfig>();
                 bool res = false;
-                // Id 0 means no stored row yet, so it is inserted; imported configs reach here
-                // with the Id of the configuration they replace.
+                // Id 0 means no stored row yet, so it is inserted and its new Id kept, so the next
+                // confirm updates it; imported configs reach here with the Id of the configuration
+                // they replace.
                 if (entity.Id == 0)
-                    res = await _projectConfigService.InsertAsync(entity) != null;
+                {
+                    var added = await _projectConfigService.InsertAsync(entity);
+                    res = added != null;
+                    if (res)
+                        ProConfig.Id = added.Id;
+                }
                 else
                     res = await _projectConfigService.UpdateAsync(entity);
                 MessageBox.Show("更新结果:" + (res ? "成功" : "失败"), "更新提醒");
@@ -151,9 +157,10 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
                         return;
                     if (string.IsNullOrEmpty(dialog.FileName))
                         return;
-                    // Strips any ".huli" and appends it once, so "line.huli" and "line" both save
-                    // as "line.huli"; a ".huli" inside the name is stripped too.
-                    dialog.FileName = dialog.FileName.Replace(".huli", "");
+                    // Strips a trailing ".huli" and appends it once, so "line.huli" and "line" both
+                    // save as "line.huli"; the rest of the path stays as chosen.
+                    if (dialog.FileName.EndsWith(".huli"))
+                        dialog.FileName = dialog.FileName.Substring(0, dialog.FileName.Length - ".huli".Length);
                     string proPath = dialog.FileName + ".huli";
                     JsonHelper.Save(project, proPath);
                     MessageBox.Show("文件已保存");
