@@ -84,13 +84,13 @@ namespace Prirelin.Wpf.Barcodes
             { Directory.CreateDirectory(baseFilePath); }
             // The yyyyMMddHH stamp starts a new log file each hour.
             string filePath = Path.Combine(baseFilePath, $"Error_{@DateTime.Now.ToString("yyyyMMddHH")}.log");
-            if (!File.Exists(filePath))
-            {
-                File.Create(filePath).Dispose();
-            }
-            // Serializes appends from concurrent callers within this process.
+            // Serializes the file's creation and appends from concurrent callers within this process.
             lock (_locker)
             {
+                if (!File.Exists(filePath))
+                {
+                    File.Create(filePath).Dispose();
+                }
                 File.AppendAllText(filePath, $"【{@DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}】{ errMsg }{Environment.NewLine}", Encoding.UTF8);
             }
             MessageBox.Show("发生异常，具体查看日志信息:" + errMsg);//提示用户发生异常
