@@ -6,6 +6,7 @@ using Application.Share.Models;
 using Application.Share.Prisms;
 using Application.Share.Types;
 using Cores.Ioc;
+using Prism.Events;
 using Xunit;
 using static Application.FlowLine.Tests.Line;
 
@@ -120,6 +121,51 @@ public class FeedbackTests
         finally
         {
             Project.FLTrayNoAddr = trayAddr;
+        }
+    }
+
+    /// <summary>
+    /// The older flow-line manager (Initialize), registered and not started by the program: made here on a PLC of its
+    /// own, its loop connects there; then the program closes (the close handler's step that stops the loop and the
+    /// waits; CloseAppEvent would stop the flow line too), and the release signal is written with read-back.
+    /// </summary>
+    [Fact]
+    public void OlderManager_RetriesAFailedReleaseWriteWithReadBack_AndAReleaseFindingThePlcOfflineAfterTheCloseEnds()
+    {
+        _ = Container;
+        using var plc = new ReleasePlc();
+        var online = new List<string>();
+        var signs = new List<string>();
+        PrismProvider.EventAggregator.GetEvent<StateEvent>().Subscribe(a => { lock (online) online.Add(a.State); }, ThreadOption.PublisherThread, true, a => a.StateName == StateNameType.DeviceCommunication);
+        PrismProvider.EventAggregator.GetEvent<StateEvent>().Subscribe(a => { lock (signs) signs.Add(a.State); }, ThreadOption.PublisherThread, true, a => a.StateName == StateNameType.FLReleaseSign);
+        var ended = Steps(ProcessEventType.EndtWork);
+        int port = Project.FlowLineDevicePort;
+        Project.FlowLineDevicePort = plc.Port;
+        lock (LogLines) LogLines.Clear();
+        var older = new Initialize.Services.FlowLineManager();
+        try
+        {
+            Assert.True(Until(() => { lock (online) return online.Contains("在线"); }));
+            Project.FlowLineDevicePort = port;
+            older.CancelTask();
+            Assert.True(Until(() => { lock (LogLines) return LogLines.Contains("【流水线】设备停止工作"); }));
+
+            // The first write of the release signal fails: the next one is read back and the release succeeds.
+            plc.FailWrites = 1;
+            Publish(new ProcessContext { Barcode = "BC-OLD-01" }, ProcessEventType.ReleaseModuleEvent);
+            Assert.Equal(1, plc.Registers[Release]);
+            Assert.Equal(("1", 1), (signs.Last(), ended.Count));
+
+            // The PLC drops the connection on the next write: the release, finding it offline, fails and ends.
+            plc.Drop = true;
+            var release = Task.Run(() => Publish(new ProcessContext { Barcode = "BC-OLD-02" }, ProcessEventType.ReleaseModuleEvent));
+            Assert.True(release.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(("0", 2), (signs.Last(), ended.Count));
+        }
+        finally
+        {
+            older.CancelTask();
+            Project.FlowLineDevicePort = port;
         }
     }
 

@@ -178,3 +178,41 @@ public sealed class ScannerPeer
 
     public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 }
+
+/// <summary>
+/// A Modbus TCP PLC on 127.0.0.1 with holding registers (FC 3, 6, 16): it answers the next FailWrites writes with an
+/// exception, and while Drop is set it closes the connection on a write.
+/// </summary>
+public sealed class ReleasePlc : WellaVia.Tests.Peer
+{
+    public readonly ushort[] Registers = new ushort[0x10000];
+    public int FailWrites;
+    public volatile bool Drop;
+
+    protected override void Serve(Socket socket)
+    {
+        while (true)
+        {
+            var head = ReadExactly(socket, 6);
+            var body = ReadExactly(socket, head[4] << 8 | head[5]);
+            int a = body[2] << 8 | body[3], n = body[4] << 8 | body[5];
+            var pdu = new List<byte> { body[1] };
+            if (body[1] == 3)
+            {
+                pdu.Add((byte)(n * 2));
+                for (int i = 0; i < n; i++) pdu.AddRange(new[] { (byte)(Registers[a + i] >> 8), (byte)Registers[a + i] });
+            }
+            else if (Drop) return;
+            else if (FailWrites > 0) { FailWrites--; pdu = new List<byte> { (byte)(body[1] | 0x80), 4 }; }
+            else
+            {
+                if (body[1] == 6) Registers[a] = (ushort)n;
+                else for (int i = 0; i < n; i++) Registers[a + i] = (ushort)(body[7 + 2 * i] << 8 | body[8 + 2 * i]);
+                pdu.AddRange(body.Skip(2).Take(4));
+            }
+            var reply = new List<byte> { head[0], head[1], 0, 0, (byte)((pdu.Count + 1) >> 8), (byte)(pdu.Count + 1), body[0] };
+            reply.AddRange(pdu);
+            socket.Send(reply.ToArray());
+        }
+    }
+}

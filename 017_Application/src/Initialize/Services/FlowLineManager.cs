@@ -109,10 +109,9 @@ namespace Application.Initialize.Services
 
                             LoggerService.LoggerInfo("【放行组件】地址【" + _project.FLFeedbackAddr + "】,值【1】，结果:" + (write.IsSuccess ? "成功" : "失败"),
                                  copy.Barcode);
-                            // The flag is combined with &=, so it stays false for the rest of the
-                            // attempt once a write fails. A later read-back failure or mismatch
-                            // sets it back to false explicitly.
-                            result &= write.IsSuccess;
+                            // Each attempt starts from its own write result, so a failed write or
+                            // read-back does not fail the attempts after it.
+                            result = write.IsSuccess;
                             if (result)
                             {
                                 LoggerService.LoggerInfo("【放行组件】写入成功，开始读取写入的值[1]",
@@ -170,14 +169,13 @@ namespace Application.Initialize.Services
 
         /// <summary>
         /// Blocks while the device is disconnected, waiting in rounds of ten 300 ms checks plus a
-        /// 300 ms pause, without a time limit. Reconnecting is left to the polling loop.
-        /// Cancellation throws inside the try, and the exception is swallowed, so the wait keeps
-        /// looping.
+        /// 300 ms pause, until the device is connected or the tasks are cancelled. Reconnecting is
+        /// left to the polling loop.
         /// </summary>
         private bool AssertPlcConnection()
         {
             if (_project == null) return false;
-            while (!_commService.IsConnected)
+            while (!_commService.IsConnected && !_tokenSource.IsCancellationRequested)
                 try
                 {
                     LoggerService.LoggerInfo("【PLC连接】设备掉线, 开始断线重连");
@@ -240,13 +238,13 @@ namespace Application.Initialize.Services
         {
             var assemblies = PrismProvider.Assemblies;
             Type? type = null;
-            // A later assembly that has DeviceType-marked classes overwrites the match from an
-            // earlier one, even when its own lookup finds none.
+            // The first assembly whose DeviceType-marked classes hold a match decides; later ones
+            // do not overwrite it.
             foreach (var assembly in assemblies)
             {
                 var tTypes = assembly.GetTypes().Where(p => p.IsDefined(typeof(WellaVia.Utilities.Attributes.DeviceTypeAttribute))).ToArray();
                 if (tTypes != null && tTypes.Length != 0)
-                    type = tTypes.FirstOrDefault(m => m.GetCustomAttribute<WellaVia.Utilities.Attributes.DeviceTypeAttribute>().DeviceType == deviceType);
+                    type ??= tTypes.FirstOrDefault(m => m.GetCustomAttribute<WellaVia.Utilities.Attributes.DeviceTypeAttribute>().DeviceType == deviceType);
             }
             // Picks the public static field whose Description equals the configured device name,
             // and returns the protocol type from that field's attribute, or null.
