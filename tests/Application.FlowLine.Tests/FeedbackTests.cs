@@ -124,6 +124,29 @@ public class FeedbackTests
         }
     }
 
+    [Fact]
+    public void Feedback_AnAngleFlipOrRotateThatIsNoWholeNumber_IsNotWritten_AndFailsTheRelease()
+    {
+        _ = Container;
+        var done = Steps(ProcessEventType.UploadCompleteProcess);
+        var cases = new[]
+        {
+            (("1.5", "1", "1"), new ushort[] { 321, 2, 0, 1, 1, 1 }),
+            (("11", "1.5", "1"), new ushort[] { 321, 2, 11, 0, 1, 1 }),
+            (("11", "1", "1.5"), new ushort[] { 321, 2, 11, 1, 0, 1 }),
+        };
+        for (int i = 0; i < cases.Length; i++)
+        {
+            Array.Clear(Plc.Registers, VirId, 6);
+            var context = Graded("BC-FEED-05");
+            (context.IngredientAngle, context.IngredientFlip, context.IngredientRotate) = cases[i].Item1;
+            Publish(context, ProcessEventType.FeedbackProcess);
+            Assert.True(Until(() => done.Count == i + 1));
+            Assert.Equal(cases[i].Item2, Written);
+            Assert.False(done.Last().ReleaseModule);
+        }
+    }
+
     /// <summary>
     /// The older flow-line manager (Initialize), registered and not started by the program: made here on a PLC of its
     /// own, its loop connects there; then the program closes (the close handler's step that stops the loop and the

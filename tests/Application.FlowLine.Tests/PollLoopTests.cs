@@ -3,6 +3,7 @@ using Application.Share.Models;
 using Application.Share.Types;
 using Cores.Ioc;
 using Prism.Events;
+using Prirelin.Net.Entities.Projects;
 using Prirelin.Net.Entities.Records;
 using Xunit;
 using static Application.FlowLine.Tests.Line;
@@ -45,6 +46,27 @@ public class PollLoopTests
         // A module standing in position starts one cycle, with the barcode read from the PLC.
         Assert.Equal("BC-POLL-01", Assert.Single(barcodes).Barcode);
         Assert.Empty(olderLoop);
+    }
+
+    [Fact]
+    public void PollLoop_ReportsTheTrayCounts_WhenAConfiguredTrayIsNumberedBeyondTheSlots()
+    {
+        Leave();
+        // A third tray in the project, which has two slots (MaxTrays 2): the two slots are still reported.
+        var configured = Project.GradingTrays;
+        Project.GradingTrays = configured!.Append(new GradingTray { Index = 3, Name = "T3", ActualCountAddr = "44", MaxCountAddr = "45" }).ToList();
+        try
+        {
+            Thread.Sleep(300);
+            var trays = new List<List<TrayInfo>>();
+            PrismProvider.EventAggregator.GetEvent<GradingEvent>().Subscribe(t => { lock (trays) trays.Add(t.Select(x => new TrayInfo { TrayNo = x.TrayNo, ActCount = x.ActCount, MaxCount = x.MaxCount }).ToList()); }, true);
+            (Plc.Registers[Tray1Act], Plc.Registers[Tray1Max], Plc.Registers[Tray2Act], Plc.Registers[Tray2Max]) = (5, 10, 6, 10);
+            Assert.True(Until(() => { lock (trays) return trays.Any(l => l.OrderBy(t => t.TrayNo).Select(t => (t.TrayNo, t.ActCount, t.MaxCount)).SequenceEqual(new[] { (1, 5, 10), (2, 6, 10) })); }));
+        }
+        finally
+        {
+            Project.GradingTrays = configured;
+        }
     }
 
     [Fact]

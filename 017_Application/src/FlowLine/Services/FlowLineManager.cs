@@ -270,11 +270,11 @@ public class FlowLineManager
             _manualGradingTrayNo = ctx;
         });
 
-        // This handler runs on the publisher's thread and can overlap the report the loop makes on
-        // every pass.
+        // This handler runs on the publisher's thread; the lock keeps it from overlapping the report
+        // the loop makes on every pass.
         Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.TriggerCountEvent>().Subscribe(() =>
         {
-            ReportFlowLineModulesInfo();
+            lock (_context) ReportFlowLineModulesInfo();
         });
 
         // This second ProcessEvent subscription is filtered to FeedbackProcess; the earlier one
@@ -457,9 +457,8 @@ public class FlowLineManager
                             AssertPlcConnection();
 
                             // short.Parse throws on text that is not a whole number within short
-                            // range. The empty catch swallows the exception, so nothing is written
-                            // and actualResult is unchanged. Every remaining attempt fails the
-                            // same way.
+                            // range. Nothing is written then, the catch fails the feedback, and
+                            // every remaining attempt fails the same way.
                             var cornerResult = CommServiceWrite(_project.FLAngleAddr, short.Parse(context.IngredientAngle));
 
                             Share.Loggers.LoggerService.LoggerInfo($"【反馈数据写入】【{i + 1}】护角地址【{_project.FLAngleAddr}】,值【{context.IngredientAngle}】，结果:{(cornerResult.IsSuccess ? "成功" : "失败")}",
@@ -505,7 +504,7 @@ public class FlowLineManager
                                 await Task.Delay((int)writeDelayMs);
                             }
                         }
-                        catch (Exception) { }
+                        catch (Exception) { actualResult = false; }
 
                     }
                 }
@@ -573,7 +572,7 @@ public class FlowLineManager
                                 await Task.Delay((int)writeDelayMs);
                             }
                         }
-                        catch (Exception) { }
+                        catch (Exception) { actualResult = false; }
 
 
                     }
@@ -646,7 +645,7 @@ public class FlowLineManager
                         }
                         catch (Exception)
                         {
-
+                            actualResult = false;
                         }
                     }
                 }
@@ -954,10 +953,9 @@ public class FlowLineManager
                     {
                         if (!string.IsNullOrEmpty(tray.ActualCountAddr) && !string.IsNullOrEmpty(tray.MaxCountAddr))
                         {
-                            // First throws when no slot has this Index, for example tray Index 12
-                            // with 10 slots. The outer catch then skips the remaining trays and
-                            // the GradingEvent.
-                            var item = _context.TrayInfos.First(m => m.TrayNo == tray.Index);
+                            // A tray whose Index has no slot, for example tray Index 12 with 10
+                            // slots, is skipped.
+                            var item = _context.TrayInfos.FirstOrDefault(m => m.TrayNo == tray.Index);
                             if (item != null)
                             {
                                 var actRes = CommServiceReadInt16(tray.ActualCountAddr);
@@ -1050,10 +1048,9 @@ public class FlowLineManager
                 continue;
             }
 
-            // This assignment runs for every assembly that has attributed types, so the last such
-            // assembly decides the result. It is null when that assembly has no type for
-            // deviceType.
-            deviceTypeEnum = types.FirstOrDefault(m => m.GetCustomAttribute<WellaVia.Utilities.Attributes.DeviceTypeAttribute>()!.DeviceType == deviceType);
+            // The first assembly that has a type for deviceType decides the result; a later one
+            // does not overwrite it.
+            deviceTypeEnum ??= types.FirstOrDefault(m => m.GetCustomAttribute<WellaVia.Utilities.Attributes.DeviceTypeAttribute>()!.DeviceType == deviceType);
         }
 
         // The protocol is the public static field whose Description equals deviceName exactly,
@@ -1222,7 +1219,7 @@ public class FlowLineManager
 
                         // Positions and slot counts are reported on every pass, before the
                         // in-position check, and this continues while the line is being cleared.
-                        ReportFlowLineModulesInfo();
+                        lock (_context) ReportFlowLineModulesInfo();
 
                         // While clearing, nothing is detected or triggered. The pass repeats about
                         // every 2 s until a ClearLineEvent sets the flag to false.
