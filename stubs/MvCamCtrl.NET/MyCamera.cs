@@ -42,11 +42,15 @@ namespace MvCamCtrl.NET
             public SPECIAL_INFO SpecialInfo;
         }
 
+        /// <summary>The device's transport-layer info: the GigE view, or the USB view for a USB device.</summary>
         [StructLayout(LayoutKind.Sequential)]
         public struct SPECIAL_INFO
         {
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
             public byte[] stGigEInfo;
+
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+            public byte[] stUsb3VInfo;
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
@@ -57,6 +61,16 @@ namespace MvCamCtrl.NET
 
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
             public string chSerialNumber;
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+        public struct MV_USB3_DEVICE_INFO
+        {
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            public string chSerialNumber;
+
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            public string chUserDefinedName;
         }
 
         [StructLayout(LayoutKind.Sequential)]

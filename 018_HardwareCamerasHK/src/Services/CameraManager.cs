@@ -71,8 +71,6 @@ public class CameraManager: ICameraManager
                 continue;
 
             var mInfo = (MyCamera.MV_CC_DEVICE_INFO) Marshal.PtrToStructure(pDeviceInfo, typeof (MyCamera.MV_CC_DEVICE_INFO))!;
-            // The GigE view of the device info is read for USB devices too, so their id is built
-            // from whatever that view holds.
             var gigeInfo = (MyCamera.MV_GIGE_DEVICE_INFO) MyCamera.ByteToStruct(mInfo.SpecialInfo.stGigEInfo, typeof (MyCamera.MV_GIGE_DEVICE_INFO));
             
             // The id is "name-serial" when a user-defined name is set and the bare serial
@@ -81,6 +79,12 @@ public class CameraManager: ICameraManager
             var cameraId = gigeInfo.chUserDefinedName != ""
                 ? gigeInfo.chUserDefinedName + "-" + gigeInfo.chSerialNumber
                 : gigeInfo.chSerialNumber;
+            // A USB camera's name and serial are in the USB view of the device info.
+            if (mInfo.nTLayerType == MyCamera.MV_USB_DEVICE)
+            {
+                var usbInfo = (MyCamera.MV_USB3_DEVICE_INFO) MyCamera.ByteToStruct(mInfo.SpecialInfo.stUsb3VInfo, typeof (MyCamera.MV_USB3_DEVICE_INFO));
+                cameraId = usbInfo.chUserDefinedName != "" ? usbInfo.chUserDefinedName + "-" + usbInfo.chSerialNumber : usbInfo.chSerialNumber;
+            }
             
 
             if (!string.IsNullOrEmpty(cameraId))

@@ -34,12 +34,11 @@ public class HkCamera: CameraBase
         // A camera that was never created gives -1, so DoClose reports failure instead of doing
         // nothing.
         result = _myCamera?.MV_CC_StopGrabbing_NET() ?? -1;
-        // Each step stops at the first failure, so a failed stop leaves the device open and not
-        // destroyed.
+        // A failed stop, as for a camera whose init failed before grabbing started, is only logged,
+        // so the device is still closed and destroyed; close and destroy stop at the first failure.
         if (result != 0)
         {
             LoggerService.LoggerInfo($"海康停止抓图失败:{result}");
-            return false;
         }
 
         result = _myCamera?.MV_CC_CloseDevice_NET() ?? -1;
@@ -92,6 +91,12 @@ public class HkCamera: CameraBase
             var cameraId = gigeInfo.chUserDefinedName != ""
                 ? gigeInfo.chUserDefinedName + "-" + gigeInfo.chSerialNumber
                 : gigeInfo.chSerialNumber;
+            // A USB camera's name and serial are in the USB view of the device info.
+            if (mInfo.nTLayerType == MyCamera.MV_USB_DEVICE)
+            {
+                var usbInfo = (MyCamera.MV_USB3_DEVICE_INFO) MyCamera.ByteToStruct(mInfo.SpecialInfo.stUsb3VInfo, typeof (MyCamera.MV_USB3_DEVICE_INFO));
+                cameraId = usbInfo.chUserDefinedName != "" ? usbInfo.chUserDefinedName + "-" + usbInfo.chSerialNumber : usbInfo.chSerialNumber;
+            }
 
             if (!string.IsNullOrEmpty(cameraId) && cameraId.Equals(CameraConfig.CameraId))
             {
@@ -146,6 +151,8 @@ public class HkCamera: CameraBase
             return false;
         }
         
+        // From here on a failure releases the opened device (DoClose), so the camera can be opened
+        // again.
         // ch:探测网络最佳包大小(只对GigE相机有效) | en:Detection network optimal package size(It only works for the GigE camera)
         if (device.nTLayerType == MyCamera.MV_GIGE_DEVICE)
         {
@@ -158,12 +165,14 @@ public class HkCamera: CameraBase
                 if (result != 0)
                 {
                     LoggerService.LoggerInfo($"设置海康相机GevSCPSPacketSize失败:{result}");
+                    DoClose();
                     return false;
                 }
             }
             else
             {
                 LoggerService.LoggerInfo($"获取海康相机GevSCPSPacketSize失败:{result}");
+                DoClose();
                 return false;
             }
         }
@@ -173,6 +182,7 @@ public class HkCamera: CameraBase
         if (result != 0)
         {
             LoggerService.LoggerInfo($"海康相机开启触发模式失败:{result}");
+            DoClose();
             return false;
         }
 
@@ -180,6 +190,7 @@ public class HkCamera: CameraBase
         if (result != 0)
         {
             LoggerService.LoggerInfo($"海康相机开启软触发失败:{result}");
+            DoClose();
             return false;
         }
         
@@ -190,6 +201,7 @@ public class HkCamera: CameraBase
         if (result != 0)
         {
             LoggerService.LoggerInfo($"海康相机开启回调失败:{result}");
+            DoClose();
             return false;
         }
 
@@ -197,6 +209,7 @@ public class HkCamera: CameraBase
         if (result != 0)
         {
             LoggerService.LoggerInfo($"海康相机开启抓图失败:{result}");
+            DoClose();
             return false;
         }
 
