@@ -193,6 +193,7 @@ namespace MesKeeper.Tests
             var folder = Path.Combine(root, "files");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "keep.txt"), "old");
+            File.WriteAllText(Path.Combine(folder, "failed.txt"), "old");
             var results = new ConcurrentQueue<Result>();
             var downloader = new Downloader { DirPath = folder, Progress = r => results.Enqueue(r) };
             var big = string.Concat(Enumerable.Range(0, 1000).Select(i => i + ","));
@@ -202,7 +203,9 @@ namespace MesKeeper.Tests
                 downloader.Push(files.Url + "b.txt", "deep/b.txt");
                 downloader.Push(files.Url + "a.txt", "keep.txt", false);
                 downloader.Push(files.Url + "a.txt", "../escape.txt");
-                Assert.True(Station.Wait(() => results.Count == 4));
+                // Nothing answers on this port: the request fails.
+                downloader.Push("http://127.0.0.1:" + Station.FreePort() + "/a.txt", "failed.txt");
+                Assert.True(Station.Wait(() => results.Count == 5));
                 downloader.Break(true);
             }
             try
@@ -211,8 +214,10 @@ namespace MesKeeper.Tests
                 Assert.Equal(big, File.ReadAllText(Path.Combine(folder, "deep", "b.txt")));
                 Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "keep.txt")));
                 Assert.False(File.Exists(Path.Combine(root, "escape.txt")));
-                var refused = results.Single(r => !r.Success);
-                Assert.Equal("../escape.txt", refused.Item.Path);
+                Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "failed.txt")));
+                Assert.Equal(new[] { "a.txt", "failed.txt", "keep.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+                Assert.Equal(new[] { "../escape.txt", "failed.txt" }, results.Where(r => !r.Success).Select(r => r.Item.Path).OrderBy(p => p, StringComparer.Ordinal));
+                var refused = results.Single(r => r.Item.Path == "../escape.txt");
                 Assert.Equal("下载项的文件路径不在下载文件夹内。", refused.Message);
                 Assert.Equal(0, downloader.Remains);
             }

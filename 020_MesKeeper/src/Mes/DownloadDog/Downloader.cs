@@ -206,11 +206,13 @@ namespace MesKeeper.Mes.DownloadDog
             }
 
             // 打开文件流。
+            // The download goes to a temporary file, deleted on close; the target is written only
+            // after the whole response is read, so a failed or broken download leaves it as it was.
             using (var fs = new FileStream(
-                path,
+                path + ".tmp",
                 FileMode.Create,
                 FileAccess.ReadWrite,
-                FileShare.None))
+                FileShare.None, 4096, FileOptions.DeleteOnClose))
             {
 
                 // 创建请求。
@@ -227,16 +229,18 @@ namespace MesKeeper.Mes.DownloadDog
                     byte[] buffer = new byte[1024];
                     while (true)
                     {
-                        // A forced break is checked around each blocking read, and the partial
-                        // file is kept.
+                        // A forced break is checked around each blocking read, and the target
+                        // is left as it was.
                         if (_break == 2) return;
                         var count = stream.Read(buffer, 0, 1024);
                         if (_break == 2) return;
-                        if (count < 1) return;
+                        if (count < 1) break;
                         fs.Write(buffer, 0, count);
                         done += count;
                     }
                 }
+                fs.Position = 0;
+                using (var target = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None)) fs.CopyTo(target);
             }
         }
 
