@@ -139,7 +139,9 @@ namespace MesKeeper.Tests
 
 			Assert.Equal("no such barcode", (string)_station.Json("/eapsorting/writepositiononly?barcode=MSG")["message"]);
 			Assert.Equal("bin full", (string)_station.Json("/eapsorting/writepositiononly?barcode=ERR")["message"]);
-			Assert.Equal(new[] { "A001|4|1||L01", "MSG|0|0|no such barcode|L01", "ERR|0|0|bin full|L01" }, PlcStation.SortingRows(_station.Folder));
+			// A numeric barcode keeps its leading zeros in the log.
+			Assert.Equal("00123", (string)_station.Json("/eapsorting/writepositiononly?barcode=00123")["data"]["barcode"]);
+			Assert.Equal(new[] { "A001|4|1||L01", "MSG|0|0|no such barcode|L01", "ERR|0|0|bin full|L01", "00123|4|1||L01" }, PlcStation.SortingRows(_station.Folder));
 		}
 
 		[Fact]

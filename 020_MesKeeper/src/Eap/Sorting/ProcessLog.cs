@@ -30,15 +30,12 @@ namespace MesKeeper.Eap.Sorting
         [Column("message", ColumnType.String)]
         public string Message { get; set; }
 
-        /// <summary>
-        /// Line and Barcode are strings even though their column type says Int64.
-        /// </summary>
         [Caption("线别")]
-        [Column("line", ColumnType.Int64)]
+        [Column("line", ColumnType.String)]
         public string Line { get; set; }
 
         [Caption("扫描条码")]
-        [Column("barcode", ColumnType.Int64)]
+        [Column("barcode", ColumnType.String)]
         public string Barcode { get; set; }
 
         [Caption("虚拟Id")]
