@@ -158,6 +158,12 @@ namespace MesKeeper.Tests
             var expected = new[] { _station.Drive + "\\LabelPrint\\T1", _station.Drive + "\\LabelPrint\\CellNumber.txt", "C123" };
             Assert.True(Station.Wait(() => _station.Printed().Any(p => p.SequenceEqual(expected))));
 
+            // Two prints at once: each is printed with its own code.
+            var prints = new[] { "C7", "C8" }.Select(c => System.Threading.Tasks.Task.Run(() => _station.Error("/mes/print?templateName=T1&code=" + c))).ToArray();
+            Assert.Equal(new string[] { null, null }, prints.Select(t => t.Result));
+            foreach (var c in new[] { "C7", "C8" })
+                Assert.True(Station.Wait(() => _station.Printed().Any(p => p.SequenceEqual(new[] { expected[0], expected[1], c }))), c);
+
             foreach (var name in new[] { "NOPE", "../Outside" })
                 Assert.Equal($"未找到模版 [ {name} ]，请配置本地模板", _station.Error("/mes/print?templateName=" + Uri.EscapeDataString(name) + "&code=C1"));
         }

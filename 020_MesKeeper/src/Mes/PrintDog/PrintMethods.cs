@@ -13,6 +13,7 @@ namespace MesKeeper.Mes.PrintDog
         /// <summary>
         /// 打印条码。
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static string PrintCode(string templateName, string code)
         {
             try
@@ -54,9 +55,9 @@ namespace MesKeeper.Mes.PrintDog
 
                 string exe = "bartend";
                 string args = "/F=\"" + folderPath + "\\" + templateName + "\" /D=\"" + codeFilePath + "\" /P /x";
-                // The process is not awaited, so the next call may rewrite CellNumber.txt while
+                // The process is awaited, so the next call does not rewrite CellNumber.txt while
                 // bartend is still reading it.
-                Process.Start(exe, args);
+                Process.Start(exe, args).WaitForExit();
                 return null;
             }
             catch (Exception ex)
