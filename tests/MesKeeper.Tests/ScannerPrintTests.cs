@@ -125,6 +125,19 @@ namespace MesKeeper.Tests
         }
 
         [Fact]
+        public void AutoVisit_NotEnabled_ConnectsToNoScanner()
+        {
+            // Built in this process as the program builds it at start, from AutoVisit.json beside it.
+            using (var scanner = new ScannerPeer())
+            {
+                File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoVisit.json"), $@"{{""Enabled"":false,""Scanners"":[{{""IP"":""127.0.0.1"",""Port"":{scanner.Port},""Webhooks"":[]}}]}}");
+                new Mes.AutoVisit.AutoVisitCron();
+                Thread.Sleep(1000);
+                Assert.Equal(0, scanner.Clients);
+            }
+        }
+
+        [Fact]
         public void ScannerAgent_AnswersPollWithLatestBarcode_ElseTheEmptyAnswer()
         {
             using (var client = new TcpClient("127.0.0.1", _station.AgentPort))

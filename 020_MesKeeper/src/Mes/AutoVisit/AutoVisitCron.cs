@@ -17,14 +17,14 @@ namespace MesKeeper.Mes.AutoVisit
 
 
         /// <summary>
-        /// A missing file, empty config or empty scanner list starts nothing. One TcpScanner
-        /// instance is shared by all the client loops, which retry every 5 seconds.
+        /// A missing file, empty config, Enabled false or empty scanner list starts nothing. One
+        /// TcpScanner instance is shared by all the client loops, which retry every 5 seconds.
         /// </summary>
         public AutoVisitCron()
         {
             // 载入配置文件。
             _config = Load();
-            if (_config == null) return;
+            if (_config == null || !_config.Enabled) return;
 
             // 检查扫码枪连接。
             _scanners = _config.Scanners;
