@@ -107,6 +107,11 @@ namespace MesKeeper.Tests
 			var coil = _station.Json(Plc("write", "address=M10&type=bool&value=1&check=true").Replace("=ModbusTcp", "=HuiChuanModbusTcp"));
 			Assert.Equal(new[] { false, true, false }, _station.Plc.Coils.Skip(9).Take(3));
 			Assert.Equal("True", (string)coil["data"]["value"]);
+			// A bool is also written as true or false.
+			Assert.Equal("True", (string)_station.Json(Plc("write", "address=31.2&type=bool&value=true&check=true"))["data"]["value"]);
+			Assert.Equal(4, _station.Plc.Registers[31]);
+			Assert.Equal("False", (string)_station.Json(Plc("write", "address=31.2&type=bool&value=false&check=true"))["data"]["value"]);
+			Assert.Equal(0, _station.Plc.Registers[31]);
 
 			Assert.Equal("HELLO", (string)_station.Json(Plc("write", "address=20&type=string&value=HELLO&check=true"))["data"]["text"]);
 			var text = _station.Json(Plc("read", "address=20&type=text&length=4"))["data"];

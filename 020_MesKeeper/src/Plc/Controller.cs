@@ -63,9 +63,10 @@ namespace MesKeeper.Plc
                 case "bool":
                 case "boolean":
                     {
-                        Int16 x; if (short.TryParse(value, out x))
+                        // A number (not 0 is true) or true / false: both parses run, hence the single |.
+                        Int16 x; bool b; if (short.TryParse(value, out x) | bool.TryParse(value, out b))
                         {
-                            UsePlc(conn => conn.Write(address, x != 0));
+                            UsePlc(conn => conn.Write(address, x != 0 || b));
                             if (checks) { Read(address, type, 0); }
                             return;
                         }
