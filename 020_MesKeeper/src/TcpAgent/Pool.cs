@@ -146,7 +146,9 @@ namespace MesKeeper.TcpAgent
         /// </summary>
         public string Send(string name, byte[] bytes)
         {
-            return Get(name).Send(bytes);
+            var client = Get(name);
+            if (client == null) { return "未找到客户端【" + name + "】。"; }
+            return client.Send(bytes);
         }
 
         /// <summary>
