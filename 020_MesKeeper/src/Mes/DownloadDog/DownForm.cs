@@ -51,8 +51,8 @@ namespace MesKeeper.Mes.DownloadDog
                 GC.Collect();
             };
 
-            // Download returns false when the folder dialog is cancelled. The form then closes
-            // from a background thread so that Load can finish first.
+            // Download returns false when the folder dialog is cancelled. The close is then posted
+            // to the UI thread from a background thread so that Load can finish first.
             if (_panel.Download())
             {
                 Visible = true;
@@ -65,7 +65,7 @@ namespace MesKeeper.Mes.DownloadDog
                 Application.DoEvents();
                 RuntimeUtility.InBackground(delegate ()
                 {
-                    Close();
+                    BeginInvoke(new Action(Close));
                 });
             }
         }

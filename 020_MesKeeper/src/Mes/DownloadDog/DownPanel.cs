@@ -97,7 +97,7 @@ namespace MesKeeper.Mes.DownloadDog
 
         /// <summary>
         /// Returns false only when the folder dialog is cancelled. Items without a Url or Path are
-        /// skipped and never reported, so done may never reach _total.
+        /// skipped and not counted in _total.
         /// </summary>
         public bool Download()
         {
@@ -113,12 +113,14 @@ namespace MesKeeper.Mes.DownloadDog
             Logger.Write("DownPanel", "Dialog", "已指定文件夹。", path);
             Log("已选择文件夹 " + path + "。");
 
+            _total = 0;
             foreach (var item in _items)
             {
                 if (item == null) continue;
                 if (item.Url.IsEmpty()) continue;
                 if (item.Path.IsEmpty()) continue;
                 _downer.Push(item);
+                _total += 1;
             }
 
             return true;
@@ -145,9 +147,9 @@ namespace MesKeeper.Mes.DownloadDog
 
             try
             {
-                // Done is derived from the pool counter rather than from the local success and
-                // failure counts. With 10 files and 3 remaining it shows 7.
-                var done = Math.Max(_total - _downer.Remains, 0);
+                // Done counts the results shown here, so the summary comes once, after the last
+                // result.
+                var done = _succeed + _failed;
 
                 pb.Maximum = _total;
                 pb.Value = done;
