@@ -150,7 +150,7 @@ namespace MesKeeper.Tests
                     var buffer = new byte[1024];
                     return Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
                 };
-                // A barcode that arrives while a poll is answered is cleared with it: the scan comes first, then the polls.
+                // The scan comes first, then the polls: the first answers it and clears it.
                 _station.AgentScanner.Send("AGENT-7");
                 Assert.True(Station.Wait(() => Directory.GetFiles(Path.Combine(_station.Folder, "logs")).Any(f => File.ReadAllText(f).Contains("Barcode = AGENT-7"))));
                 Thread.Sleep(200);

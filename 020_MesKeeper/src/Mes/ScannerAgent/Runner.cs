@@ -58,8 +58,8 @@ namespace MesKeeper.Mes.ScannerAgent
         private ManualForm _manual = null;
 
         /// <summary>
-        /// Holds only the latest scan. A newer barcode overwrites one that was never read, and null
-        /// clears the slot after a read.
+        /// Holds only the latest scan. A newer barcode overwrites one that was never read. The agent
+        /// clears the slot after a read unless a newer scan has come in meanwhile.
         /// </summary>
         public void Received(string text)
         {
@@ -155,7 +155,7 @@ namespace MesKeeper.Mes.ScannerAgent
                                 }
                                 finally
                                 {
-                                    Received(null);
+                                    System.Threading.Interlocked.CompareExchange(ref _content, null, content);
                                     _manual?.SetRead(content);
                                 }
                             }
