@@ -161,7 +161,7 @@ namespace MesKeeper.EapEmulator
 				throw new Exception("从备用接口获取失败，没有值。");
 			}
 
-			return null;
+			throw new Exception($"未找到工位【{wks}】，且配置文件中未提供备用接口。");
 		}
 
 		static void RespondVirtualID(ApiResponse response, string virtualId, string equipmentCode, string barcode, string msg)

@@ -48,7 +48,7 @@ namespace MesKeeper.Eap.Emulator
         /// <summary>
         /// Only the first workstation whose ID matches is tried. If it fails after its retries, the
         /// method throws without calling the backup URL. The backup is only used when no
-        /// workstation matches. Returns null if neither source is configured.
+        /// workstation matches. Throws if neither source is configured.
         /// </summary>
         private static string GetVirtualID(string barcode, string wks)
         {
@@ -152,7 +152,7 @@ namespace MesKeeper.Eap.Emulator
                 throw new Exception("从备用接口获取失败，没有值。");
             }
 
-            return null;
+            throw new Exception($"未找到工位【{wks}】，且配置文件中未提供备用接口。");
         }
 
         private static void RespondVirtualID(Apewer.Web.ApiResponse response, string virtualId, string equipmentCode, string barcode, string msg)
