@@ -15,7 +15,7 @@ namespace MesKeeper
         {
             try
             {
-                var table = root.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree);
+                using var table = root.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree);
                 var names = table.GetValueNames();
                 if (names.Contains(name))
                 {
@@ -32,7 +32,7 @@ namespace MesKeeper
         {
             try
             {
-                var table = root.OpenSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                using var table = root.OpenSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 var names = table.GetSubKeyNames();
                 if (value.IsEmpty())
                 {
