@@ -62,6 +62,26 @@ public class MesTests
     }
 
     [Fact]
+    public void MesRequest_TwoModulesReadCloseTogether_EachGoesOnWithItsOwnBarcode()
+    {
+        var graded = Steps(ProcessEventType.GradingProcess);
+        MesServer.Handler = (_, _) => { Thread.Sleep(300); return Answer("1", "2"); };
+        Counts();
+        Project.MesRequestEnabled = true;
+        try
+        {
+            Publish(new ProcessContext { Barcode = "BC-MES-021" }, ProcessEventType.ReadBarcodeProcess);
+            Publish(new ProcessContext { Barcode = "BC-MES-022" }, ProcessEventType.ReadBarcodeProcess);
+            Assert.True(Until(() => graded.Count == 2));
+            Assert.Equal(new[] { "BC-MES-021", "BC-MES-022" }, graded.Select(c => c.Barcode).Order());
+        }
+        finally
+        {
+            Project.MesRequestEnabled = false;
+        }
+    }
+
+    [Fact]
     public void MesRequest_RetriesABadOrEmptyAnswer_ThenSendsTheModuleToTrayError()
     {
         var errors = Steps(ProcessEventType.TrayErrorWait);
@@ -109,6 +129,11 @@ public class MesTests
             Assert.Equal(new[] { ("BC-FULL-01", 1, 1, 11), ("BC-FULL-02", 1, 2, 12) }, rows.Select(r => (r.Barcode, r.TrayNo, r.Layer, r.VirtualId)));
             Assert.NotEmpty(rows[0].BatchNo);
             Assert.Equal(rows[0].BatchNo, rows[1].BatchNo);
+            // Released again before its tray is sent, a barcode is not stored twice.
+            Publish(new ProcessContext { Barcode = "BC-FULL-02", TrayNo = 1, Layer = 2, VirtualId = 12, ReleaseModule = true }, ProcessEventType.UploadCompleteProcess);
+            Assert.True(Until(() => { lock (LogLines) return LogLines.Any(l => l?.Contains("条码重复条码[BC-FULL-02]") == true); }));
+            Thread.Sleep(300);
+            Assert.Equal(2, db.Queryable<BarcodeRecord>().Count());
 
             // The packing tray 1 is full (2 of 2): its batch is posted; an empty answer keeps the rows for the next report.
             Plc.Registers[Tray1Act] = 2;
@@ -124,6 +149,40 @@ public class MesTests
         finally
         {
             (Plc.Registers[Tray1Act], Plc.Registers[Tray1Max]) = (0, 10);
+        }
+    }
+
+    [Fact]
+    public void FullTray_AFullTrayThatNoTrayListHolds_IsNoPackingTray_AndRaisesNoUnhandledError()
+    {
+        var posts = new List<string>();
+        MesServer.Handler = (path, _) => { lock (posts) posts.Add(path); return ""; };
+        Counts();
+        var caught = new Caught();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(caught);
+        try
+        {
+            // Tray 3 full: above MaxTrays (2), and machine 2's list holds tray 2 only.
+            PrismProvider.EventAggregator.GetEvent<GradingEvent>().Publish(new List<TrayInfo> { new() { TrayNo = 3, ActCount = 2, MaxCount = 2 } });
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+        Assert.Empty(caught.Errors);
+        Assert.DoesNotContain("/mes/full", posts);
+    }
+
+    /// <summary>Where an async handler started on this thread hands an exception it did not catch.</summary>
+    private sealed class Caught : SynchronizationContext
+    {
+        public readonly List<Exception> Errors = new();
+
+        public override void Post(SendOrPostCallback d, object? state)
+        {
+            try { d(state); }
+            catch (Exception e) { lock (Errors) Errors.Add(e); }
         }
     }
 }

@@ -47,9 +47,10 @@ namespace Application.Mes.Services
                     var barcodeData = await PrismProvider.DB.Queryable<BarcodeRecord>().FirstAsync(m => m.Barcode == context.Barcode && m.IsSent == 0);
                     if (barcodeData != null)
                     {
-                        // A barcode already stored and not yet sent is only logged. Execution
-                        // continues, so a second row is still inserted.
+                        // A barcode already stored and not yet sent is logged and not stored
+                        // again, so the full-tray batch reports it once.
                         LoggerService.LoggerInfo($"【包装条码】条码重复条码[{context.Barcode}]数据已经保存过[{barcodeData.ToJson()}]", context.Barcode, ".ctor", $"find same barcode [{context.Barcode}] info: [{barcodeData.ToJson()}]");
+                        return;
                     }
                     string batchNo = string.Empty;
                     // Layer 1 starts a new batch stamped to the millisecond. Higher layers take
@@ -99,10 +100,9 @@ namespace Application.Mes.Services
                    // A tray counts as full only when MaxCount is non-zero and equals ActCount.
                    if (item.MaxCount == 0 || item.MaxCount != item.ActCount) continue;
                    // Tray numbers up to MaxTrays are looked up in GradingTrays and higher ones in
-                   // Grading2Trays. First throws here, outside the try, when no entry has the
-                   // matching Index.
-                   if (item.TrayNo <= _project.MaxTrays && !_project.GradingTrays.First(m => m.Index == item.TrayNo).IsPacking) continue;
-                   if (item.TrayNo > _project.MaxTrays && !_project.Grading2Trays.First(m => m.Index == item.TrayNo).IsPacking) continue;
+                   // Grading2Trays. A tray with no entry of that Index is not a packing tray.
+                   if (item.TrayNo <= _project.MaxTrays && _project.GradingTrays.FirstOrDefault(m => m.Index == item.TrayNo)?.IsPacking != true) continue;
+                   if (item.TrayNo > _project.MaxTrays && _project.Grading2Trays.FirstOrDefault(m => m.Index == item.TrayNo)?.IsPacking != true) continue;
 
                    try
                    {

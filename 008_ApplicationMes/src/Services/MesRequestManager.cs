@@ -32,6 +32,11 @@ namespace Application.Mes.Services
         /// </summary>
         private uint _aSideQtyTemp;
         private uint _bSideQtyTemp;
+        /// <summary>
+        /// Held for the whole handling of one module, so a module that comes meanwhile waits and
+        /// never shares _processContext or the side counters with it.
+        /// </summary>
+        private readonly Lock _requestLock = new();
 
         public MesRequestManager(IHttpApiInvoker httpApiInvoker)
         {
@@ -68,9 +73,10 @@ namespace Application.Mes.Services
 
             // This runs on a Prism background thread, with MES on, for the read barcode: the flow line's
             // PLC read (ReadBarcodeProcess) or the scanner's (PlateFinished). It hands on GradingProcess or
-            // TrayErrorWait, which the filter does not match.
+            // TrayErrorWait, which the filter does not match. Modules are handled one at a time.
             PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Subscribe(context =>
             {
+                using var _ = _requestLock.EnterScope();
                 _processContext = context.DeepCopy();
                 // TrayNo is reset before anything else so the check after the loop can tell
                 // whether any branch assigned a tray.
