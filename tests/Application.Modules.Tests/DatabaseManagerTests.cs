@@ -45,6 +45,26 @@ public class DatabaseManagerTests
     }
 
     [Fact]
+    public void APurgeTheDatabaseFails_IsLoggedAndThrowsNothing_FromTheTimerOrFromTheScreen()
+    {
+        var manager = Modules.Container.Resolve<DatabaseManager>();
+        var logs = new List<string?>();
+        PrismProvider.EventAggregator.GetEvent<LogEvent>().Subscribe(l => logs.Add(l.Message), true);
+        var db = PrismProvider.DB;
+        db.Ado.ExecuteCommand("ALTER TABLE [Log] RENAME TO [LogAway]");
+        try
+        {
+            HourlyRun(manager);
+            PrismProvider.EventAggregator.GetEvent<LogClearEvent>().Publish(DateTime.Now);
+        }
+        finally
+        {
+            db.Ado.ExecuteCommand("ALTER TABLE [LogAway] RENAME TO [Log]");
+        }
+        Assert.Equal(2, logs.Count(l => l?.StartsWith("【日志清除】清除日志出错") == true));
+    }
+
+    [Fact]
     public void OnRequestPurge_FromLogClearEvent_DeletesEveryRowOlderThanTheDateInOneRun()
     {
         Modules.Container.Resolve<DatabaseManager>();

@@ -22,8 +22,15 @@ namespace Application.Databases.Services
             PrismProvider.EventAggregator.GetEvent<LogClearEvent>().Subscribe(date =>
             {
                 // On-request clears pass int.MaxValue so every log older than date goes in one
-                // delete.
-                ClearDate(date, int.MaxValue);
+                // delete. A failure is logged, not thrown into the screen that asked.
+                try
+                {
+                    ClearDate(date, int.MaxValue);
+                }
+                catch (Exception ex)
+                {
+                    LoggerService.LoggerInfo($"【日志清除】清除日志出错:{ex.Message}");
+                }
             });
 
             // First run fires one minute after construction, then hourly; the callback runs on a
@@ -35,18 +42,26 @@ namespace Application.Databases.Services
         {
             LoggerService.LoggerInfo("【日志清除】开始清除日志");
 
-            var logConfig = PrismProvider.DB.Queryable<SystemConfig>().Where(m => m.Id > 0).First();
-            if (logConfig == null)
+            // A failure is logged here: thrown out of a timer callback it would end the program.
+            try
             {
-                logConfig = new SystemConfig();
-                // With no config row, one is stored with a seven-day default; 7 keeps logs newer
-                // than now minus seven days.
-                logConfig.LogKeepDays = 7;
-                PrismProvider.DB.Insertable<SystemConfig>(logConfig).ExecuteCommand();
-            }
+                var logConfig = PrismProvider.DB.Queryable<SystemConfig>().Where(m => m.Id > 0).First();
+                if (logConfig == null)
+                {
+                    logConfig = new SystemConfig();
+                    // With no config row, one is stored with a seven-day default; 7 keeps logs newer
+                    // than now minus seven days.
+                    logConfig.LogKeepDays = 7;
+                    PrismProvider.DB.Insertable<SystemConfig>(logConfig).ExecuteCommand();
+                }
             
-            var beforeDate = DateTime.Now.AddDays(-logConfig.LogKeepDays);
-            ClearDate(beforeDate);
+                var beforeDate = DateTime.Now.AddDays(-logConfig.LogKeepDays);
+                ClearDate(beforeDate);
+            }
+            catch (Exception ex)
+            {
+                LoggerService.LoggerInfo($"【日志清除】清除日志出错:{ex.Message}");
+            }
         }
 
         private void ClearDate(DateTime date, int size = 10000)
