@@ -29,6 +29,7 @@ public class LogPanelTests
 
         ea.GetEvent<LogEnableEvent>().Publish(false);
         log.Invoke(panel, new object[] { new LogModel { Message = "hidden", Level = "Info", Logger = "BC-LIVE", Callsite = "panel" } });
+        log.Invoke(panel, new object[] { new LogModel { Message = "PLC offline", Level = "Error", Logger = "BC-LIVE", Callsite = "panel" } });
         return (shown, panel.LogList.Select(l => l.Message).ToList());
     }
 
@@ -45,12 +46,14 @@ public class LogPanelTests
         Assert.Equal("line 6", shown[^1]);
         Assert.Equal(shown, shownAfterHiding);
         var stored = PrismProvider.DB.Queryable<Log>().Where(m => m.Logger == "BC-LIVE").ToList();
-        Assert.Equal(206, stored.Count);
-        Assert.All(stored, m => Assert.Equal(("Info", "panel"), (m.Level, m.Callsite)));
+        Assert.Equal(207, stored.Count);
+        Assert.Equal(206, stored.Count(m => (m.Level, m.Callsite) == ("Info", "panel")));
         Assert.Contains(stored, m => m.Message == "hidden");
 
         NLog.LogManager.Flush();
         var file = Path.Combine(AppContext.BaseDirectory, "DataLogs", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
         Assert.Contains("Info panel line 205", File.ReadAllText(file));
+        // An Error line reaches the file with its text.
+        Assert.Contains("Error panel PLC offline", File.ReadAllText(file));
     }
 }

@@ -137,7 +137,8 @@ namespace Application.Logs.ViewModels
             }
             else if (dbLog.Level == LogLevel.Error.ToString())
             {
-                Loggers.Logs.LogError(dbLog.Exception, dbLog.Callsite ?? string.Empty);
+                // A published entry carries its error text in Message; it has no exception field.
+                Loggers.Logs.LogError(dbLog.Message, dbLog.Callsite ?? string.Empty);
             }
 
             // Turning display off skips only the list. The database and file writes above have
