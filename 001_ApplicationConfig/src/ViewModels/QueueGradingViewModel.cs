@@ -85,11 +85,14 @@ public class QueueGradingViewModel : ObservableObject
 
     public ICommand ClearLineCommand => new DelegateCommand(() =>
     {
-        // True is published before the prompt and false after a Yes; answering No returns without
-        // publishing false.
+        // True is published before the prompt and false after either answer; only a Yes marks the
+        // clear.
         PrismProvider.EventAggregator.GetEvent<ClearLineEvent>().Publish(true);
         if (MessageBox.Show("是否执行一次清线操作? 请在所有组件流入分档机后，再点击确认按钮", "清线操作提醒", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.No)
+        {
+            PrismProvider.EventAggregator.GetEvent<ClearLineEvent>().Publish(false);
             return;
+        }
         PrismProvider.EventAggregator.GetEvent<ClearLineEvent>().Publish(false);
         _clearLine = true;
     });
