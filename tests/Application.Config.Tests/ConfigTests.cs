@@ -97,6 +97,8 @@ public class ConfigTests
         // What the password prompt of enable, edit and delete compares the answer with.
         Assert.Equal("s3cret", row.GetPassword());
         Assert.Equal("123456", Rows().Single(m => m.Id == bare.Id).GetPassword());
+        // A stored value with no colon is the password itself; one with a colon in it, all after "p:".
+        Assert.Equal(("s3cret", "a:b"), (new ProjectConfigModel { ExtraProperty = "s3cret" }.GetPassword(), new ProjectConfigModel { ExtraProperty = "p:a:b" }.GetPassword()));
     }
 
     [Fact]

@@ -1251,10 +1251,9 @@ namespace Application.Config.Models
 
         /// <summary>
         /// Returns the admin password. A blank, empty or null ExtraProperty falls back to the
-        /// built-in default. Otherwise ExtraProperty must contain at least one colon, and the text
-        /// between the first and second colon is returned. For example, "pwd:abc" gives "abc" and
-        /// "a:b:c" gives "b". A value without any colon makes the index access throw instead of
-        /// returning.
+        /// built-in default. Otherwise the text after the first colon is returned, as the editor
+        /// saves it ("p:" + password). For example, "pwd:abc" gives "abc", "a:b:c" gives "b:c",
+        /// and a value without any colon is the password itself.
         /// </summary>
         public string GetPassword()
         {
@@ -1266,9 +1265,8 @@ namespace Application.Config.Models
             }
             else
             {
-                // Split keeps empty entries, so "pwd:" returns an empty string rather than falling
-                // back to the default.
-                return ExtraProperty.Split(":")[1];
+                // "pwd:" returns an empty string rather than falling back to the default.
+                return ExtraProperty[(ExtraProperty.IndexOf(':') + 1)..];
             }
         }
 

@@ -274,10 +274,11 @@ namespace Application.Config.ViewModels
 
             if (!string.IsNullOrEmpty(Data.ExtraProperty))
             {
-                // ExtraProperty is read as "key:value" and only the part after the first colon is
-                // used as the password. UpdateProject writes it back as "p:" + Password, so a
-                // value saved here round-trips to the same password.
-                this.Password = Data.ExtraProperty.Split(':')[1];
+                // ExtraProperty is read as "key:value" and the text after the first colon is used
+                // as the password (a value without a colon is the password itself). UpdateProject
+                // writes it back as "p:" + Password, so a value saved here round-trips to the
+                // same password.
+                this.Password = Data.ExtraProperty[(Data.ExtraProperty.IndexOf(':') + 1)..];
             }
             else
             {
@@ -475,8 +476,9 @@ namespace Application.Config.ViewModels
 
         public ICommand FlowLineCopyCommand => new DelegateCommand<FlowLinePositionModel>(m =>
         {
-            // The source row's Id is set to 0 before it goes to the dialog, so the copy is saved
-            // as a new row. This changes the Id of the item passed in, which is still in the list.
+            // A copy of the source row goes to the dialog with Id 0, so it is saved as a new row;
+            // the listed row keeps its Id.
+            m = m.Adapt<FlowLinePositionModel>();
             m.Id = 0;
             DialogParameters parameters = new DialogParameters();
             parameters.Add("title", "复制流水线节点信息功能");
@@ -628,8 +630,9 @@ namespace Application.Config.ViewModels
 
         public ICommand GradingCopyCommand => new DelegateCommand<GradingTrayModel>(m =>
         {
-            // The source tray's Id is cleared so the copy is inserted as a new row. This mutates
-            // the model that is still shown in the list.
+            // A copy of the source tray goes to the dialog with Id 0, so it is inserted as a new
+            // row; the tray shown in the list keeps its Id.
+            m = m.Adapt<GradingTrayModel>();
             m.Id = 0;
             DialogParameters parameters = new DialogParameters();
             parameters.Add("title", "复制分档机1挡位信息功能");
@@ -662,8 +665,9 @@ namespace Application.Config.ViewModels
 
         public ICommand Grading2CopyCommand => new DelegateCommand<GradingTrayModel>(m =>
         {
-            // The Id is reset to 0 so the dialog treats the copy as a new record. The list item
-            // passed in is changed in place.
+            // A copy with Id 0 goes to the dialog, so it is treated as a new record. The list item
+            // passed in keeps its Id.
+            m = m.Adapt<GradingTrayModel>();
             m.Id = 0;
             DialogParameters parameters = new DialogParameters();
             parameters.Add("title", "复制分档机2挡位信息功能");
@@ -828,7 +832,7 @@ namespace Application.Config.ViewModels
                 return false;
             }
             // The password lives only in the view model, so it is written into ExtraProperty on
-            // every save. The "p:" prefix is what OnDialogOpened strips off with Split(':')[1].
+            // every save. The "p:" prefix is what OnDialogOpened strips off (up to the first colon).
             entity.ExtraProperty = "p:" + Password;
 
             // A disabled grading device has its name and type saved as empty strings, so
@@ -1117,8 +1121,16 @@ namespace Application.Config.ViewModels
                     if (entity != null)
                     {
                         // Assigning Data raises change notifications for the visibility flags and
-                        // commands, so the view switches from "create" mode to edit mode.
+                        // commands, so the view switches from "create" mode to edit mode. Its rows,
+                        // layers and password are then set up as OnDialogOpened does, so a save
+                        // keeps what was imported.
                         Data = entity.Adapt<ProjectConfigModel>();
+                        UpdateGrayInfo();
+                        UpdateGray2Info();
+                        UpdateFlowLineInfo();
+                        Layers.Clear();
+                        RefreshIngredient();
+                        Password = Data.GetPassword();
 
                         PopupBox.Show("项目【" + entity.ProjectName + "】导入成功");
                     }
