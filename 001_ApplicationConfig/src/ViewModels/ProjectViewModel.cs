@@ -46,8 +46,9 @@ public class ProjectViewModel : DialogViewModelBase
     public ICommand RefreshCommand => new DelegateCommand(() =>
     {
         //刷新项目信息
-        FreshDatas();
-        PopupBox.Show(PrismProvider.LanguageManager["刷新项目信息成功"], null);
+        // Success is shown only when the list was read; a failed query shows its own message.
+        if (FreshDatas())
+            PopupBox.Show(PrismProvider.LanguageManager["刷新项目信息成功"], null);
 
     });
 
@@ -76,7 +77,7 @@ public class ProjectViewModel : DialogViewModelBase
     }
 
     //刷新项目列表
-    private void FreshDatas()
+    private bool FreshDatas()
     {
         try
         {
@@ -87,7 +88,7 @@ public class ProjectViewModel : DialogViewModelBase
             .Includes(y => y.GradingTrays.Where(n => n.DeviceIndex == 1).ToList())
             .ToList();
             // A null result leaves the current list untouched instead of clearing it.
-            if (datas == null) return;
+            if (datas == null) return false;
             // The same collection instance is cleared and refilled, so bindings to DataModels stay
             // attached without a property change.
             DataModels.Clear();
@@ -184,11 +185,13 @@ public class ProjectViewModel : DialogViewModelBase
                 });
                 DataModels.Add(model);
             }
+            return true;
         }
         catch (System.Exception ex)
         {
             MessageBox.Show($"{PrismProvider.LanguageManager["查询所有项目失败"]}:{ex.Message}");
             ex.LogError(nameof(FreshDatas));
+            return false;
         }
     }
 
