@@ -1,8 +1,11 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Application.Main.ViewModels;
+using Application.Share.Prisms;
 using Cores.Enums;
+using Cores.Ioc;
 using Cores.Languages;
+using Prirelin.Net.Entities.Projects;
 using Xunit;
 
 namespace Application.Main.Tests;
@@ -36,6 +39,27 @@ public class RunTimeTests
         finally
         {
             languages.Set(LanguageType.CN);
+        }
+    }
+
+    /// <summary>UpdateProject, which the page runs when it is made and on every UpdateProjectEvent.</summary>
+    [Fact]
+    public void ProjectLoad_ShowsTheProjectsName_AndManualGradingAsksForItsPassword()
+    {
+        _ = Start.Container;
+        var project = typeof(ProjectInfo).GetProperty(nameof(ProjectInfo.Project))!;
+        var before = project.GetValue(null);
+        project.SetValue(null, new ProjectConfig { ProjectName = "main", ExtraProperty = "p:s3cret" });
+        try
+        {
+            var page = (MainFunctionViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MainFunctionViewModel));
+            page.UpdateProject();
+            Assert.Equal(("main", "s3cret"), (page.ProjectName, PrismProvider.ProjectPassword));
+        }
+        finally
+        {
+            project.SetValue(null, before);
+            PrismProvider.ProjectPassword = null;
         }
     }
 }

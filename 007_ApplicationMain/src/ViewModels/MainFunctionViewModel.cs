@@ -118,11 +118,11 @@ namespace Application.Main.ViewModels
                     ? "无"
                     : _projectData.ProjectName;
 
-                    // ExtraProperty is expected as "key:password"; a value without a colon throws
-                    // on index 1.
+                    // ExtraProperty is expected as "key:password"; the text after the first colon
+                    // is the password, and a value without a colon is the password itself.
                     PrismProvider.ProjectPassword = string.IsNullOrEmpty(_projectData?.ExtraProperty)
                         ? "P@ssword"
-                        : _projectData.ExtraProperty.Split(':')[1];
+                        : _projectData.ExtraProperty[(_projectData.ExtraProperty.IndexOf(':') + 1)..];
                 }
             });
         }
@@ -161,16 +161,18 @@ namespace Application.Main.ViewModels
             ProjectData = Share.Prisms.ProjectInfo.Project;  //更新当前项目
             if (ProjectData == null)
             {
-                // When no current project exists, the name is left unchanged; it keeps "无" unless
-                // set earlier.
+                // When no current project exists, the enabled one is loaded; the name below is
+                // that project's, or "无" when there is none.
                 ProjectData = Share.Prisms.ProjectInfo.OnUpdateProject();
             }
-            else
-            {
-                ProjectName = string.IsNullOrWhiteSpace(ProjectData?.ProjectName)
-                ? "无"
-                : ProjectData.ProjectName;
-            }
+            ProjectName = string.IsNullOrWhiteSpace(ProjectData?.ProjectName)
+            ? "无"
+            : ProjectData.ProjectName;
+            // Manual grading asks for the loaded project's password (the text after the first
+            // colon of "p:password") from its load on, not only after a language change.
+            PrismProvider.ProjectPassword = string.IsNullOrEmpty(ProjectData?.ExtraProperty)
+                ? null
+                : ProjectData.ExtraProperty[(ProjectData.ExtraProperty.IndexOf(':') + 1)..];
 
             if (ProjectData != null)
             {

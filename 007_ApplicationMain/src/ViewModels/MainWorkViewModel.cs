@@ -407,7 +407,6 @@ namespace Application.Main.ViewModels
             }
             else
             {
-                MessageBox.Show(page.Header);
                 page.IsSelected = true;
             }
         }
