@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Application.Mes.Models;
 using Application.Share.Attributes;
+using Application.Share.Loggers;
 using Application.Share.Prisms;
 using Prirelin.Net.Entities.Projects;
 using Prirelin.Net.Entities.Records;
@@ -232,8 +233,8 @@ namespace Application.Mes.ViewModels
 
         /// <summary>
         /// Queries one page of records, newest id first. Both filters match substrings and leave
-        /// out rows whose field is null or empty. Any exception is dropped, so the screen keeps its
-        /// old rows.
+        /// out rows whose field is null or empty. A failure is logged, and the screen keeps its old
+        /// rows.
         /// </summary>
         private void RefreshRecords(int pageIndex)
         {
@@ -269,8 +270,9 @@ namespace Application.Mes.ViewModels
                     }
                 });
             }
-            catch
+            catch (Exception ex)
             {
+                LoggerService.LoggerInfo("【条码记录】查询条码记录出错:" + ex.Message, null, nameof(RefreshRecords), "【Barcode record】Query records failed: " + ex.Message);
             }
         }
 
