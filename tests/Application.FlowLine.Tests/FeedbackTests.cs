@@ -156,7 +156,7 @@ public class FeedbackTests
     public void OlderManager_RetriesAFailedReleaseWriteWithReadBack_AndAReleaseFindingThePlcOfflineAfterTheCloseEnds()
     {
         _ = Container;
-        using var plc = new ReleasePlc();
+        using var plc = new MesKeeper.Tests.ModbusPeer();
         var online = new List<string>();
         var signs = new List<string>();
         PrismProvider.EventAggregator.GetEvent<StateEvent>().Subscribe(a => { lock (online) online.Add(a.State); }, ThreadOption.PublisherThread, true, a => a.StateName == StateNameType.DeviceCommunication);
@@ -173,8 +173,9 @@ public class FeedbackTests
             older.CancelTask();
             Assert.True(Until(() => { lock (LogLines) return LogLines.Contains("【流水线】设备停止工作"); }));
 
-            // The first write of the release signal fails: the next one is read back and the release succeeds.
-            plc.FailWrites = 1;
+            // The PLC misses the first write of the release signal (its read-back fails): the next one is read back and
+            // the release succeeds.
+            plc.DropWrites = 1;
             Publish(new ProcessContext { Barcode = "BC-OLD-01" }, ProcessEventType.ReleaseModuleEvent);
             Assert.Equal(1, plc.Registers[Release]);
             Assert.Equal(("1", 1), (signs.Last(), ended.Count));

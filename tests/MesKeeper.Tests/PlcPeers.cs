@@ -19,6 +19,9 @@ namespace MesKeeper.Tests
 		/// <summary>Register writes still to be answered but not stored (a PLC that misses them).</summary>
 		public int DropWrites;
 
+		/// <summary>While set, a register write closes the connection (a PLC that goes offline).</summary>
+		public volatile bool Drop;
+
 		public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
 
 		public ModbusPeer()
@@ -48,6 +51,7 @@ namespace MesKeeper.Tests
 					{
 						var head = ReadFull(stream, 7);
 						var pdu = ReadFull(stream, (head[4] << 8 | head[5]) - 1);
+						if (Drop && (pdu[0] == 6 || pdu[0] == 16)) return;
 						var reply = Answer(pdu);
 						var frame = new byte[7 + reply.Length];
 						Array.Copy(head, frame, 4);
