@@ -297,8 +297,8 @@ namespace WellaVia.ModbusComs
 
             // The register count is derived from the size of T (a bool counts as one byte), rounded
             // up; reading 4 floats gives 8 registers, 3 bytes give 2.
-            int num = typeof(T) == typeof(bool) ? 1 : Marshal.SizeOf(typeof(T));
-            var pdu = CreateReadPDU(slaveNum, funcCode, startAddr, (ushort)((count * num + 1) / 2));
+            int size = typeof(T) == typeof(bool) ? 1 : Marshal.SizeOf(typeof(T));
+            var pdu = CreateReadPDU(slaveNum, funcCode, startAddr, (ushort)((count * size + 1) / 2));
             List<byte> request = new List<byte>();
             _tid++;
             _tid = _tid % 65536;
@@ -309,8 +309,8 @@ namespace WellaVia.ModbusComs
             request.Add((byte)(pdu.Count / 256));
             request.Add((byte)(pdu.Count % 256));
             request.AddRange(pdu);
-            var bodaresult = _commUnit.Open(100);
-            if (bodaresult.IsSuccess)
+            var openResult = _commUnit.Open(100);
+            if (openResult.IsSuccess)
             {
                 (_commUnit as CommUnitModbusTcp).SendAsync(request, resp =>
                 {
@@ -347,7 +347,7 @@ namespace WellaVia.ModbusComs
                 // When the connection cannot be opened, the callback is still invoked, with a
                 // failed result.
                 result.IsSuccess = false;
-                result.Message = bodaresult.Message;
+                result.Message = openResult.Message;
                 callbackt?.Invoke(result);
             }
         }

@@ -200,18 +200,18 @@ namespace WellaVia.ModbusComs
                         return prirelinResult;
                     }
 
-                    uint dx = (uint)value;
+                    uint bit = (uint)value;
                     if (bitIndex > 0)
                     {
-                        dx <<= bitIndex;//dx左移bitIndex
+                        bit <<= bitIndex;//bit左移bitIndex
                     }
-                    int asd = prirelinResult.Content;
-                    // Keeps bits above bitIndex, keeps bits below it through intStr3, then ORs in
+                    int registerValue = prirelinResult.Content;
+                    // Keeps bits above bitIndex, keeps bits below it through lowBits, then ORs in
                     // the new bit; setting bit 2 in 0x00F0 gives 0x00F4.
-                    uint intStr1 = (uint)((asd >> (bitIndex + 1)) << (bitIndex + 1));
-                    uint intStr3 = bitIndex > 0 ? (uint)(asd << (32 - bitIndex)) >> (32 - bitIndex) : 0;
-                    short orgStr3 = (short)(intStr1 | intStr3 | dx);
-                    return base.Write(address, orgStr3);
+                    uint highBits = (uint)((registerValue >> (bitIndex + 1)) << (bitIndex + 1));
+                    uint lowBits = bitIndex > 0 ? (uint)(registerValue << (32 - bitIndex)) >> (32 - bitIndex) : 0;
+                    short newValue = (short)(highBits | lowBits | bit);
+                    return base.Write(address, newValue);
                 }
                 finally
                 {
@@ -253,18 +253,18 @@ namespace WellaVia.ModbusComs
                 {
                     return prirelinResult;
                 }
-                uint dx = (uint)(value ? 1 : 0);
+                uint bit = (uint)(value ? 1 : 0);
                 if (bitIndex > 0)
                 {
-                    dx <<= bitIndex;//dx左移bitIndex
+                    bit <<= bitIndex;//bit左移bitIndex
                 }
-                int asd = prirelinResult.Content;
+                int registerValue = prirelinResult.Content;
                 // Same read-modify-write as the short overload: only the target bit changes, the
                 // other 15 bits are written back as read.
-                uint intStr1 = (uint)((asd >> (bitIndex + 1)) << (bitIndex + 1));
-                uint intStr3 = bitIndex > 0 ? (uint)(asd << (32 - bitIndex)) >> (32 - bitIndex) : 0;
-                short orgStr3 = (short)(intStr1 | intStr3 | dx);
-                return base.Write(address, orgStr3);
+                uint highBits = (uint)((registerValue >> (bitIndex + 1)) << (bitIndex + 1));
+                uint lowBits = bitIndex > 0 ? (uint)(registerValue << (32 - bitIndex)) >> (32 - bitIndex) : 0;
+                short newValue = (short)(highBits | lowBits | bit);
+                return base.Write(address, newValue);
             }
             return base.Write(address, value);
         }

@@ -138,12 +138,12 @@ namespace WellaVia.S7Coms
                             // new attempt's event and flag alone.
                             if (callback.AsyncState != _socket) return;
                             _connectState = false; // 连接失败
-                            if (callback.AsyncState is Socket obj)
+                            if (callback.AsyncState is Socket socket)
                             {
-                                _connectState = obj.Connected; // 可能不成功，所以使用_connectSate进行判断
-                                if (obj.Connected)
+                                _connectState = socket.Connected; // 可能不成功，所以使用_connectSate进行判断
+                                if (socket.Connected)
                                 {
-                                    obj.EndConnect(callback);
+                                    socket.EndConnect(callback);
                                 }
                             }
 
@@ -242,16 +242,16 @@ namespace WellaVia.S7Coms
                 
                 // A total length of exactly 4 gives an empty body. ReceiveFull then returns 0 and
                 // the zero-count check below reports the frame as having no response.
-                byte[] buffer1 = new byte[receivedDateLen];
-                countRead = ReceiveFull(buffer1);
-                _socket.RaiseReceived(buffer1,countRead);
+                byte[] body = new byte[receivedDateLen];
+                countRead = ReceiveFull(body);
+                _socket.RaiseReceived(body,countRead);
                 if(countRead == 0)
                 {
                     result.IsSuccess = false;
                     result.Message = "未接收到响应数据";
                     return result;
                 }
-                if (countRead < buffer1.Length)
+                if (countRead < body.Length)
                 {
                     result.IsSuccess = false;
                     result.Message = "响应报文不完整";
@@ -260,7 +260,7 @@ namespace WellaVia.S7Coms
                 // The returned Datas holds the header followed by the body, so it is the whole
                 // frame exactly as received.
                 result.Datas.AddRange(buffer);
-                result.Datas.AddRange(buffer1);
+                result.Datas.AddRange(body);
                 
             }
             catch (Exception ex)

@@ -155,17 +155,17 @@ namespace WellaVia.S7Coms
             // This throws NullReferenceException if Connect has not been called, because S7Plc is
             // still null.
             var res = S7Plc.Read<byte>(address, length);
-            PrirelinResult<byte[]> res1 = new PrirelinResult<byte[]>();
+            PrirelinResult<byte[]> result = new PrirelinResult<byte[]>();
             if (res.IsSuccess)
             {
-                res1.Content = res.Datas.ToArray();
+                result.Content = res.Datas.ToArray();
             }
             else
             {
-                res1.IsSuccess = false;
-                res1.Message = res.Message;
+                result.IsSuccess = false;
+                result.Message = res.Message;
             }
-            return res1;
+            return result;
         }
 
         /// <summary>

@@ -151,14 +151,14 @@ namespace WellaVia.TcpComs
                             // the waiting thread reads the result only after the event has been
                             // signalled.
                             _connectState = false; // 连接失败
-                            if (callback.AsyncState is Socket obj)
+                            if (callback.AsyncState is Socket socket)
                             {
-                                _connectState = obj.Connected; // 可能不成功，所以使用_connectSate进行判断
-                                if (obj.Connected)
+                                _connectState = socket.Connected; // 可能不成功，所以使用_connectSate进行判断
+                                if (socket.Connected)
                                 {
                                     // EndConnect is called only on success; on failure the flag
                                     // just stays false.
-                                    obj.EndConnect(callback);
+                                    socket.EndConnect(callback);
                                 }
                             }
 

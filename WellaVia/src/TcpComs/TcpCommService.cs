@@ -186,18 +186,18 @@ namespace WellaVia.TcpComs
         public override Task<PrirelinResult<string>> ReceiveMsgAsync(int timeout = 2000, int bytesLen = 1024, CancellationToken cancellationToken = default)
         {
             Task<PrirelinResult<string>> task = new Task<PrirelinResult<string>>(() => {
-                var rvres = this.ReceiveMsg(timeout, bytesLen);
-                if (rvres.IsSuccess)
+                var received = this.ReceiveMsg(timeout, bytesLen);
+                if (received.IsSuccess)
                 {
-                    PrirelinResult<string> res = new PrirelinResult<string>(true, rvres.Message);
+                    PrirelinResult<string> res = new PrirelinResult<string>(true, received.Message);
                     // A reply that timed out has no data, so Content is left unset instead of
                     // holding an empty string.
-                    if (rvres.Datas.Count > 0) res.Content = System.Text.Encoding.UTF8.GetString(rvres.Datas.ToArray());
+                    if (received.Datas.Count > 0) res.Content = System.Text.Encoding.UTF8.GetString(received.Datas.ToArray());
                     return res;
                 }
                 else
                 {
-                    return new PrirelinResult<string>(false, rvres.Message);
+                    return new PrirelinResult<string>(false, received.Message);
                 }
             });
             task.Start();
