@@ -61,8 +61,7 @@ namespace WellaVia.ModbusComs
             // A new communication unit replaces any previous one, which is closed first.
             _commUnit?.Close();
             _commUnit = new CommUnitModbusTcp(Options);
-            PrirelinResult<bool> openPrirelinResult = _commUnit.Open(Options.ConnectTimeout);
-            return openPrirelinResult;
+            return _commUnit.Open(Options.ConnectTimeout);
         }
 
         /// <summary>
@@ -197,8 +196,8 @@ namespace WellaVia.ModbusComs
             // of what follows, all big-endian.
             request.Add((byte)(_tid / 256));
             request.Add((byte)(_tid % 256));
-            request.Add((byte)(0));
-            request.Add((byte)(0));
+            request.Add(0);
+            request.Add(0);
             // Length is pdu.Count split into high and low bytes; a 6-byte PDU gives 0x00 0x06.
             request.Add((byte)(pdu.Count / 256));
             request.Add((byte)(pdu.Count % 256));
@@ -243,8 +242,8 @@ namespace WellaVia.ModbusComs
             _tid = _tid % 65536;
             request.Add((byte)(_tid / 256));
             request.Add((byte)(_tid % 256));
-            request.Add((byte)(0));
-            request.Add((byte)(0));
+            request.Add(0);
+            request.Add(0);
             request.Add((byte)(bytes.Count / 256));
             request.Add((byte)(bytes.Count % 256));
             request.AddRange(bytes);
@@ -304,8 +303,8 @@ namespace WellaVia.ModbusComs
             _tid = _tid % 65536;
             request.Add((byte)(_tid / 256));
             request.Add((byte)(_tid % 256));
-            request.Add((byte)(0));
-            request.Add((byte)(0));
+            request.Add(0);
+            request.Add(0);
             request.Add((byte)(pdu.Count / 256));
             request.Add((byte)(pdu.Count % 256));
             request.AddRange(pdu);
