@@ -114,7 +114,7 @@ public class CameraManager: ICameraManager
     /// </summary>
     public bool Init(CameraConfig? config1, CameraConfig? config2, CameraConfig? config3)
     {
-        var flag = true;
+        var allSucceeded = true;
         try
         {
             if (config1 != null)
@@ -123,7 +123,7 @@ public class CameraManager: ICameraManager
                 // and grabbing are released before the same camera is opened again.
                 Camera1?.Close();
                 Camera1 = new HkCamera(config1);
-                // A false result from Init is only logged and does not clear the flag, so a true
+                // A false result from Init is only logged and does not clear allSucceeded, so a true
                 // return does not mean every camera is running.
                 if (!Camera1.Init())
                 {
@@ -138,7 +138,7 @@ public class CameraManager: ICameraManager
         }
         catch (Exception exception)
         {
-            flag = false;
+            allSucceeded = false;
 
             // Only a thrown exception, such as the camera not being found, publishes the offline
             // state; an Init that just returns false does not.
@@ -163,7 +163,7 @@ public class CameraManager: ICameraManager
         }
         catch (Exception exception)
         {
-            flag = false;
+            allSucceeded = false;
 
             PrismProvider.EventAggregator.GetEvent<StateEvent>()
                 .Publish(new StateEventArg() { State = "掉线", StateName = StateNameType.Camera2, });
@@ -186,14 +186,14 @@ public class CameraManager: ICameraManager
         }
         catch (Exception exception)
         {
-            flag = false;
+            allSucceeded = false;
 
             PrismProvider.EventAggregator.GetEvent<StateEvent>()
                 .Publish(new StateEventArg() { State = "掉线", StateName = StateNameType.Camera3, });
             LoggerService.LoggerInfo($"【相机3】失败:" + exception.Message);
         }
 
-        return flag;
+        return allSucceeded;
     }
 
     /// <summary>
