@@ -30,10 +30,9 @@ public class HkCamera: CameraBase
     /// <returns></returns>
     public override bool DoClose()
     {
-        var result = -1;
         // A camera that was never created gives -1, so DoClose reports failure instead of doing
         // nothing.
-        result = _myCamera?.MV_CC_StopGrabbing_NET() ?? -1;
+        var result = _myCamera?.MV_CC_StopGrabbing_NET() ?? -1;
         // A failed stop, as for a camera whose init failed before grabbing started, is only logged,
         // so the device is still closed and destroyed; close and destroy stop at the first failure.
         if (result != 0)
@@ -220,7 +219,7 @@ public class HkCamera: CameraBase
     {
         // The buffer is sized from the first frame and then reused, so a later change in
         // resolution copies the wrong number of bytes.
-        _bufferMono8 ??= new UnmanagedArray2D<Mono8>((int)pFrameInfo.nWidth, (int)pFrameInfo.nHeight, true);
+        _bufferMono8 ??= new UnmanagedArray2D<Mono8>(pFrameInfo.nWidth, pFrameInfo.nHeight, true);
 
         MemoryHelper.CopyMemory(_bufferMono8.Header, pData, _bufferMono8.Length);
 
