@@ -108,26 +108,26 @@ namespace Core.ImageTools
 
             try
             {
-                int maxWidth = 0;
+                int totalWidth = 0;
                 int maxHeight = 0;
 
                 foreach (var mat in mats)
                 {
                     // Widths add up because images sit side by side; the height is the tallest
                     // image, e.g. 640x480 and 800x600 give a 1440x600 canvas.
-                    maxWidth += mat.Cols;
+                    totalWidth += mat.Cols;
                     maxHeight = Math.Max(maxHeight, mat.Rows);
                 }
 
                 // Unlike the three-image overload, no offset rows are added, so both text lines
                 // are drawn inside the image area.
-                dst = new Mat(maxHeight, maxWidth, MatType.CV_8UC1, Scalar.Black);
+                dst = new Mat(maxHeight, totalWidth, MatType.CV_8UC1, Scalar.Black);
                 int dstOffset = 0;
                 foreach (var mat in mats)
                 {
-                    using (Mat img1Part = dst[new Rect(dstOffset, 0, mat.Cols, mat.Rows)])
+                    using (Mat matPart = dst[new Rect(dstOffset, 0, mat.Cols, mat.Rows)])
                     {
-                        mat.CopyTo(img1Part);
+                        mat.CopyTo(matPart);
                         // Advances the x position by this image's width so the next image starts
                         // at its right edge.
                         dstOffset += mat.Width;
