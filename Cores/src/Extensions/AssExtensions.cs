@@ -25,9 +25,9 @@ namespace Cores.Extensions
             AppDomain domain = AppDomain.CurrentDomain;
 
             List<Assembly> list = new List<Assembly>();
-            foreach (Assembly asms in domain.GetAssemblies())
+            foreach (Assembly assembly in domain.GetAssemblies())
             {
-                GetReferanceAssemblies(asms, list);
+                GetReferanceAssemblies(assembly, list);
             }
 
             return list;
@@ -35,18 +35,18 @@ namespace Cores.Extensions
 
         private static void GetReferanceAssemblies(Assembly assembly, List<Assembly> list)
         {
-            foreach (AssemblyName ams in assembly.GetReferencedAssemblies())
+            foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
             {
                 try
                 {
-                    Assembly assembly1 = Assembly.Load(ams);
+                    Assembly referenced = Assembly.Load(reference);
                     // The Contains check stops reference cycles and repeated visits.
-                    if (!list.Contains(assembly1))
+                    if (!list.Contains(referenced))
                     {
-                        list.Add(assembly1);
+                        list.Add(referenced);
                         // Assemblies that fail to load are skipped, together with everything they
                         // reference.
-                        GetReferanceAssemblies(assembly1, list);
+                        GetReferanceAssemblies(referenced, list);
                     }
                 }
                 catch

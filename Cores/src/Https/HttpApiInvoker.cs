@@ -29,15 +29,15 @@ namespace Cores.Https
                 var factory = _provider.GetRequiredService<IHttpClientFactory>();
                 // Disposing a factory client leaves its pooled handler alive, so creating a client
                 // per call does not use up sockets.
-                using (HttpClient Instance = factory.CreateClient())
+                using (HttpClient client = factory.CreateClient())
                 {
-                    Instance.Timeout = timeout ?? TimeSpan.FromSeconds(5);
+                    client.Timeout = timeout ?? TimeSpan.FromSeconds(5);
                     var request = new HttpRequestMessage();
                     request.Method = HttpMethod.Get;
                     request.RequestUri = new Uri(url);
                     // The caller's thread is free while the request runs. The status code is not
                     // checked, so error bodies come back as normal text.
-                    return await (await Instance.SendAsync(request)).Content.ReadAsStringAsync();
+                    return await (await client.SendAsync(request)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)
@@ -51,10 +51,10 @@ namespace Cores.Https
         public async Task<string> InvokePostApi(string url, object data, TimeSpan? timeout = null)
         {
             var factory = _provider.GetRequiredService<IHttpClientFactory>();
-            var Instance = factory.CreateClient();
+            var client = factory.CreateClient();
             try
             {
-                Instance.Timeout = timeout ?? TimeSpan.FromSeconds(5);
+                client.Timeout = timeout ?? TimeSpan.FromSeconds(5);
                 var request = new HttpRequestMessage();
                 // Newtonsoft defaults apply, and null data is sent as the text null.
                 request.Content = new StringContent(JsonConvert.SerializeObject(data));
@@ -63,14 +63,14 @@ namespace Cores.Https
                 // This replaces the text/plain content type that StringContent sets by default.
                 request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-                var response = await Instance.SendAsync(request);
+                var response = await client.SendAsync(request);
                 var rawResult = await response.Content.ReadAsStringAsync();
                 return rawResult;
             }
 
             finally
             {
-                Instance?.Dispose();
+                client?.Dispose();
             }
         }
 
