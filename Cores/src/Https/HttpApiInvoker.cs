@@ -64,8 +64,7 @@ namespace Cores.Https
                 request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
                 var response = await client.SendAsync(request);
-                var rawResult = await response.Content.ReadAsStringAsync();
-                return rawResult;
+                return await response.Content.ReadAsStringAsync();
             }
 
             finally
