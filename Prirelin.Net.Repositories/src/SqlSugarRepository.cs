@@ -30,9 +30,9 @@ namespace Prirelin.Net.Repositories
             _db = sqlSugarClient;
         }
 
-        public ISqlSugarClient GetDbContext<ISqlSugarClient>()
+        public TContext GetDbContext<TContext>()
         {
-            return (ISqlSugarClient)_db;
+            return (TContext)_db;
         }
 
         public ISqlSugarClient GetDb()
