@@ -15,7 +15,7 @@ namespace Prirelin.Net.Repositories
         public void OnInitialized(Prism.Ioc.IContainerProvider containerProvider)
         {
             //扫描工程中所有数据库表
-            var db = containerProvider.Resolve<SqlSugar.ISqlSugarClient>();
+            containerProvider.Resolve<SqlSugar.ISqlSugarClient>();
         }
 
         /// <summary>

@@ -130,8 +130,7 @@ namespace Prirelin.Net.Repositories
                             // as is, so insert order never overwrites it.
                             if (id == null || (long)id == 0)
                             {
-                                long x = YitIdHelper.NextId();
-                                entityInfo.SetValue(x);
+                                entityInfo.SetValue(YitIdHelper.NextId());
                             }
                         }
 

@@ -135,9 +135,7 @@ namespace Prirelin.Net.Repositories
             RefAsync<int> totalCount = 0;
             // SqlSugar page indexes start at 1. The long arguments must fit in int because the
             // cast does not check the range.
-            var p = await _db.Queryable<TEntity>().OrderBy(predicate, isDesc ? OrderByType.Desc : OrderByType.Asc).ToPageListAsync((int)pageIndex, (int)pageSize,totalCount);
-
-            pageInfo.Data = p;
+            pageInfo.Data = await _db.Queryable<TEntity>().OrderBy(predicate, isDesc ? OrderByType.Desc : OrderByType.Asc).ToPageListAsync((int)pageIndex, (int)pageSize,totalCount);
             pageInfo.Total = totalCount.Value;
             pageInfo.PageIndex = pageIndex;
             pageInfo.PageSize = pageSize;
@@ -151,9 +149,7 @@ namespace Prirelin.Net.Repositories
             PageInfo<List<TEntity>> pageInfo = new PageInfo<List<TEntity>>();
             
             RefAsync<int> totalCount = 0;
-            var p = await _db.Queryable<TEntity>().Where(predicate).OrderBy(BuildSorting(sorting, isDesc)).ToPageListAsync((int)pageIndex, (int)pageSize, totalCount);
-
-            pageInfo.Data = p;
+            pageInfo.Data = await _db.Queryable<TEntity>().Where(predicate).OrderBy(BuildSorting(sorting, isDesc)).ToPageListAsync((int)pageIndex, (int)pageSize, totalCount);
             pageInfo.Total = totalCount.Value;
             pageInfo.PageIndex = pageIndex;
             pageInfo.PageSize = pageSize;
@@ -166,9 +162,7 @@ namespace Prirelin.Net.Repositories
             PageInfo<List<TEntity>> pageInfo = new PageInfo<List<TEntity>>();
             
             RefAsync<int> totalCount = 0;
-            var p =await _db.Queryable<TEntity>().OrderBy(BuildSorting(sorting, isDesc)).ToPageListAsync((int)pageIndex, (int)pageSize, totalCount);
-            
-            pageInfo.Data = p;
+            pageInfo.Data = await _db.Queryable<TEntity>().OrderBy(BuildSorting(sorting, isDesc)).ToPageListAsync((int)pageIndex, (int)pageSize, totalCount);
             pageInfo.Total = totalCount.Value;
             pageInfo.PageIndex = pageIndex;
             pageInfo.PageSize = pageSize;
