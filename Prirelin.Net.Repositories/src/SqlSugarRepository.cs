@@ -280,9 +280,7 @@ namespace Prirelin.Net.Repositories
             }
         }
 
-        /**
-         * Summary: <inheritdoc />
-         */
+        /// <inheritdoc />
         public void Dispose()
         {
             // 不要更改此代码。请将清理代码放入“Dispose(bool disposing)”方法中
