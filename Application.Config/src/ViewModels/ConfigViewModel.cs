@@ -50,17 +50,17 @@ public class ConfigViewModel : DialogViewModelBase
     /// Defaults to the moment the dialog opens, so a clear without picking a date targets
     /// everything logged before then.
     /// </summary>
-    private DateTime day = DateTime.Now;
+    private DateTime clearDays = DateTime.Now;
 
     public DateTime ClearDays
     {
-        get { return day; }
+        get { return clearDays; }
         set
         {
-            if (DateTime.Equals(day, value))
+            if (DateTime.Equals(clearDays, value))
             { return; }
 
-            day = value;
+            clearDays = value;
             // Both clear commands are rebuilt from properties; raising them refreshes their
             // bindings after a date change.
             OnPropertyChanged(nameof(ClearDaysCommand));

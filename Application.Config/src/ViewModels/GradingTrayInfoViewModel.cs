@@ -138,15 +138,15 @@ public class GradingTrayInfoViewModel : DialogViewModelBase
         try
         {
             // The entity takes its device index from the selected deviceType, not from Data.
-            var ret = Data.Adapt<Prirelin.Net.Entities.Projects.GradingTray>();
-            ret.DeviceIndex =(int) deviceType;
+            var entity = Data.Adapt<Prirelin.Net.Entities.Projects.GradingTray>();
+            entity.DeviceIndex =(int) deviceType;
             // The angle, flip and rotate flags are only kept when the tray is ignored. Otherwise
             // they are cleared before saving.
-            if (!ret.IsIgnore)
+            if (!entity.IsIgnore)
             {
-                ret.IsAngle = false;
-                ret.IsFlip = false;
-                ret.IsRotate = false;
+                entity.IsAngle = false;
+                entity.IsFlip = false;
+                entity.IsRotate = false;
             }
 
             var isSucess = false;
@@ -156,7 +156,7 @@ public class GradingTrayInfoViewModel : DialogViewModelBase
                 case OperationType.Add:
                     // ExecuteReturnEntity returns the row with its generated key. That row
                     // replaces Data, so the caller gets the stored Id.
-                    var newData = PrismProvider.DB.Insertable(ret).ExecuteReturnEntity();
+                    var newData = PrismProvider.DB.Insertable(entity).ExecuteReturnEntity();
                     if (newData == null)
                     {
                         isSucess = false;
@@ -173,10 +173,10 @@ public class GradingTrayInfoViewModel : DialogViewModelBase
                     break;
 
                 case OperationType.Copy:
-                    // ret.Id is cleared again here, independently of the reset made when the
+                    // entity.Id is cleared again here, independently of the reset made when the
                     // dialog opened.
-                    ret.Id = 0;
-                    var copyData = PrismProvider.DB.Insertable(ret).ExecuteReturnEntity();
+                    entity.Id = 0;
+                    var copyData = PrismProvider.DB.Insertable(entity).ExecuteReturnEntity();
                     if (copyData == null)
                     {
                         isSucess = false;
@@ -190,7 +190,7 @@ public class GradingTrayInfoViewModel : DialogViewModelBase
                     break;
                 case OperationType.Edit:
                     // The update counts as successful only when at least one row was affected.
-                    isSucess = PrismProvider.DB.Updateable(ret).ExecuteCommand() > 0;
+                    isSucess = PrismProvider.DB.Updateable(entity).ExecuteCommand() > 0;
                     PopupBox.Show($"【更新】数据结果:{(isSucess ? "成功" : "失败")}");
                     break;
             }

@@ -20,15 +20,15 @@ namespace Application.Config.ViewModels;
 
 public class ProjectViewModel : DialogViewModelBase
 {
-    private ObservableCollection<ProjectConfigModel> db = [];
+    private ObservableCollection<ProjectConfigModel> dataModels = [];
 
     public ObservableCollection<ProjectConfigModel> DataModels
     {
-        get => db;
+        get => dataModels;
         set
         {
-            if (Equals(db, value)) return;
-            db = value;
+            if (Equals(dataModels, value)) return;
+            dataModels = value;
             // The command getters build a new instance on every read, so they are re-announced
             // alongside the collection.
             OnPropertyChanged(nameof(AddCommand));

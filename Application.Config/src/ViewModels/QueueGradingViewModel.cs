@@ -41,9 +41,9 @@ public class QueueGradingViewModel : ObservableObject
             {
                 var datas = ctx.DeepCopy();
                 Dictionary<int, int> keyValuePairs = new Dictionary<int, int>();
-                foreach (var infos in datas)
+                foreach (var tray in datas)
                 {
-                    keyValuePairs.Add(infos.TrayNo, infos.MaxCount);
+                    keyValuePairs.Add(tray.TrayNo, tray.MaxCount);
                 }
                 QueueGradingInfo.InitInfos(keyValuePairs);
             }
@@ -52,12 +52,12 @@ public class QueueGradingViewModel : ObservableObject
             if (!_clearLine)
                 return;
             _clearLine = false;
-            var objs = ctx.DeepCopy();
+            var trays = ctx.DeepCopy();
             //全部请空，只要选择清线，空盘。待放，产能，都清除
-            foreach (var infos in objs)
+            foreach (var tray in trays)
             {
                 // Every tray in the event is cleared using its current and maximum counts.
-                QueueGradingInfo.ClearLineTrayInfo(infos.TrayNo, infos.ActCount, infos.MaxCount);
+                QueueGradingInfo.ClearLineTrayInfo(tray.TrayNo, tray.ActCount, tray.MaxCount);
             }
             var _ = QueueGradingInfo.GetTrayInfos();
             LoggerService.LoggerInfo("【队列清线】清线后的数据:" + _.ToJson());
