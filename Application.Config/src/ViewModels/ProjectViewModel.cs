@@ -165,7 +165,7 @@ public class ProjectViewModel : DialogViewModelBase
                     else
                     {
                         //更新所有项目为不启用
-                        var reset = PrismProvider.DB.Updateable<ProjectConfig>()
+                        PrismProvider.DB.Updateable<ProjectConfig>()
                             .SetColumns(it => new ProjectConfig() { IsEnabled = false }).Where(it => it.Id > 0)
                             .ExecuteCommand();
                         // The captured entity is also flagged enabled so the closure's own copy

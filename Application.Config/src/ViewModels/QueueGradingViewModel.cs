@@ -59,8 +59,7 @@ public class QueueGradingViewModel : ObservableObject
                 // Every tray in the event is cleared using its current and maximum counts.
                 QueueGradingInfo.ClearLineTrayInfo(tray.TrayNo, tray.ActCount, tray.MaxCount);
             }
-            var _ = QueueGradingInfo.GetTrayInfos();
-            LoggerService.LoggerInfo("【队列清线】清线后的数据:" + _.ToJson());
+            LoggerService.LoggerInfo("【队列清线】清线后的数据:" + QueueGradingInfo.GetTrayInfos().ToJson());
         });
         //放行到档位的组件计入该档位的队列
         PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Subscribe(ctx => QueueGradingInfo.AddModule(ctx.TrayNo),
