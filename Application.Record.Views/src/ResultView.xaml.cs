@@ -6,7 +6,7 @@ using System.Windows.Markup;
 namespace Application.Record.Views;
 
 /// <summary>
-/// ResultView.xaml çš„äº¤äº’é€»è¾‘
+/// ResultView.xaml 的交互逻辑
 /// </summary>
 public partial class ResultView : UserControl
 {
