@@ -1,7 +1,4 @@
-using System.CodeDom.Compiler;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 
 namespace Application.Record.Views;
 
