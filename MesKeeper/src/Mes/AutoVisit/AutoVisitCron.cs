@@ -32,8 +32,8 @@ namespace MesKeeper.Mes.AutoVisit
             _scanners = _scanners.FindAll(x => x != null);
             if (_scanners.IsEmpty()) return;
 
-            var studio = new Mes.TcpScanner();
-            studio.Logger = Logger.Default;
+            var tcpScanner = new Mes.TcpScanner();
+            tcpScanner.Logger = Logger.Default;
 
             // 对每个扫码枪建立连接。
             foreach (var scanner in _config.Scanners)
@@ -42,7 +42,7 @@ namespace MesKeeper.Mes.AutoVisit
                 RuntimeUtility.InBackground(delegate ()
                 {
                     // 连接扫码枪服务端。
-                    studio.RunClient(scanner.IP, scanner.Port, Retry, Scan);
+                    tcpScanner.RunClient(scanner.IP, scanner.Port, Retry, Scan);
                 });
             }
 

@@ -96,9 +96,9 @@ namespace MesKeeper.Mes.ScannerAgent
         {
             While("Scanner " + scanner.IP + ":" + scanner.Port, delegate ()
             {
-                var studio = new MesKeeper.Mes.TcpScanner();
-                studio.Logger = Logger.Default;
-                studio.RunClient(scanner.IP, scanner.Port, 1000, delegate (string ip, int port, string barcode)
+                var tcpScanner = new MesKeeper.Mes.TcpScanner();
+                tcpScanner.Logger = Logger.Default;
+                tcpScanner.RunClient(scanner.IP, scanner.Port, 1000, delegate (string ip, int port, string barcode)
                 {
                     Received(barcode);
                 });
