@@ -99,11 +99,11 @@ public class TcpScanner
 								}
 								else
 								{
-									var raw = Barcode(rev.Text());
-									if (raw.NotEmpty())
+									var barcode = Barcode(rev.Text());
+									if (barcode.NotEmpty())
 									{
-										Log("RunServer", $"Port = {realPort}", $"EndPoint = {remoteIP}:{remotePort}", $"Received", "Barcode = " + raw);
-										var goes = handler.Invoke(remoteIP, remotePort, raw);
+										Log("RunServer", $"Port = {realPort}", $"EndPoint = {remoteIP}:{remotePort}", $"Received", "Barcode = " + barcode);
+										var goes = handler.Invoke(remoteIP, remotePort, barcode);
 										// Break from the handler closes only this connection; the
 										// listener keeps accepting.
 										if (goes == JumpStatement.Break) break;

@@ -111,8 +111,8 @@ namespace MesKeeper.Mes.AutoVisit
                     // Every "{barcode}" in the webhook is replaced with the URL-encoded barcode.
                     // Each webhook gets its own background GET with a 30-second timeout.
                     var url = webhook.Replace("{barcode}", barcode.EncodeUrl());
-                    var response_data = TextUtility.Text(NetworkUtility.HttpGet(url, 30000).ResponseData);
-                    Logger.Write(this, "Webhook", "URL = " + url, "Response = " + response_data);
+                    var responseText = TextUtility.Text(NetworkUtility.HttpGet(url, 30000).ResponseData);
+                    Logger.Write(this, "Webhook", "URL = " + url, "Response = " + responseText);
                 });
             }
         }
