@@ -32,10 +32,10 @@ namespace MesKeeper {
                 foreach (var i in all) { if (!i.StartsWith(Prefix)) continue;
                     result.Add(i.Substring(PrefixLength)); }
                 result.Sort(); _files = result.ToArray(); }
-            var path = Request.Url.Segments;
+            var segments = Request.Url.Segments;
             // One segment means the root address "/", which serves the start page.
-            if (path.Length == 1) SetStaticFile("index.html");
-            else if (path.Length == 2) { var name = ApiUtility.Segmental(Request, 1, true).Lower();
+            if (segments.Length == 1) SetStaticFile("index.html");
+            else if (segments.Length == 2) { var name = ApiUtility.Segmental(Request, 1, true).Lower();
             if (name.IsEmpty()) name = "index.html";
                 SetStaticFile(name); }
             // Returning false after the model is set appears to end the request with this
@@ -50,7 +50,7 @@ namespace MesKeeper {
             if (stream == null) { Response.Model = new ApiStatusModel(404); return; } // 文件不存在。
             // An extension with no known type still goes out as a generic binary stream.
             if (contentType.IsEmpty()) contentType = "application/octet-stream";
-            var m = new ApiStreamModel(stream, true); // 使用只读文件流输出。
-            m.ContentType = contentType;
-            Response.Model = m; } }
+            var model = new ApiStreamModel(stream, true); // 使用只读文件流输出。
+            model.ContentType = contentType;
+            Response.Model = model; } }
 }

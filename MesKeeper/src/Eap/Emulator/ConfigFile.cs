@@ -26,10 +26,10 @@ namespace MesKeeper.Eap.Emulator
             string json = Apewer.StorageUtility.ReadFile(path, true).Text();
             if (json.IsEmpty()) { throw new Exception("配置文件 EapEmulator.json 内容为空。"); }
             //
-            Apewer.Json j = Apewer.Json.From(json);
-            if (j is null) { throw new Exception("配置文件 EapEmulator.json 不是 JSON 格式。"); }
+            Apewer.Json configJson = Apewer.Json.From(json);
+            if (configJson is null) { throw new Exception("配置文件 EapEmulator.json 不是 JSON 格式。"); }
             //
-            ConfigFile config = j.Object<ConfigFile>();
+            ConfigFile config = configJson.Object<ConfigFile>();
             //
             if (config == null) { throw new Exception("配置文件 EapEmulator.json 格式无效。"); }
             //
