@@ -45,8 +45,7 @@ namespace MesKeeper
 		public static Stream GetIcon()
 		{
 			var assembly = Assembly.GetExecutingAssembly();
-			var resourceStream = assembly.GetManifestResourceStream(@"MesKeeper.Icon.ico");
-			return resourceStream;
+			return assembly.GetManifestResourceStream(@"MesKeeper.Icon.ico");
 		}
 
 	}

@@ -81,8 +81,7 @@ namespace MesKeeper
 				{
 					// Stored as the item data and read back in the click handler, so each item
 					// writes its own position.
-					var local = i;
-					menus.Add(new MenuItem($"写入 {i} 档", m => { Command.WritePosition((int)m.Data); }, local));
+					menus.Add(new MenuItem($"写入 {i} 档", m => { Command.WritePosition((int)m.Data); }, i));
 				}
 
 				// A null entry is added after the position items so they stand apart from restart

@@ -24,7 +24,7 @@ namespace MesKeeper {
         /// later instance; two requests arriving together may both fill them, which only repeats
         /// the same work.
         /// </summary>
-        bool Execute() { var response = Response;
+        bool Execute() {
             if (_assembly == null) _assembly = Assembly.GetExecutingAssembly();
             if (_files == null) { var all = _assembly.GetManifestResourceNames(); var result = new List<String>(all.Length);
                 // Only resources whose names begin with the prefix are listed, stored without it,

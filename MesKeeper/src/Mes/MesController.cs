@@ -90,7 +90,7 @@ namespace MesKeeper.Mes
         public string DownEL()
         {
             if (Program.InService) { return "当前进程正在以服务运行，不支持弹出界面。"; }
-            var itemsJson = Request.Data.GetProperty("items"); if (!(bool)itemsJson) { return "参数 items 无效。"; }
+            var itemsJson = Request.Data.GetProperty("items"); if (!itemsJson) { return "参数 items 无效。"; }
             var items = itemsJson.Array<DownloadDog.Item>(true); if (items.IsEmpty()) { return "无法解析 items 参数。"; }
             var title = Request.Parameter("window", "title");
             DownloadDog.Methods.ComfirmDownload(items, title);
