@@ -25,10 +25,10 @@ namespace Application.Main
         public void OnInitialized(IContainerProvider containerProvider)
         {
             //主界面
-            var region = containerProvider.Resolve<IRegionManager>();
+            var regionManager = containerProvider.Resolve<IRegionManager>();
             // Resolved from the container here, while the next line uses the shared PrismProvider
             // manager; both must refer to the same region manager for the views to appear.
-            region.RegisterViewWithRegion<Views.MainWorkView>("MainRegion");
+            regionManager.RegisterViewWithRegion<Views.MainWorkView>("MainRegion");
 
             //主功能界面
             PrismProvider.RegionManager.RegisterViewWithRegion<Views.FunctionView>("FunctionRegion");

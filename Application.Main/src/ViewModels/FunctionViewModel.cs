@@ -155,10 +155,10 @@ namespace Application.Main.ViewModels
                     var confirmText = PrismProvider.LanguageManager["确认"];
                     // Flag true means work is running, so the prompt offers to stop; false offers
                     // to start.
-                    string str = WorkControlFlag ? PrismProvider.LanguageManager["停止"] : PrismProvider.LanguageManager["启动"];
+                    string action = WorkControlFlag ? PrismProvider.LanguageManager["停止"] : PrismProvider.LanguageManager["启动"];
                     var tipTitle = PrismProvider.LanguageManager["触发提醒"];
 
-                    var result = MessageBox.Show($"{confirmText} {str} ?", tipTitle, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    var result = MessageBox.Show($"{confirmText} {action} ?", tipTitle, MessageBoxButton.YesNo, MessageBoxImage.Question);
                     if (result == MessageBoxResult.No) return;
 
                     // The flag flips only after the operator answers Yes; subscribers receive the
@@ -184,13 +184,13 @@ namespace Application.Main.ViewModels
                     // refusal and grading is not started.
                     if (inputDialog.ShowDialog() ?? false)
                     {
-                        var questStr = inputDialog.Answer;
+                        var answer = inputDialog.Answer;
                         // Falls back to the default password when no project password is set,
                         // matching the fallback used when a project is loaded.
                         var projectPassword = string.IsNullOrEmpty(PrismProvider.ProjectPassword)
                             ? "P@ssword"
                             : PrismProvider.ProjectPassword;
-                        if (questStr != projectPassword)
+                        if (answer != projectPassword)
                         {
                             PopupBox.Show(PrismProvider.LanguageManager["密码错误"], null, 1);
                             return;
@@ -209,19 +209,19 @@ namespace Application.Main.ViewModels
                         if (callback.Result != ButtonResult.OK) return;
 
                         // Only the first run of digits is used, so "grade 3 of 5" yields 3.
-                        var matches1 = Regex.Matches(callback.Parameters.GetValue<string>("InputTxt"), @"\d+");
+                        var matches = Regex.Matches(callback.Parameters.GetValue<string>("InputTxt"), @"\d+");
                         // Input with no digits shows a reminder and publishes nothing.
-                        if (matches1 == null || matches1.Count == 0)
+                        if (matches == null || matches.Count == 0)
                         {
                             PopupBox.Show(PrismProvider.LanguageManager["手动分档提醒"], null, 1);
                             return;
                         }
 
-                        var inputStr = matches1[0].Value;
-                        Share.Loggers.LoggerService.LoggerInfo($"【{PrismProvider.LanguageManager["触发流程"]}】{PrismProvider.LanguageManager["手动分档"]}【{inputStr} {PrismProvider.LanguageManager["档"]}】{PrismProvider.LanguageManager["开始"]}");
+                        var grade = matches[0].Value;
+                        Share.Loggers.LoggerService.LoggerInfo($"【{PrismProvider.LanguageManager["触发流程"]}】{PrismProvider.LanguageManager["手动分档"]}【{grade} {PrismProvider.LanguageManager["档"]}】{PrismProvider.LanguageManager["开始"]}");
 
                         //发布手动分档事件，发放载具，进入分拣流程
-                        PrismProvider.EventAggregator.GetEvent<Share.Events.ManulGradingEvent>().Publish(int.Parse(inputStr));
+                        PrismProvider.EventAggregator.GetEvent<Share.Events.ManulGradingEvent>().Publish(int.Parse(grade));
                     });
                 });
             }

@@ -52,17 +52,17 @@ namespace Application.Main.ViewModels
                     var langConfig = JsonHelper.Load<LanaguageConfig>(_languageConfigPath);
 
                     //字符转枚举
-                    LanguageType myKey = Enum.TryParse(typeof(LanguageType), langConfig.Lanaguage.ToString(), out object lang) ? (LanguageType)lang : LanguageType.CN;
+                    LanguageType savedLanguage = Enum.TryParse(typeof(LanguageType), langConfig.Lanaguage.ToString(), out object lang) ? (LanguageType)lang : LanguageType.CN;
                     //设置选中的options
-                    view.CN.Checked += CN_Checked;
+                    view.CN.Checked += LanguageButton_Checked;
                     // Both buttons share one handler, which picks the language from the button's
                     // Name.
-                    view.US.Checked += CN_Checked;
+                    view.US.Checked += LanguageButton_Checked;
 
                     // Setting IsChecked after subscribing fires the handler, so opening the dialog
                     // re-applies the saved language.
-                    if (myKey == LanguageType.CN) view.CN.IsChecked = true;
-                    if (myKey == LanguageType.EN) view.US.IsChecked = true;
+                    if (savedLanguage == LanguageType.CN) view.CN.IsChecked = true;
+                    if (savedLanguage == LanguageType.EN) view.US.IsChecked = true;
                 });
             }
         }
@@ -72,7 +72,7 @@ namespace Application.Main.ViewModels
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void CN_Checked(object sender, RoutedEventArgs e)
+        private void LanguageButton_Checked(object sender, RoutedEventArgs e)
         {
             // Only RadioButton senders are handled; any other sender changes nothing.
             if (sender is System.Windows.Controls.RadioButton radioButton)  //值是中文还是英文

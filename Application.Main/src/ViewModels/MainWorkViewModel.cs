@@ -221,7 +221,7 @@ namespace Application.Main.ViewModels
                                         if (atchild == null)
                                             continue;
 
-                                        var childred = new MenuItemModel()
+                                        var childMenu = new MenuItemModel()
                                         {
                                             Title=att.Header,
                                             Header = atchild.Header,
@@ -231,7 +231,7 @@ namespace Application.Main.ViewModels
                                             IsProject=atchild.IsProject,
                                             OpenViewCommand = new DelegateCommand<MenuItemModel>(OpenView)
                                         };
-                                        menu.Children.Add(childred);
+                                        menu.Children.Add(childMenu);
                                     }
                                 }
                             }
@@ -250,7 +250,7 @@ namespace Application.Main.ViewModels
             };
             MenuItems.Add(sys);
 
-            var config = new MenuItemModel()
+            var mainFunction = new MenuItemModel()
             {
                 Title = PrismProvider.LanguageManager["系统功能"],
                 Header = PrismProvider.LanguageManager["分档主功能"],
@@ -259,10 +259,10 @@ namespace Application.Main.ViewModels
                 IsClosable = false,
                 OpenViewCommand = new DelegateCommand<MenuItemModel>(OpenView)
             };
-            sys.Children.Add(config);
+            sys.Children.Add(mainFunction);
             // The main function tab is opened at startup and is not closable, so at least one tab
             // always stays.
-            OpenView(config);
+            OpenView(mainFunction);
 
             // Other modules open menus by publishing the child's display Header, not its Chinese
             // key.
@@ -291,12 +291,12 @@ namespace Application.Main.ViewModels
         /// </summary>
         private void OpenMenu(string menuName)
         {
-            var goto_page = Pages.ToList().FirstOrDefault(p => p.HeaderChinese == menuName);
+            var openPage = Pages.ToList().FirstOrDefault(p => p.HeaderChinese == menuName);
             // The lookup scans only one level of children and takes the first parent whose
             // children contain the name.
             var menu = MenuItems.FirstOrDefault(p => p.Children.Any(m => m.Header == menuName))?.Children.FirstOrDefault(n => n.Header == menuName);
 
-            if (goto_page == null)
+            if (openPage == null)
             {
                 if (menu == null)
                     return;
@@ -305,25 +305,25 @@ namespace Application.Main.ViewModels
                 Type type = null;
                 // Project views are resolved under a namespace prefix, e.g. prefix "X" and
                 // TargetView "Y" give "X.Y".
-                var page_name = (menu.IsProject ? PrismProvider.ProjectCountRecordViewName + "." : "") + menu.TargetView;
+                var viewTypeName = (menu.IsProject ? PrismProvider.ProjectCountRecordViewName + "." : "") + menu.TargetView;
                 foreach (var ass in assemblies)
                 {
                     if (ass == null)
                         continue;
-                    type = ass.GetType(page_name);
+                    type = ass.GetType(viewTypeName);
                     if (type != null)
                         break;
                 }
                 if (type == null)
                 {
-                    MessageBox.Show(PrismProvider.LanguageManager["无视图"] + " " + page_name, PrismProvider.LanguageManager["无页面视图"] ?? "");
+                    MessageBox.Show(PrismProvider.LanguageManager["无视图"] + " " + viewTypeName, PrismProvider.LanguageManager["无页面视图"] ?? "");
                     return;
                 }
                 // Unlike OpenView, exceptions from the view constructor are not caught here.
                 object page = Activator.CreateInstance(type);
                 if (page != null)
                 {
-                    var ins = new PageItemModel
+                    var pageItem = new PageItemModel
                     {
                         IsClosable = menu.IsClosable,
                         Header = PrismProvider.LanguageManager[menu.HeaderChinese],
@@ -335,12 +335,12 @@ namespace Application.Main.ViewModels
                             ClosePage(page);
                         })
                     };
-                    Pages.Add(ins);
+                    Pages.Add(pageItem);
                 }
             }
             else
             {
-                goto_page.IsSelected = true;
+                openPage.IsSelected = true;
             }
         }
         public string HeaderTitle
@@ -385,15 +385,15 @@ namespace Application.Main.ViewModels
                 }
                 try
                 {
-                    object page_v = Activator.CreateInstance(type);
-                    if (page_v != null)
+                    object pageView = Activator.CreateInstance(type);
+                    if (pageView != null)
                     {
                         Pages.Add(new PageItemModel
                         {
                             IsClosable = menu.IsClosable,
                             Header = PrismProvider.LanguageManager[menu.HeaderChinese],
                             HeaderChinese = menu.HeaderChinese,
-                            PageView = page_v,
+                            PageView = pageView,
                             IsSelected = true,
                             CloseTabCommand = new DelegateCommand<PageItemModel>(ClosePage)
                         });
@@ -414,18 +414,18 @@ namespace Application.Main.ViewModels
         /// <summary>
         /// Non-closable tabs ignore the close request.
         /// </summary>
-        private void ClosePage(PageItemModel menu)
+        private void ClosePage(PageItemModel page)
         {
-            if (menu.IsClosable)
+            if (page.IsClosable)
             {
                 // The event carries the translated header so listeners can release resources
                 // before the tab is removed.
-                _ea.GetEvent<CloseTabItemEvent>().Publish(PrismProvider.LanguageManager[menu.Header]);
+                _ea.GetEvent<CloseTabItemEvent>().Publish(PrismProvider.LanguageManager[page.Header]);
 
                 // This blocks the UI thread for 100 ms, giving synchronous listeners a window
                 // before removal.
                 Task.Delay(100).Wait();
-                Pages.Remove(menu);
+                Pages.Remove(page);
             }
         }
 
