@@ -31,10 +31,10 @@ namespace Application.Mes.Models
                 if(virs!=null && virs.Count > 0)
                 {
                     // Only virtual entries with the same TrayNo are added to this tray's quantity.
-                    var vs =virs.Where(m => m.TrayNo == divTraysInfo.TrayNo).ToList();
-                    if (vs != null)
+                    var trayVirtuals =virs.Where(m => m.TrayNo == divTraysInfo.TrayNo).ToList();
+                    if (trayVirtuals != null)
                     {
-                        position.quantity += vs.Count;
+                        position.quantity += trayVirtuals.Count;
                         // Fullness is recomputed on the combined count. For example, MaxCount 10,
                         // ActCount 8 and two virtual entries give 10, so the tray is full.
                         position.isfull = divTraysInfo.MaxCount <= position.quantity;

@@ -78,8 +78,8 @@ namespace Application.Mes.Services
                     recordModel.Layer = context.Layer;
                     recordModel.VirtualId = context.VirtualId;
                     recordModel.BatchNo = batchNo;
-                    var flg = PrismProvider.DB.Insertable(recordModel).ExecuteCommand();
-                    LoggerService.LoggerInfo($"【包装条码】批次号[{batchNo}],托位号:[{context.TrayNo}],层号:[{context.Layer}],条码:[{context.Barcode}],添加结果:{(flg > 0 ? "成功" : "失败")}", context.Barcode, ".ctor", $"【Record barcode】BatchNo:[{batchNo}], trayNo:[{context.TrayNo}], layer:[{context.Layer}],barcode:[{context.Barcode}], insert data result:{(flg > 0 ? "OK" : "NG")}");
+                    var inserted = PrismProvider.DB.Insertable(recordModel).ExecuteCommand();
+                    LoggerService.LoggerInfo($"【包装条码】批次号[{batchNo}],托位号:[{context.TrayNo}],层号:[{context.Layer}],条码:[{context.Barcode}],添加结果:{(inserted > 0 ? "成功" : "失败")}", context.Barcode, ".ctor", $"【Record barcode】BatchNo:[{batchNo}], trayNo:[{context.TrayNo}], layer:[{context.Layer}],barcode:[{context.Barcode}], insert data result:{(inserted > 0 ? "OK" : "NG")}");
                 }
                 catch (Exception ex)
                 {
@@ -140,18 +140,18 @@ namespace Application.Mes.Services
                        }
                        LoggerService.LoggerInfo("MES反馈数据为[" + response + "]", batchNoTemp, ".ctor", "Mes response data is [" + response + "]");
 
-                       foreach (var temp in barcodes)
+                       foreach (var barcode in barcodes)
                        {
-                           temp.IsSent = 1;
+                           barcode.IsSent = 1;
                            // Every barcode in the batch is marked as sent and stamped with the
                            // returned pallet number, or a literal placeholder if the response has
                            // none. Once marked, these rows drop out of the unsent queries above.
-                           temp.PalletNbr = mesResponse.Data?.Pallet_nbr ?? "No pallet_nbr";
+                           barcode.PalletNbr = mesResponse.Data?.Pallet_nbr ?? "No pallet_nbr";
                        }
 
                        //保存这些信息
-                       var flg = PrismProvider.DB.Updateable(barcodes).ExecuteCommand();
-                       LoggerService.LoggerInfo("更新托号数据为已发送,结果为:" + (flg > 0 ? "成功" : "失败"), batchNoTemp, ".ctor", "Change tray data to 'sent' result: " + (flg > 0 ? "OK" : "NG"));
+                       var updated = PrismProvider.DB.Updateable(barcodes).ExecuteCommand();
+                       LoggerService.LoggerInfo("更新托号数据为已发送,结果为:" + (updated > 0 ? "成功" : "失败"), batchNoTemp, ".ctor", "Change tray data to 'sent' result: " + (updated > 0 ? "OK" : "NG"));
                    }
                    catch (Exception ex)
                    {

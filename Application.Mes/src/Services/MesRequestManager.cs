@@ -50,16 +50,16 @@ namespace Application.Mes.Services
 
             PrismProvider.EventAggregator.GetEvent<FlowLineNodeEvent>().Subscribe(virs =>
             {
-                var tmp = virs.DeepCopy();
+                var nodes = virs.DeepCopy();
                 // A null or empty publication clears the known nodes.
-                if(tmp == null || tmp.Count == 0)
+                if(nodes == null || nodes.Count == 0)
                 {
                     _virtualInfos.Clear();
                     return;
                 }
                 List<VirtualInfo> virtualInfoTemps = new();
                 
-                foreach (var item in tmp)
+                foreach (var item in nodes)
                 {
                     // The first entry for each VirtualId is kept and later duplicates are dropped.
                     if(virtualInfoTemps.Count(m => m.VirtualId == item.VirtualId) <= 0)
@@ -176,7 +176,7 @@ namespace Application.Mes.Services
                                     var traystr = traylist[0];
                                     // -1 marks a parse failure, so a literal "-1" from MES is
                                     // rejected as well.
-                                    var trayNoNew = int.TryParse(traystr, out int num) ? num : -1;
+                                    var trayNoNew = int.TryParse(traystr, out int parsedNo) ? parsedNo : -1;
                                     if (trayNoNew == -1)
                                     {
                                         LoggerService.LoggerInfo($"【MES】托位号:{traystr} 转换为整型值失败！", enMessage: "【MES】Tray No."+traystr+" is invalid");
@@ -202,7 +202,7 @@ namespace Application.Mes.Services
                                         // TrayErrorWait.
                                         foreach (var tray in traylist)
                                         {
-                                            var trayNoNew = int.TryParse(tray, out int num) ? num : -1;
+                                            var trayNoNew = int.TryParse(tray, out int parsedNo) ? parsedNo : -1;
                                             if (trayNoNew == -1)
                                             {
                                                 LoggerService.LoggerInfo($"【MES】托位号:{tray} 转换为整型值失败！", enMessage: "【MES】Tray No."+tray+" is invalid");

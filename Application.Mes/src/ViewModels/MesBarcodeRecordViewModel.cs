@@ -90,15 +90,15 @@ namespace Application.Mes.ViewModels
         /// </summary>
         public string PalletNbr
         {
-            get => _plateNbr;
+            get => _palletNbr;
             set
             {
-                if (string.Equals(_plateNbr, value, StringComparison.Ordinal))
+                if (string.Equals(_palletNbr, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                _plateNbr = value;
+                _palletNbr = value;
                 this.OnPropertyChanged(nameof(RefreshCommand));
                 this.OnPropertyChanged(nameof(PagePreCommand));
                 this.OnPropertyChanged(nameof(PageNexCommand));
@@ -172,7 +172,7 @@ namespace Application.Mes.ViewModels
         private ObservableCollection<BarcodeRecordModel> _recordModels = new ObservableCollection<BarcodeRecordModel>();
         private ProjectConfig _project;
         private string _barcode;
-        private string _plateNbr;
+        private string _palletNbr;
         private int _totalPages;
         private int _pageIndex = 1;
         private int _pageSize = 20;
