@@ -265,7 +265,6 @@ namespace Application.Mes.Services
                                     {
                                         LoggerService.LoggerInfo($"【MES】进入多边分档模式", enMessage: "【MES】Enter bi-side mode");
                                         var isAsideMain = _project.MainASide;
-                                        var isBsideMain = _project.MainBSide;
                                         LoggerService.LoggerInfo($"【MES】项目主侧为:【{(isAsideMain ? "A侧" : "B侧")}】",
                                             enMessage: $"【MES】Priority side is 【{(isAsideMain ? "A-side" : "B-side")}】");
                                         try
@@ -419,7 +418,7 @@ namespace Application.Mes.Services
             {
                 // A single entry is returned as given. It counts for A only when it is an A-side
                 // position, and any other entry counts for B.
-                mixTrayNo = int.TryParse(posList.First().ToString(), out int trayNo) ? trayNo : ShareConsts.NoneTrayNo;
+                mixTrayNo = int.TryParse(posList.First(), out int trayNo) ? trayNo : ShareConsts.NoneTrayNo;
                 LoggerService.LoggerInfo($"【MES】只有一个档位:【{mixTrayNo}】",
                     enMessage: $"【MES】only one tray available 【{mixTrayNo}】");
                 if (newasideNewList?.Count == 1)
@@ -660,7 +659,7 @@ namespace Application.Mes.Services
             //第一种情况：       
             if (posListCount == 1)
             {
-                mixTrayNo = int.TryParse(posList.First().ToString(), out int trayNo) ? trayNo : ShareConsts.NoneTrayNo;
+                mixTrayNo = int.TryParse(posList.First(), out int trayNo) ? trayNo : ShareConsts.NoneTrayNo;
                 LoggerService.LoggerInfo($"【MES】只有一个档位:【{mixTrayNo}】",
                     enMessage: $"【MES】only one tray available 【{mixTrayNo}】");
                 // A single entry counts for B only when it is a B-side position, and any other
