@@ -55,12 +55,11 @@ namespace Prirelin.Wpf.Barcodes.Repositories
         /// <summary>
         /// 获取最原始的client
         /// </summary>
-        public ISqlSugarClient GetDbContext<ISqlSugarClient>()
+        public TContext GetDbContext<TContext>()
         {
-            // The generic parameter is named ISqlSugarClient and hides the SqlSugar interface
-            // inside this method, so the cast is to whatever type the caller names and fails at
-            // run time when _db is not of that type.
-            return (ISqlSugarClient)_db;
+            // The cast is to whatever type the caller names and fails at run time when _db is not
+            // of that type.
+            return (TContext)_db;
         }
 
         public ISqlSugarClient GetDb()

@@ -251,8 +251,8 @@ namespace Prirelin.Wpf.Barcodes.Sockets
             TcpClient.SendTimeout = timeout;
             var bytes = Encoding.UTF8.GetBytes(msg);
 
-            var i = await TcpClient.SendAsync(bytes, SocketFlags.None);
-            return i > 0;
+            var sent = await TcpClient.SendAsync(bytes, SocketFlags.None);
+            return sent > 0;
         }
 
         /// <summary>
@@ -290,8 +290,8 @@ namespace Prirelin.Wpf.Barcodes.Sockets
             }
 
             TcpClient.SendTimeout = timeout;
-            var i = await TcpClient.SendAsync(bytes, SocketFlags.None);
-            return i > 0;
+            var sent = await TcpClient.SendAsync(bytes, SocketFlags.None);
+            return sent > 0;
         }
 
         /// <summary>

@@ -241,7 +241,7 @@ public class BarcodeViewModel : ObservableObject
     private bool _refreshRecordFlag = true;
     private string _boxControlString = "弹框未开启";
 
-    private void MainTaskProcess(ProjectConfigModel projectConfig, CancellationToken toekn, ref int isFinishedFlag)
+    private void MainTaskProcess(ProjectConfigModel projectConfig, CancellationToken toekn, ref int canGo)
     {
         if (projectConfig == null) throw new Exception("【主任务】未配置项目信息");
 
@@ -351,7 +351,7 @@ public class BarcodeViewModel : ObservableObject
                     // does not start another cycle after 记录.
                     if (_lastPosition == 0)
                     {
-                        isFinishedFlag = 1; // 有效
+                        canGo = 1; // 有效
                         InitProcess();
                         LogInfo($" ");
                         LogInfo($"【流程开始】{WorkRecordReal.CreatedTime} -------");
@@ -1309,27 +1309,26 @@ public class BarcodeViewModel : ObservableObject
                 var check2 = projectConfig.Scanner2Enabled ? !string.IsNullOrWhiteSpace(WorkRecordReal.Barcode2) : true;
                 var check3 = projectConfig.Scanner3Enabled ? !string.IsNullOrWhiteSpace(WorkRecordReal.Barcode3) : true;
 
-                var check = check1 && check2 && check3;
-                if (!check)
+                var allScanned = check1 && check2 && check3;
+                if (!allScanned)
                     req.defectInfo = "有扫码失败的空条码";
                 // When a scanner is enabled its barcode must equal Barcode1 exactly, using an
                 // ordinal string comparison. A disabled scanner counts as matching.
                 var check_1_2 = projectConfig.Scanner2Enabled ? WorkRecordReal.Barcode1 == WorkRecordReal.Barcode2 : true; //enable true equal false ignore
                 var check_1_3 = projectConfig.Scanner3Enabled ? WorkRecordReal.Barcode1 == WorkRecordReal.Barcode3 : true; //enable true equal false ignore
-                var check2_3 = check_1_2 && check_1_3;
-                if (check && !check2_3)
+                var allMatch = check_1_2 && check_1_3;
+                if (allScanned && !allMatch)
                     req.defectInfo = "扫码成功，但是条码不全部一致";
 
-                var check3_4 = projectConfig.Scanner4Enabled
+                var securityCodeOk = projectConfig.Scanner4Enabled
                     ? (WorkRecordReal.SecurityBarcodeLength == 0 || WorkRecordReal.SecurityBarcodeActLength == WorkRecordReal.SecurityBarcodeLength)
                     : true; //enable true equal false ignore
-                var check4 = check3_4;
                 // The defect messages overwrite each other in this order, so when several checks
                 // fail MES receives only the last matching message.
-                if (!check4)
+                if (!securityCodeOk)
                     req.defectInfo = "防伪码校验校验失败";
 
-                req.result = check && check4 && check2_3 ? "OK" : "NG";
+                req.result = allScanned && securityCodeOk && allMatch ? "OK" : "NG";
 
                 LogInfo($"【反馈MES】请求Mes数据:" + JsonConvert.SerializeObject(req));
                 var resp = _http.InvokePostApi(ProjectInfo.MesUrl, req).GetAwaiter().GetResult();
@@ -1446,7 +1445,7 @@ public class BarcodeViewModel : ObservableObject
             }
             case EProcessState.记录:
             {
-                var ScanfreeFinishFlag = 0;
+                var webhookGrade = 0;
 
                 #region    请求回调地址
 
@@ -1465,19 +1464,19 @@ public class BarcodeViewModel : ObservableObject
                                 if (!webhook.IsEmpty())
                                 {
                                     var hook = webhook.Replace("{barcode}", barcode);
-                                    var Realresponse = Apewer.NetworkUtility.HttpGet(hook).ResponseData.Text();
-                                    LogInfo($"【Webhook】【{hook}】【{Realresponse}】");
+                                    var response = Apewer.NetworkUtility.HttpGet(hook).ResponseData.Text();
+                                    LogInfo($"【Webhook】【{hook}】【{response}】");
 
                                     try
                                     {
-                                        var json = Apewer.Json.From(Realresponse);
+                                        var json = Apewer.Json.From(response);
                                         if (json)
                                         {
                                             var data = json.GetProperty("data");
                                             if (data)
                                             {
                                                 var position = data["position"];
-                                                if (position.NotEmpty()) int.TryParse(position, out ScanfreeFinishFlag);
+                                                if (position.NotEmpty()) int.TryParse(position, out webhookGrade);
                                             }
                                         }
                                     }
@@ -1494,7 +1493,7 @@ public class BarcodeViewModel : ObservableObject
                 WorkState = EProcessState.记录.ToString();
                 // Setting the flag to 0 tells the outer loop the cycle is done. The next 到位信号
                 // still needs a 0-to-1 edge on the in-position input before another cycle starts.
-                isFinishedFlag = 0;
+                canGo = 0;
 
                 WorkRecordReal.Result = WorkRecordReal.ValidationResultString(ProjectInfo);
                 WorkRecordReal.CountTimeCost();
@@ -1524,7 +1523,7 @@ public class BarcodeViewModel : ObservableObject
                 projectResult.Remark = _manualForceRelease ? "手动放行组件" : projectResult.Remark;
                 // A webhook grade replaces every other remark in the saved record, including the
                 // forced-release note.
-                if (ScanfreeFinishFlag > 0) projectResult.Remark = $"已写入 {ScanfreeFinishFlag} 档";
+                if (webhookGrade > 0) projectResult.Remark = $"已写入 {webhookGrade} 档";
 
                 var writeRes = _proResultService.InsertAsync(projectResult)
                     .GetAwaiter()
@@ -2103,7 +2102,7 @@ public class BarcodeViewModel : ObservableObject
 
     public ICommand BoxControlCommand => new DelegateCommand(() =>
     {
-        var rs = System.Windows.MessageBox.Show("是否确认取消校验失败不弹出提示框? 选择Yes，启用NG弹框； 选用No，不启用NG弹框", "弹出提示框切换确认",
+        var answer = System.Windows.MessageBox.Show("是否确认取消校验失败不弹出提示框? 选择Yes，启用NG弹框； 选用No，不启用NG弹框", "弹出提示框切换确认",
             MessageBoxButton.YesNo, MessageBoxImage.Warning);
 
         var projectInfo = _projectConfigService.GetAsync(m => m.Id > 0).GetAwaiter().GetResult();
@@ -2114,7 +2113,7 @@ public class BarcodeViewModel : ObservableObject
         }
         var extProp = projectInfo.ExtraProperty?.Split(";")?.ToList() ?? new List<string>();
         string boxCF = extProp.FirstOrDefault(m => m.Contains("box"));
-        if (rs == MessageBoxResult.Yes)
+        if (answer == MessageBoxResult.Yes)
         {
             boxCF = "box:1";
             IsShowNgBox = true;
@@ -2686,15 +2685,15 @@ public class BarcodeViewModel : ObservableObject
             return;
         }
 
-        object v;
+        object newValue;
         var type = ProjectInfo.InpositionAddressIsBool == true ? DataType.Output : DataType.Holding;
         if (type == DataType.Output)
         {
             // A boolean in-position signal is inverted. A numeric one is written as 0 if it
             // currently equals InpositionVal, otherwise as InpositionVal, so repeated presses
             // toggle a simulated arrival.
-            v = !bool.Parse(readRes.Content.ToString());
-            _commService.Write(ProjectInfo.InpositionAddress, (bool)v);
+            newValue = !bool.Parse(readRes.Content.ToString());
+            _commService.Write(ProjectInfo.InpositionAddress, (bool)newValue);
         }
         else
         {
@@ -2704,10 +2703,10 @@ public class BarcodeViewModel : ObservableObject
                 return;
             }
 
-            v = readRes.Content.ToString() == ProjectInfo.InpositionVal.ToString()
+            newValue = readRes.Content.ToString() == ProjectInfo.InpositionVal.ToString()
                 ? 0
                 : int.Parse(ProjectInfo.InpositionVal);
-            _commService.Write(ProjectInfo.InpositionAddress, (short)(int)v);
+            _commService.Write(ProjectInfo.InpositionAddress, (short)(int)newValue);
         }
     });
 }

@@ -481,15 +481,15 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
             {
                 // Records and files older than seven days from now are removed; e.g. run at 10:00
                 // on day 8, anything before 10:00 on day 1 goes.
-                var limitDays = DateTime.Now.AddDays(-7);
-                if (_logService.DeleteAsync(m => m.CreateTime < limitDays).GetAwaiter().GetResult())
-                    _logger.LogInformation($"清理日志时间为{DateTime.Now}, 日期在{limitDays}前的数据被清理");
-                if (_projectResultService.DeleteAsync(m => m.CreateTime < limitDays).GetAwaiter().GetResult())
-                    _logger.LogInformation($"清理作业记录时间为{DateTime.Now}, 日期在{limitDays}前的数据被清理");
+                var limitDate = DateTime.Now.AddDays(-7);
+                if (_logService.DeleteAsync(m => m.CreateTime < limitDate).GetAwaiter().GetResult())
+                    _logger.LogInformation($"清理日志时间为{DateTime.Now}, 日期在{limitDate}前的数据被清理");
+                if (_projectResultService.DeleteAsync(m => m.CreateTime < limitDate).GetAwaiter().GetResult())
+                    _logger.LogInformation($"清理作业记录时间为{DateTime.Now}, 日期在{limitDate}前的数据被清理");
                 // If the DataLogs folder does not exist, GetFiles throws and the outer catch logs
                 // it; database cleanup above has already run by then.
                 var files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "DataLogs"));
-                DeleteFiles(limitDays, files?.ToArray());
+                DeleteFiles(limitDate, files?.ToArray());
             }
             catch (Exception ex)
             {
@@ -501,7 +501,7 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
         /// 删除文件
         /// </summary>
         /// <param name="files"></param>
-        private void DeleteFiles(DateTime limitDays, params string[] files)
+        private void DeleteFiles(DateTime limitDate, params string[] files)
         {
             if (files == null || files.Length == 0)
                 return;
@@ -510,7 +510,7 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
                 FileInfo file = new FileInfo(item);
                 // Files are judged by last write time, not creation time, so a log still being
                 // appended to is kept.
-                if (file.LastWriteTime < limitDays)
+                if (file.LastWriteTime < limitDate)
                     file.Delete();
             }
         }
@@ -543,9 +543,9 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
             // Each read of this property creates a new command instance.
             get => new DelegateCommand(() =>
             {
-                DialogParameters da = new DialogParameters();
-                da.Add("title", PrismProvider.LanguageManager["设置语言类型"]);
-                PrismProvider.DialogService.ShowDialog("LangView", da, callback =>
+                DialogParameters parameters = new DialogParameters();
+                parameters.Add("title", PrismProvider.LanguageManager["设置语言类型"]);
+                PrismProvider.DialogService.ShowDialog("LangView", parameters, callback =>
                 {
 
                 });

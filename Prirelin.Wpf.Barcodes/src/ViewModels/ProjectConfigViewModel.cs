@@ -69,8 +69,8 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
             this._projectConfigService = projectConfigService;
             // Blocks the constructing thread on the query; only the first row with Id > 0 is
             // loaded, and with none a blank model is used.
-            var temp = _projectConfigService.GetAsync(m => m.Id > 0).GetAwaiter().GetResult();
-            ProConfig = temp?.Adapt<ProjectConfigModel>() ?? new ProjectConfigModel();
+            var stored = _projectConfigService.GetAsync(m => m.Id > 0).GetAwaiter().GetResult();
+            ProConfig = stored?.Adapt<ProjectConfigModel>() ?? new ProjectConfigModel();
             // The two nullable flags are forced to false so bindings never see null.
             ProConfig.InpositionAddressIsBool = ProConfig.InpositionAddressIsBool ?? false;
             ProConfig.ReleaseAddressIsBool = ProConfig.ReleaseAddressIsBool ?? false;
