@@ -797,7 +797,7 @@ public class BarcodeViewModel : ObservableObject
                     {
                         if (!string.IsNullOrEmpty(Barcode1Cache))
                         {
-                            var barcode = Regex.Replace(Barcode1Cache.ToString(), "[^a-zA-Z0-9\\:_\\-]", "");
+                            var barcode = Regex.Replace(Barcode1Cache, "[^a-zA-Z0-9\\:_\\-]", "");
                             WorkRecordReal.Barcode1 = barcode?.Trim();
                             LogInfo(
                                 $"【扫码枪1】-> 获取条码数据:【{Barcode1Cache}】，最终条码:【{WorkRecordReal.Barcode1}】");
@@ -2469,10 +2469,9 @@ public class BarcodeViewModel : ObservableObject
 
             LogInfo($"【测试扫码枪1】-> 读取条码1地址{ProjectInfo.Scanner1Address}的值为【{readRes.Content}】");
 
-            var barCode = readRes.Content?.ToString();
             // Only test 1 copies the value it read into the current record, and it does so without
             // the filtering or length check.
-            WorkRecordReal.Barcode1 = barCode;
+            WorkRecordReal.Barcode1 = readRes.Content;
         }
         else
         {
@@ -2686,8 +2685,7 @@ public class BarcodeViewModel : ObservableObject
         }
 
         object newValue;
-        var type = ProjectInfo.InpositionAddressIsBool == true ? DataType.Output : DataType.Holding;
-        if (type == DataType.Output)
+        if (dataType == DataType.Output)
         {
             // A boolean in-position signal is inverted. A numeric one is written as 0 if it
             // currently equals InpositionVal, otherwise as InpositionVal, so repeated presses
@@ -2703,7 +2701,7 @@ public class BarcodeViewModel : ObservableObject
                 return;
             }
 
-            newValue = readRes.Content.ToString() == ProjectInfo.InpositionVal.ToString()
+            newValue = readRes.Content.ToString() == ProjectInfo.InpositionVal
                 ? 0
                 : int.Parse(ProjectInfo.InpositionVal);
             _commService.Write(ProjectInfo.InpositionAddress, (short)(int)newValue);

@@ -1,4 +1,3 @@
-using Prirelin.Net.Repositories;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Mapster;
@@ -10,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Domain = Prirelin.Wpf.Barcodes.Domains;
 
 namespace Prirelin.Wpf.Barcodes.ViewModels
 {
@@ -135,7 +133,7 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
         private void RefreshLog(long index)
         {         
             // 数据库日志查询
-            var list = ((IRepository<Domain.Log>)_logService).GetPagedInfoListAsync(index, PageSize, "Id", true).GetAwaiter().GetResult();
+            var list = _logService.GetPagedInfoListAsync(index, PageSize, "Id", true).GetAwaiter().GetResult();
             // Total pages round up, e.g. 45 records at 20 per page gives 3 pages; a PageSize of 0
             // from the result would divide by zero.
             TotalPages = (long)Math.Ceiling(list.Total * 1.0 / list.PageSize);
