@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Prirelin.Wpf.Barcodes.Assets.Consts;
 using Prirelin.Wpf.Barcodes.Assets.Enums;
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
 using Prirelin.Wpf.Barcodes.Domains;
@@ -208,7 +209,7 @@ public class BarcodeViewModel : ObservableObject
         var saveDays = 0;
         // A missing or non-numeric logSavedDays setting falls back to 7 days.
         var hasSaveDays = int.TryParse(_configurationRoot.GetSection("dbconfig:logSavedDays").Value, out saveDays);
-        saveDays = hasSaveDays ? saveDays : 7;
+        saveDays = hasSaveDays ? saveDays : AppConsts.DbSavedDays;
         var saveDate = DateTime.Now.AddDays(-saveDays);
         // The timer runs this on a pool thread, where an exception would end the program.
         try
@@ -302,8 +303,8 @@ public class BarcodeViewModel : ObservableObject
                                         readRes.Message);
                 if (ProjectInfo.InpositionAddressIsBool == true)
                 {
-                    ScanInposition = bool.TryParse(readRes.Content?.ToString(), out var b) && b ? 1 : 0;
-                    WorkState = ScanInposition == 1 ? "组件到位" : "组件未到位";
+                    ScanInposition = bool.TryParse(readRes.Content?.ToString(), out var b) && b ? AppConsts.InPostion : AppConsts.OutOfPostion;
+                    WorkState = ScanInposition == AppConsts.InPostion ? "组件到位" : "组件未到位";
                 }
                 else
                 {
@@ -345,11 +346,11 @@ public class BarcodeViewModel : ObservableObject
                         ScanFinish = int.TryParse(readRes.Content?.ToString(), out var i) ? i : 0;
                 }
 
-                if (ScanInposition == 1)
+                if (ScanInposition == AppConsts.InPostion)
                 {
                     // A cycle starts only on a 0-to-1 transition. A part that stays in position
                     // does not start another cycle after 记录.
-                    if (_lastPosition == 0)
+                    if (_lastPosition == AppConsts.OutOfPostion)
                     {
                         canGo = 1; // 有效
                         InitProcess();
@@ -2415,7 +2416,7 @@ public class BarcodeViewModel : ObservableObject
     public ICommand ForceReleaseCommand => new DelegateCommand(() =>
     {
         // Forced release is only offered while the part reads as in position.
-        if (ScanInposition != 1)
+        if (ScanInposition != AppConsts.InPostion)
         {
             MessageBox.Show("组件未到位，无法放行组件", "无组件提醒", MessageBoxButton.OK, MessageBoxImage.Warning);
             return;

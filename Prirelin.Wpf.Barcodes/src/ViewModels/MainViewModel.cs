@@ -19,6 +19,7 @@ using Cores.Liscenses;
 using Cores.Ioc;
 using Prirelin.Wpf.Barcodes.Interfaces;
 using System.IO;
+using Prirelin.Wpf.Barcodes.Assets.Consts;
 using Prirelin.Wpf.Barcodes.Assets.Helpers;
 
 namespace Prirelin.Wpf.Barcodes.ViewModels
@@ -481,7 +482,7 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
             {
                 // Records and files older than seven days from now are removed; e.g. run at 10:00
                 // on day 8, anything before 10:00 on day 1 goes.
-                var limitDate = DateTime.Now.AddDays(-7);
+                var limitDate = DateTime.Now.AddDays(-AppConsts.DbSavedDays);
                 if (_logService.DeleteAsync(m => m.CreateTime < limitDate).GetAwaiter().GetResult())
                     _logger.LogInformation($"清理日志时间为{DateTime.Now}, 日期在{limitDate}前的数据被清理");
                 if (_projectResultService.DeleteAsync(m => m.CreateTime < limitDate).GetAwaiter().GetResult())
