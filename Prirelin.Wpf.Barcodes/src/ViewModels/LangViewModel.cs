@@ -34,15 +34,15 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
                 // twice would set the language twice per click.
                 return new DelegateCommand<LangView>((view) =>
                 {
-                    view.CN.Checked += CN_Checked;
+                    view.CN.Checked += LanguageButton_Checked;
                     // Both buttons share one handler, which tells them apart by the control Name,
                     // so the x:Name values must stay "CN" and "US".
-                    view.US.Checked += CN_Checked;
+                    view.US.Checked += LanguageButton_Checked;
                 });
             }
         }
 
-        private void CN_Checked(object sender, System.Windows.RoutedEventArgs e)
+        private void LanguageButton_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
             if (sender is RadioButton btn)
             {

@@ -405,18 +405,18 @@ namespace Prirelin.Wpf.Barcodes.ViewModels
         /// <summary>
         /// 关闭界面
         /// </summary>
-        /// <param name="menu"></param>
-        private void ClosePage(PageItemModel menu)
+        /// <param name="page"></param>
+        private void ClosePage(PageItemModel page)
         {
             // Non-closable tabs, such as the barcode matching page, ignore the close command
             // entirely.
-            if (menu.IsClosable)
+            if (page.IsClosable)
             {
                 // Listeners get the header before the tab is removed; the 100 ms blocking wait
                 // gives them time to react, and it runs on the UI thread.
-                _ea.GetEvent<CloseTabItemEvent>().Publish(menu.Header);
+                _ea.GetEvent<CloseTabItemEvent>().Publish(page.Header);
                 Task.Delay(100).Wait();
-                Pages.Remove(menu);
+                Pages.Remove(page);
             }
         }
 
