@@ -110,7 +110,7 @@ public class FlowLineManager
             string deviceTypeText = _project.FlowLineDeviceType;
             string deviceName = _project.FlowLineDeviceName;
 
-            // Both settings are required. GetDeviceType matches the name against enum field
+            // Both settings are required. GetProtocolType matches the name against enum field
             // descriptions.
             if (string.IsNullOrEmpty(deviceTypeText) || string.IsNullOrEmpty(deviceName))
             {
@@ -120,9 +120,9 @@ public class FlowLineManager
             var deviceType = (WellaVia.Utilities.ComTypes.DeviceType)
                 Enum.Parse(typeof(WellaVia.Utilities.ComTypes.DeviceType), deviceTypeText);
 
-            // GetDeviceType returns null when no protocol matches, and that null is what
+            // GetProtocolType returns null when no protocol matches, and that null is what
             // CreateService receives.
-            var commServiceResult = WellaVia.Cores.CommServiceFactory.CreateService(GetDeviceType(deviceType, deviceName));
+            var commServiceResult = WellaVia.Cores.CommServiceFactory.CreateService(GetProtocolType(deviceType, deviceName));
             if (!commServiceResult.IsSuccess)
             {
                 throw new Exception(commServiceResult.Message);
@@ -717,7 +717,7 @@ public class FlowLineManager
                     if (_project.BarcodeCheckFlag)
                     {
                         // When BarcodeCheckFlag is set, the poll loop reads in-position from this
-                        // same service. Storing false here makes val3 read 0 there, which re-arms
+                        // same service. Storing false here makes inPosition read 0 there, which re-arms
                         // the edge for the next module.
                         Application.FlowLine.Interfaces.Dtos.LineStateDto stateDto = new(false, string.Empty);
                         bool stateres = await _lineStateService.UpdateLineStateAsync(stateDto);
@@ -900,8 +900,7 @@ public class FlowLineManager
                                             virTemp.Layer = record.Layer;
                                         }
                                         //缓存
-                                        var tmp = new Models.VirInfo() { TrayNo = virTemp.TrayNo, Layer = virTemp.Layer, VirId = virTemp.VirtualId, Count = 1 };
-                                        _virCache.Add(tmp);
+                                        _virCache.Add(new Models.VirInfo() { TrayNo = virTemp.TrayNo, Layer = virTemp.Layer, VirId = virTemp.VirtualId, Count = 1 });
                                     }
                                 }
 
@@ -1031,7 +1030,7 @@ public class FlowLineManager
         _isInit = true;
     }
 
-    private WellaVia.Utilities.ComTypes.ProtocolType? GetDeviceType(
+    private WellaVia.Utilities.ComTypes.ProtocolType? GetProtocolType(
         WellaVia.Utilities.ComTypes.DeviceType deviceType,
         string deviceName)
     {
@@ -1143,7 +1142,7 @@ public class FlowLineManager
             // awaited nowhere.
             return new Task<Task>(() => Task.Factory.StartNew(() =>
             {
-                int val1 = 0;
+                int lastInPosition = 0;
                 long index = 0;
                 string? plcCommStateText;
                 while (!_tokenSource.Token.IsCancellationRequested)
@@ -1167,7 +1166,6 @@ public class FlowLineManager
                             continue;
                         }
 
-                        _ = CommServiceIsConnected;
                         plcCommStateText = CommServiceIsConnected ? Cores.Ioc.PrismProvider.LanguageManager["在线"] : Cores.Ioc.PrismProvider.LanguageManager["掉线"];
 
                         Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.FlowLineDisplayEvent>().Publish(plcCommStateText);
@@ -1200,13 +1198,13 @@ public class FlowLineManager
                                 }
                                 else
                                 {
-                                    int val2 = short.TryParse(hbRes.Content.ToString(), out short res) ? res : 0;
+                                    int heartbeat = short.TryParse(hbRes.Content.ToString(), out short res) ? res : 0;
                                     // Toggles the heartbeat: a read of 1 writes 0, and any other
                                     // value, such as 0 or 5, writes 1. The register therefore
                                     // changes on every heartbeat. A failed write is only logged,
                                     // and the pass goes on.
-                                    val2 = val2 == 1 ? 0 : 1;
-                                    var hbWriteRes = CommServiceWrite(_project.FLHbAddr, (short)val2);
+                                    heartbeat = heartbeat == 1 ? 0 : 1;
+                                    var hbWriteRes = CommServiceWrite(_project.FLHbAddr, (short)heartbeat);
                                     if (!hbWriteRes.IsSuccess)
                                     {
                                         Share.Loggers.LoggerService.LoggerInfo($"【流水线】心跳写入【{_project.FLHbAddr}】, 结果失败信息:{hbWriteRes.Message}", null, $"{nameof(_flowLineTask)}", $"【FlowLine】Write HeartBeat address【{_project.FLHbAddr}】failed for the reason: {hbWriteRes.Message}");
@@ -1230,11 +1228,11 @@ public class FlowLineManager
                             // Resetting the remembered value to 0 means a module still reading 1
                             // once clearing ends counts as a new arrival, so the flow starts
                             // again.
-                            val1 = 0;
+                            lastInPosition = 0;
                             continue;
                         }
 
-                        int val3 = 0;
+                        int inPosition = 0;
 
                         #region 检测到位信号
                         if (_project.BarcodeCheckFlag)
@@ -1242,7 +1240,7 @@ public class FlowLineManager
                             //通过数据库中读取到位信号-流水线
                             var res = _lineStateService.GetLineStateAsync().GetAwaiter().GetResult();
                             // A null line state counts as no module.
-                            val3 = res == null ? 0 : (res.ModuleInPosition ? 1 : 0);
+                            inPosition = res == null ? 0 : (res.ModuleInPosition ? 1 : 0);
                         }
                         else
                         {
@@ -1251,7 +1249,7 @@ public class FlowLineManager
                             if (EapConfig.UseGaltavoArrived)
                             {
                                 System.Threading.Thread.Sleep(200);
-                                val3 = GaltaVo.Arrived();
+                                inPosition = GaltaVo.Arrived();
                             }
                             else
                             {
@@ -1266,31 +1264,31 @@ public class FlowLineManager
                                     Task.Delay(_project.FLHbInterval == 0 ? 1000 : _project.FLHbInterval, _tokenSource.Token).Wait();
                                     continue;
                                 }
-                                val3 = res.Content;
+                                inPosition = res.Content;
                             }
                         }
 
-                        Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.InPositionDisplayEvent>().Publish(val3.ToString());
-                        Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.StateEvent>().Publish(new Application.Share.Models.StateEventArg { State = val3.ToString(), StateName = StateNameType.FLInpositionSgin });
+                        Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.InPositionDisplayEvent>().Publish(inPosition.ToString());
+                        Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.StateEvent>().Publish(new Application.Share.Models.StateEventArg { State = inPosition.ToString(), StateName = StateNameType.FLInpositionSgin });
                         // Set on every pass, so it holds the time of the last poll before the flow
                         // starts.
                         _context.StartTime = DateTime.Now;
 
                         // Only a value of exactly 1 adds this 200 ms pause before the barcode
                         // read. Any other non-zero value triggers the flow without it.
-                        if (val3 == 1)
+                        if (inPosition == 1)
                         {
                             System.Threading.Thread.Sleep(200);
                         }
 
 
                         // Runs on every pass while the station is empty.
-                        if (val3 == 0)
+                        if (inPosition == 0)
                         {
                             ResetComplete();
                         }
 
-                        if (val3 == 0 && _project.FLFeedbackEnabled)
+                        if (inPosition == 0 && _project.FLFeedbackEnabled)
                         {
                             if (string.IsNullOrEmpty(_project.FLFeedbackAddr))
                             {
@@ -1320,7 +1318,7 @@ public class FlowLineManager
                         #endregion
 
                         //检测条码
-                        if (val3 != 0 && val1 != val3)
+                        if (inPosition != 0 && lastInPosition != inPosition)
                         {
                             if (!_workControlFlag)
                             {
@@ -1330,7 +1328,7 @@ public class FlowLineManager
                             {
                                 Share.Loggers.LoggerService.LoggerInfo("【正常流程开始】组件到位----------------", null, $"{nameof(_flowLineTask)}", "【WorkFlow】Started.....................");
 
-                                Share.Loggers.LoggerService.LoggerInfo($"【流水线】到位信号【{_project.FLInpositionAddr}】值为【{val3}】，触发流程工作", null, $"{nameof(_flowLineTask)}", $"【FlowLine】Read ready address 【{_project.FLInpositionAddr}】 value 【{val3}】, by which the work flow was triggered");
+                                Share.Loggers.LoggerService.LoggerInfo($"【流水线】到位信号【{_project.FLInpositionAddr}】值为【{inPosition}】，触发流程工作", null, $"{nameof(_flowLineTask)}", $"【FlowLine】Read ready address 【{_project.FLInpositionAddr}】 value 【{inPosition}】, by which the work flow was triggered");
                                 if (!_project.ScannerEnabled)
                                 {
                                     if (string.IsNullOrEmpty(_project.BarcodeAddress))
@@ -1381,7 +1379,7 @@ public class FlowLineManager
                                                 else
                                                 {
                                                     // If all five reads fail, no flow starts for this
-                                                    // module. val1 then holds the non-zero value, so a
+                                                    // module. lastInPosition then holds the non-zero value, so a
                                                     // manual trigger, or the signal dropping and rising
                                                     // again, is needed.
                                                     Share.Loggers.LoggerService.LoggerInfo($"【流水线】[{retCount}]读取条码失败, {res1.Message}", null, $"{nameof(_flowLineTask)}", $"【FlowLine】[{retCount}]Read barcode failed for the reason: {res1.Message}");
@@ -1473,21 +1471,20 @@ public class FlowLineManager
                             _manualGrading = false;
                             Application.Share.Loggers.LoggerService.LoggerInfo($"【流水线】手动分档流程工作，挡位为【{_manualGradingTrayNo}】", null, $"{nameof(_flowLineTask)}", $"【FlowLine】Manual grading to tray no 【{_manualGradingTrayNo}】");
 
-                            string code1 = Cores.Ioc.PrismProvider.LanguageManager["手动分档"];
                             // Manual grading uses the localized text as the barcode and goes
                             // straight to GradingProcess with the requested slot, with no barcode
                             // read.
-                            _context.Barcode = code1;
+                            _context.Barcode = Cores.Ioc.PrismProvider.LanguageManager["手动分档"];
 
                             _context.TrayNo = _manualGradingTrayNo;
                             _context.SetNextProcess(ProcessEventType.GradingProcess);
                             Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Share.Events.ProcessEvent>().Publish(_context.Adapt<Share.Models.ProcessContext>());
                         }
-                        // The automatic flow starts only on a rising edge. val3 must be non-zero
+                        // The automatic flow starts only on a rising edge. inPosition must be non-zero
                         // and differ from the previous pass's value, which is kept here. A signal
                         // reading 0, 1, 1, 1 starts one flow; 0, 1, 0, 1 starts two. Passes that
                         // leave early with continue do not update this value.
-                        val1 = val3;
+                        lastInPosition = inPosition;
                         // Counts only passes that reach the end. It drives the heartbeat spacing.
                         index++;
                     }

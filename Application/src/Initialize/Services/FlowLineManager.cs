@@ -224,7 +224,7 @@ namespace Application.Initialize.Services
 
             var projectDeviceType = (DeviceType)Enum.Parse(typeof(DeviceType), deviceType);
 
-            var serviceType = GetDeviceType(projectDeviceType, deviceName);
+            var serviceType = GetProtocolType(projectDeviceType, deviceName);
             var result = CommServiceFactory.CreateService(serviceType);
             if (!result.IsSuccess)
             {
@@ -234,7 +234,7 @@ namespace Application.Initialize.Services
             _commService = result.Content;
         }
 
-        private ProtocolType? GetDeviceType(DeviceType deviceType, string deviceName)
+        private ProtocolType? GetProtocolType(DeviceType deviceType, string deviceName)
         {
             var assemblies = PrismProvider.Assemblies;
             Type? type = null;
