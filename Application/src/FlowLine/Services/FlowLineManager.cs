@@ -21,7 +21,7 @@ public class FlowLineManager
     /// <summary>
     /// 是否进行工序流转
     /// </summary>
-    public bool _workControlFlag { get; set; } = true;
+    public bool WorkControlFlag { get; set; } = true;
     /// <summary>
     /// 手动触发标识
     /// </summary>
@@ -36,7 +36,7 @@ public class FlowLineManager
     /// Slot number from the last ManulGradingEvent. It is read only while the manual grading flag
     /// is set.
     /// </summary>
-    public int _manualGradingTrayNo { get; set; } = 0;
+    public int ManualGradingTrayNo { get; set; } = 0;
 
 
     #region 通讯服务
@@ -250,8 +250,8 @@ public class FlowLineManager
 
         Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.WorkControlEvent>().Subscribe(flag =>
         {
-            _workControlFlag = flag;
-            Application.Share.Loggers.LoggerService.LoggerInfo($"【工作控制】分档流程控制为【{(_workControlFlag ? "工作状态" : "停止状态")}】", null, $".ctor", $"【WorkControl】Grading control now is【{(_workControlFlag ? "Working" : "Stop")}】");
+            WorkControlFlag = flag;
+            Application.Share.Loggers.LoggerService.LoggerInfo($"【工作控制】分档流程控制为【{(WorkControlFlag ? "工作状态" : "停止状态")}】", null, $".ctor", $"【WorkControl】Grading control now is【{(WorkControlFlag ? "Working" : "Stop")}】");
         });
 
         Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.ProcessEvent>().Subscribe(ctx =>
@@ -267,7 +267,7 @@ public class FlowLineManager
         Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Application.Share.Events.ManulGradingEvent>().Subscribe((ctx) =>
         {
             _manualGrading = true;
-            _manualGradingTrayNo = ctx;
+            ManualGradingTrayNo = ctx;
         });
 
         // This handler runs on the publisher's thread; the lock keeps it from overlapping the report
@@ -1320,7 +1320,7 @@ public class FlowLineManager
                         //检测条码
                         if (inPosition != 0 && lastInPosition != inPosition)
                         {
-                            if (!_workControlFlag)
+                            if (!WorkControlFlag)
                             {
                                 Share.Loggers.LoggerService.LoggerInfo("【流水线】当前分档控制为停止状态，无法进行自动触发分档", null, $"{nameof(_flowLineTask)}", "【FlowLine】Current working state is stop and no further operation is allowed");
                             }
@@ -1469,14 +1469,14 @@ public class FlowLineManager
                         else if (_manualGrading)
                         {
                             _manualGrading = false;
-                            Application.Share.Loggers.LoggerService.LoggerInfo($"【流水线】手动分档流程工作，挡位为【{_manualGradingTrayNo}】", null, $"{nameof(_flowLineTask)}", $"【FlowLine】Manual grading to tray no 【{_manualGradingTrayNo}】");
+                            Application.Share.Loggers.LoggerService.LoggerInfo($"【流水线】手动分档流程工作，挡位为【{ManualGradingTrayNo}】", null, $"{nameof(_flowLineTask)}", $"【FlowLine】Manual grading to tray no 【{ManualGradingTrayNo}】");
 
                             // Manual grading uses the localized text as the barcode and goes
                             // straight to GradingProcess with the requested slot, with no barcode
                             // read.
                             _context.Barcode = Cores.Ioc.PrismProvider.LanguageManager["手动分档"];
 
-                            _context.TrayNo = _manualGradingTrayNo;
+                            _context.TrayNo = ManualGradingTrayNo;
                             _context.SetNextProcess(ProcessEventType.GradingProcess);
                             Cores.Ioc.PrismProvider.EventAggregator.GetEvent<Share.Events.ProcessEvent>().Publish(_context.Adapt<Share.Models.ProcessContext>());
                         }

@@ -35,8 +35,8 @@ namespace Application.Initialize.Services
         /// never recreated after cancellation.
         /// </summary>
         private static CancellationTokenSource _tokenSource = new();
-        public int _manualGradingTrayNo { get; set; }
-        public bool _workControlFlag { get; set; } = true;
+        public int ManualGradingTrayNo { get; set; }
+        public bool WorkControlFlag { get; set; } = true;
         private readonly ProcessContext _context = new ProcessContext();
         private ICommService? _commService;
         public FlowLineManager()
@@ -55,8 +55,8 @@ namespace Application.Initialize.Services
 
             PrismProvider.EventAggregator.GetEvent<WorkControlEvent>().Subscribe(flag =>
             {
-                _workControlFlag = flag;
-                LoggerService.LoggerInfo("【工作控制】分档流程控制为【" + (_workControlFlag ? "工作状态" : "停止状态") + "】");
+                WorkControlFlag = flag;
+                LoggerService.LoggerInfo("【工作控制】分档流程控制为【" + (WorkControlFlag ? "工作状态" : "停止状态") + "】");
             });
 
             PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Subscribe((ctx) =>
@@ -375,7 +375,7 @@ namespace Application.Initialize.Services
                                     // When work is stopped the edge is still recorded in
                                     // stateValue, so turning work back on does not trigger for a
                                     // tray already in position.
-                                    if (!_workControlFlag)
+                                    if (!WorkControlFlag)
                                     {
                                         LoggerService.LoggerInfo("【流水线】当前分档控制为停止状态，无法进行自动触发分档");
                                     }
