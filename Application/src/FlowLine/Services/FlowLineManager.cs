@@ -1348,10 +1348,10 @@ public class FlowLineManager
                                                 int retCount = i + 1;
                                                 Share.Loggers.LoggerService.LoggerInfo($"【流水线】[{retCount}]开始读取PLC条码【{_project.BarcodeAddress}】数据，读取长度为:{_project.BarcodeLength ?? 1}", null, $"{nameof(_flowLineTask)}", $"【FlowLine】[{retCount}]Start to read PLC barcode address【{_project.BarcodeAddress}】with length {_project.BarcodeLength ?? 1}");
 
-                                                var res1 = CommServiceReadString(_project.BarcodeAddress, _project.BarcodeLength ?? 1);
-                                                if (res1.IsSuccess)
+                                                var barcodeRes = CommServiceReadString(_project.BarcodeAddress, _project.BarcodeLength ?? 1);
+                                                if (barcodeRes.IsSuccess)
                                                 {
-                                                    _context.Barcode = res1.Content?.ToString()?.Trim() ?? string.Empty;
+                                                    _context.Barcode = barcodeRes.Content?.ToString()?.Trim() ?? string.Empty;
 
                                                     // _tempBarcode holds the last accepted barcode. An
                                                     // empty value never counts as a repeat.
@@ -1382,7 +1382,7 @@ public class FlowLineManager
                                                     // module. lastInPosition then holds the non-zero value, so a
                                                     // manual trigger, or the signal dropping and rising
                                                     // again, is needed.
-                                                    Share.Loggers.LoggerService.LoggerInfo($"【流水线】[{retCount}]读取条码失败, {res1.Message}", null, $"{nameof(_flowLineTask)}", $"【FlowLine】[{retCount}]Read barcode failed for the reason: {res1.Message}");
+                                                    Share.Loggers.LoggerService.LoggerInfo($"【流水线】[{retCount}]读取条码失败, {barcodeRes.Message}", null, $"{nameof(_flowLineTask)}", $"【FlowLine】[{retCount}]Read barcode failed for the reason: {barcodeRes.Message}");
                                                 }
                                             }
 
@@ -1440,12 +1440,12 @@ public class FlowLineManager
 
                                     // This path reads once. It neither compares with nor updates
                                     // _tempBarcode, and it does not set PrcressFlag.
-                                    var res1 = CommServiceReadString(_project.BarcodeAddress, _project.BarcodeLength ?? 1);
+                                    var barcodeRes = CommServiceReadString(_project.BarcodeAddress, _project.BarcodeLength ?? 1);
 
 
-                                    if (res1.IsSuccess)
+                                    if (barcodeRes.IsSuccess)
                                     {
-                                        _context.Barcode = res1.Content?.ToString()?.Trim() ?? string.Empty;
+                                        _context.Barcode = barcodeRes.Content?.ToString()?.Trim() ?? string.Empty;
 
                                         Share.Loggers.LoggerService.LoggerInfo($"【流水线】读取条码为{_context.Barcode}, 长度为:{_context.Barcode?.Length ?? 0}", _context.Barcode, $"{nameof(_flowLineTask)}", $"【Feedback】Read barcode value {_context.Barcode} with length {_context.Barcode?.Length ?? 0}");
 
@@ -1454,7 +1454,7 @@ public class FlowLineManager
                                     }
                                     else
                                     {
-                                        Application.Share.Loggers.LoggerService.LoggerInfo("【流水线】读取条码失败, " + res1.Message, null, $"{nameof(_flowLineTask)}", "【FlowLine】Read barcode failed because " + res1.Message);
+                                        Application.Share.Loggers.LoggerService.LoggerInfo("【流水线】读取条码失败, " + barcodeRes.Message, null, $"{nameof(_flowLineTask)}", "【FlowLine】Read barcode failed because " + barcodeRes.Message);
                                     }
                                 }
                                 catch (Exception ex)
