@@ -5,7 +5,7 @@ namespace Application.Grading
 {
     /// <summary>
     /// The module name ApplicationMainModule depends on for "GradingRegion"; no "GradingView" exists, and the
-    /// grading calculation lives in ApplicationGradingProductModule (003), so there is nothing to register.
+    /// grading calculation lives in ApplicationGradingProductModule, so there is nothing to register.
     /// </summary>
     [Module(ModuleName = "ApplicationGradingModule", OnDemand = true)]
     public class ApplicationGradingModule : IModule

@@ -6,7 +6,7 @@ namespace Application.Initialize
 {
     /// <summary>
     /// The module name ApplicationMainModule depends on for hardware initialisation: the main page asks for
-    /// "InitializeView" in "HardwareRegion", which shows 004's camera status panel. 017's services (this folder's
+    /// "InitializeView" in "HardwareRegion", which shows Application.Images' camera status panel. This assembly's services (this folder's
     /// older FlowLineManager among them) are registered and started once, by ApplicationFlowLineModule.
     /// </summary>
     [Module(ModuleName = "ApplicationInitializeModule", OnDemand = true)]
