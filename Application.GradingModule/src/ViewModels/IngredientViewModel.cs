@@ -168,10 +168,10 @@ public class IngredientViewModel : ObservableObject
                     return;
                 }
                 //从数据记录里面查询到最相近的虚拟号
-                var max = PrismProvider.DB.Queryable<VirtualIdRecord>().OrderByDescending(m => m.CreateTime).First();
+                var latest = PrismProvider.DB.Queryable<VirtualIdRecord>().OrderByDescending(m => m.CreateTime).First();
                 // The next id follows the newest record and wraps within 1..9999. For example, 42
                 // gives 43, 9999 gives 1, and no record gives 2.
-                _context.VirtualId = (max == null ? 1 : max.VirId) % 9999 + 1;
+                _context.VirtualId = (latest == null ? 1 : latest.VirId) % 9999 + 1;
                 Logger.Write("Application.GradingModule", nameof(IngredientViewModel), $"Current Barcode = {_context.Barcode}");
                 //保存分配的虚拟号 ,用于Barcode没读取上的备用虚拟号
 
