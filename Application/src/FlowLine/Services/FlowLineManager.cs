@@ -1296,16 +1296,16 @@ public class FlowLineManager
                             }
                             else
                             {
-                                var rres = CommServiceReadInt16(_project.FLFeedbackAddr);
-                                if (rres.IsSuccess)
+                                var feedbackRes = CommServiceReadInt16(_project.FLFeedbackAddr);
+                                if (feedbackRes.IsSuccess)
                                 {
                                     // With feedback handling on and the station empty, a release
                                     // register still at 1 is set back to 0.
-                                    if (rres.Content.ToString() == "1")
+                                    if (feedbackRes.Content.ToString() == "1")
                                     {
                                         short val = 0;
-                                        var fbres = CommServiceWrite(_project.FLFeedbackAddr, val);
-                                        Share.Loggers.LoggerService.LoggerInfo($"【分类获取复位】地址【{_project.FLFeedbackAddr}】,复位为【{val}】的结果:{(fbres.IsSuccess ? "成功" : "失败")}", null, $"{nameof(_flowLineTask)}", $"【FlowLine】Reset value 【{val}】 to address 【{_project.FLFeedbackAddr}】 result {(fbres.IsSuccess ? "成功" : "失败")}");
+                                        var resetRes = CommServiceWrite(_project.FLFeedbackAddr, val);
+                                        Share.Loggers.LoggerService.LoggerInfo($"【分类获取复位】地址【{_project.FLFeedbackAddr}】,复位为【{val}】的结果:{(resetRes.IsSuccess ? "成功" : "失败")}", null, $"{nameof(_flowLineTask)}", $"【FlowLine】Reset value 【{val}】 to address 【{_project.FLFeedbackAddr}】 result {(resetRes.IsSuccess ? "成功" : "失败")}");
                                     }
                                 }
                                 else

@@ -278,7 +278,7 @@ namespace Application.Initialize.Services
                     return Task.Factory.StartNew(() =>
                     {
                         int stateValue = 0;
-                        long recordCount = 0; 
+                        long passCount = 0; 
                         // One pass per heartbeat interval: make sure the device is connected, read
                         // the arrival value, publish it, then trigger on a new non-zero value or
                         // on a pending manual request.
@@ -394,7 +394,7 @@ namespace Application.Initialize.Services
                                     PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Publish(_context.DeepCopy());
                                 }
                                 stateValue = value;
-                                recordCount++;
+                                passCount++;
                             }
                             catch (Exception ex)
                             {
