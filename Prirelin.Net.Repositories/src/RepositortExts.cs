@@ -114,7 +114,7 @@ namespace Prirelin.Net.Repositories
 
         /// <summary>
         /// The insert/update hook: stamps a snowflake Id on an object insert whose long key is 0, CreateTime on
-        /// inserts and EditTime on inserts and updates. 012 sets it on its own client too.
+        /// inserts and EditTime on inserts and updates. Prirelin.Wpf.Barcodes sets it on its own client too.
         /// </summary>
         public static void DataExecuting(object oldValue, DataFilterModel entityInfo)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Apewer's CronAttribute, JumpStatement and CaptionAttribute, written from the callers in 020.
+// Stand-in for Apewer's CronAttribute, JumpStatement and CaptionAttribute, written from the callers in MesKeeper.
 using System;
 using System.Collections.Generic;
 using System.Linq;

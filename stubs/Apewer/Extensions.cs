@@ -1,6 +1,6 @@
-// Stand-in for Apewer's extension methods, written from the callers in 012, 016, 017 and 020. They sit in
+// Stand-in for Apewer's extension methods, written from the callers in Prirelin.Wpf.Barcodes, Cores, Application and MesKeeper. They sit in
 // the global namespace because those files call them without importing Apewer. IsEmpty(string) is not
-// here: it is 016's EapExtensions.IsEmpty.
+// here: it is Cores' EapExtensions.IsEmpty.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for Apewer's Json and IToJson, written from the callers in 012, 016, 017 and 020, on Newtonsoft.Json.
+// Stand-in for Apewer's Json and IToJson, written from the callers in Prirelin.Wpf.Barcodes, Cores, Application and MesKeeper, on Newtonsoft.Json.
 using System;
 using System.Collections;
 using System.Linq;

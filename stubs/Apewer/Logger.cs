@@ -1,4 +1,4 @@
-// Stand-in for Apewer's Logger, written from the callers in 003, 016, 017 and 020: log lines go to the
+// Stand-in for Apewer's Logger, written from the callers in Application.GradingModule, Cores, Application and MesKeeper: log lines go to the
 // console, to daily files under <app>/logs when UseFile is on, and to the action hooks.
 using System;
 using System.Collections.Generic;

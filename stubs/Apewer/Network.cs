@@ -1,4 +1,4 @@
-// Stand-in for Apewer's TCP client and server (Apewer.Network), written from the callers in 014 and 020.
+// Stand-in for Apewer's TCP client and server (Apewer.Network), written from the callers in WellaVia and MesKeeper.
 using System;
 using System.Net;
 using System.Net.Sockets;

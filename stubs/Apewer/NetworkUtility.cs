@@ -1,4 +1,4 @@
-// Stand-in for Apewer's NetworkUtility and its HTTP result, written from the callers in 012 and 020:
+// Stand-in for Apewer's NetworkUtility and its HTTP result, written from the callers in Prirelin.Wpf.Barcodes and MesKeeper:
 // HTTP requests that never throw, listening TCP ports, socket reads and MIME types.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for Apewer's SQLite access (Apewer.Source), written from the callers in 020: records with
+// Stand-in for Apewer's SQLite access (Apewer.Source), written from the callers in MesKeeper: records with
 // [Table]/[Column] attributes, tables created and mended from them, inserts with parameters. It hands
 // on to Microsoft.Data.Sqlite over the system's libsqlite3.
 using System;

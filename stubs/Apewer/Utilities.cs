@@ -1,5 +1,5 @@
 // Stand-in for Apewer's utility classes (TextUtility, StorageUtility, RuntimeUtility, BytesUtility,
-// WindowsUtility), written from the callers in 016, 017 and 020.
+// WindowsUtility), written from the callers in Cores, Application and MesKeeper.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Stand-in for Apewer's web API (Apewer.Web), written from the callers in 020: [Api] controllers on an
+// Stand-in for Apewer's web API (Apewer.Web), written from the callers in MesKeeper: [Api] controllers on an
 // HttpListener, routed /<api>/<function> without regard to case, request parameters from the query, the
 // form or a JSON body, Response.Data sent as JSON, and the default controller (static files) for the rest.
 using System;

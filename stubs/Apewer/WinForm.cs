@@ -1,5 +1,5 @@
 // Stand-in for Apewer's tray program and form helpers (Apewer.WinForm, Apewer.Surface), written from the
-// callers in 020. Tray.Run shows a notify icon with a menu; Tray.Service runs the start action and blocks
+// callers in MesKeeper. Tray.Run shows a notify icon with a menu; Tray.Service runs the start action and blocks
 // until the process is stopped (Ctrl+C, SIGINT or the end of the process), then runs the stop action.
 #if NETFRAMEWORK
 using System;

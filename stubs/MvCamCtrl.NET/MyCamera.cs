@@ -1,4 +1,4 @@
-// Stand-in for the camera SDK (MvCamCtrl.NET), written from the repo's callers (018): a device
+// Stand-in for the camera SDK (MvCamCtrl.NET), written from the repo's callers (Hardware.Cameras.HK): a device
 // enumerator and a device handle with only the members they call. This stand-in has no devices: the
 // enumeration reports none, and a handle can be neither created nor used, so every device call
 // returns an error code.

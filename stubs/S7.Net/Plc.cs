@@ -1,4 +1,4 @@
-// Stand-in for the S7netplus package (S7.Net), written from its one caller (012's
+// Stand-in for the S7netplus package (S7.Net), written from its one caller (Prirelin.Wpf.Barcodes's
 // ProjectConfigModel.ConnectPlc): a controller that opens a TCP connection to its address and port.
 using System.Net.Sockets;
 

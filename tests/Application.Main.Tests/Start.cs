@@ -20,7 +20,7 @@ using Xunit;
 namespace Application.Main.Tests;
 
 /// <summary>
-/// The grading program's start as App does it (017 src/App.xaml.cs), without its window: App itself is a WPF
+/// The grading program's start as App does it (Application src/App.xaml.cs), without its window: App itself is a WPF
 /// Application and cannot be loaded here, so these lines repeat PrismApplication's services and App's
 /// RegisterTypes, ConfigureModuleCatalog and CreateShell. The database is a file in a user folder of its own.
 /// Dialog windows cannot open here: the dialog service records the dialogs asked for.

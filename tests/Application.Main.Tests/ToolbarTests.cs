@@ -17,8 +17,8 @@ public class ToolbarTests
         var ea = PrismProvider.EventAggregator;
         var steps = new List<ProcessEventType>();
         var logs = new List<string?>();
-        // The subscribers' filters: the flow line's poll loop takes ManualTriggerProcess (017 FlowLineManager), the
-        // grading calculation takes PlateFinished with MES off (003 IngredientViewModel).
+        // The subscribers' filters: the flow line's poll loop takes ManualTriggerProcess (Application FlowLineManager), the
+        // grading calculation takes PlateFinished with MES off (Application.GradingModule IngredientViewModel).
         ea.GetEvent<ProcessEvent>().Subscribe(c => steps.Add(c.CurrentEvent), ThreadOption.PublisherThread, true,
             c => c.CurrentEvent is ProcessEventType.ManualTriggerProcess or ProcessEventType.PlateFinished);
         ea.GetEvent<LogEvent>().Subscribe(l => logs.Add(l.Message), true);

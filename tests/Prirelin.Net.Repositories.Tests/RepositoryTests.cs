@@ -11,7 +11,7 @@ using Xunit;
 namespace Prirelin.Net.Repositories.Tests;
 
 /// <summary>
-/// 013's module on a temporary SQLite file, its repository, and the chains the modules write on
+/// Prirelin.Net.Repositories's module on a temporary SQLite file, its repository, and the chains the modules write on
 /// PrismProvider.DB (the same client), each as the module's file writes it.
 /// </summary>
 public class RepositoryTests : IDisposable
@@ -126,7 +126,7 @@ public class RepositoryTests : IDisposable
         var old = DateTime.Now.AddDays(-10);
         db.Updateable<Log>().SetColumns(it => new Log { CreateTime = old }).Where(it => aged.Contains(it.Id)).ExecuteCommand();
 
-        // 002 DatabaseManager.ClearDate(date, size).
+        // Application.Databases DatabaseManager.ClearDate(date, size).
         int ClearDate(DateTime date, int size) =>
             db.Deleteable<Log>().In(it => it.Id, db.Queryable<Log>().Where(m => m.CreateTime < date).Skip(0).Take(size).Select(it => it.Id)).ExecuteCommand();
 
@@ -141,7 +141,7 @@ public class RepositoryTests : IDisposable
     public void A_project_reads_back_with_its_child_lists_and_each_grading_machine_with_its_own_trays()
     {
         var db = _station.Start();
-        // 001 ProjectConfigViewModel's import.
+        // Application.Config ProjectConfigViewModel's import.
         ProjectConfig Import(ProjectConfig entity) => db
             .InsertNav(entity)
             .Include(m => m.Ingredients)
@@ -149,7 +149,7 @@ public class RepositoryTests : IDisposable
             .Include(m => m.Grading2Trays)
             .Include(m => m.FlowLinePositions)
             .ExecuteReturnEntity();
-        // 001 ProjectViewModel's list.
+        // Application.Config ProjectViewModel's list.
         List<ProjectConfig> Projects() => db.Queryable<ProjectConfig>()
             .Includes(m => m.FlowLinePositions)
             .Includes(k => k.Ingredients)
@@ -195,7 +195,7 @@ public class RepositoryTests : IDisposable
             GradingTrays = new() { new() { DeviceIndex = 1, Index = 1 } },
         }).Include(m => m.Ingredients).Include(m => m.GradingTrays).ExecuteReturnEntity();
 
-        // 001 ProjectConfigViewModel.UpdateProject: the layers come back as new ingredients.
+        // Application.Config ProjectConfigViewModel.UpdateProject: the layers come back as new ingredients.
         project.ProjectName = "P2";
         project.GradingTrays = null;
         project.Ingredients = new() { new Ingredient { ProjectId = project.Id, LayerNo = "1", Angle = "90" } };
@@ -251,7 +251,7 @@ public class RepositoryTests : IDisposable
         var a = db.Insertable(new ProjectConfig { ProjectName = "A", IsEnabled = true, MaxTrays = 4 }).ExecuteReturnEntity();
         var b = db.Insertable(new ProjectConfig { ProjectName = "B" }).ExecuteReturnEntity();
 
-        // 001 ProjectViewModel: enabling B resets every project, then enables B.
+        // Application.Config ProjectViewModel: enabling B resets every project, then enables B.
         var reset = db.Updateable<ProjectConfig>()
             .SetColumns(it => new ProjectConfig() { IsEnabled = false }).Where(it => it.Id > 0)
             .ExecuteCommand();

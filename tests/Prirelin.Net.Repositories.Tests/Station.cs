@@ -11,7 +11,7 @@ using Xunit;
 namespace Prirelin.Net.Repositories.Tests;
 
 /// <summary>
-/// A user folder of its own for each test, so a database file of its own: 013's module makes it at
+/// A user folder of its own for each test, so a database file of its own: Prirelin.Net.Repositories's module makes it at
 /// ~/.huli\db/huli.grading.sqlite (on Linux one folder with a backslash in its name).
 /// </summary>
 public sealed class Station : IDisposable

@@ -51,7 +51,7 @@ public sealed class Station : IDisposable
             .SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json", true).Build());
         Container.RegisterInstance<ILogger>(NullLogger.Instance);
         Container.AddHttpInvoker();
-        // AddSqlSugarClient scans 012's assembly for its tables and services, which fails here on the WPF types it
+        // AddSqlSugarClient scans Prirelin.Wpf.Barcodes's assembly for its tables and services, which fails here on the WPF types it
         // also holds: the same client (the id and time hook), tables and services, listed.
         Container.RegisterSingleton<ISqlSugarClient>(_ =>
         {

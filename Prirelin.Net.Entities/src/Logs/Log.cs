@@ -5,7 +5,7 @@ using SqlSugar;
 namespace Prirelin.Net.Entities.Logs
 {
     /// <summary>
-    /// 日志: one stored log line (006 writes it, shows it as LogRecord; 002 purges old ones by CreateTime).
+    /// 日志: one stored log line (Application.Logs writes it, shows it as LogRecord; Application.Databases purges old ones by CreateTime).
     /// </summary>
     [EntityOrm]
     public class Log : EntityBaseExt

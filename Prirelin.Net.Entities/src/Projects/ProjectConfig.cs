@@ -6,9 +6,9 @@ using SqlSugar;
 namespace Prirelin.Net.Entities.Projects
 {
     /// <summary>
-    /// 项目配置: one project's settings. The names match 001's ProjectConfigModel, which Mapster maps to
+    /// 项目配置: one project's settings. The names match Application.Config's ProjectConfigModel, which Mapster maps to
     /// and from by name; the enabled project is the one the line runs. DataWriteFailedCount and
-    /// DataWriteFailedDelayMs are uint as 017 reads them; the Camera settings are read by 019 only.
+    /// DataWriteFailedDelayMs are uint as Application reads them; the Camera settings are read by Hardware.PhotoMachine only.
     /// </summary>
     [EntityOrm]
     public class ProjectConfig : EntityBaseExt

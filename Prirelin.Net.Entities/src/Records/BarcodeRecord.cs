@@ -4,7 +4,7 @@ using SqlSugar;
 namespace Prirelin.Net.Entities.Records
 {
     /// <summary>
-    /// 条码记录: a packed barcode with its tray, layer and batch, and the pallet once the full tray was sent to MES (008).
+    /// 条码记录: a packed barcode with its tray, layer and batch, and the pallet once the full tray was sent to MES (Application.Mes).
     /// </summary>
     [EntityOrm]
     public class BarcodeRecord : EntityBaseExt

@@ -4,7 +4,7 @@ using SqlSugar;
 namespace Prirelin.Net.Entities.Records
 {
     /// <summary>
-    /// 虚拟号记录: the tray and layer a virtual id was given for a barcode (003 writes it, 017 reads the newest for an id).
+    /// 虚拟号记录: the tray and layer a virtual id was given for a barcode (Application.GradingModule writes it, Application reads the newest for an id).
     /// </summary>
     [EntityOrm]
     public class VirtualIdRecord : EntityBaseExt

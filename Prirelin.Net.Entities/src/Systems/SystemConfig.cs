@@ -3,7 +3,7 @@ using Prirelin.Net.Repositories;
 namespace Prirelin.Net.Entities.Systems
 {
     /// <summary>
-    /// 系统配置: the first row with a positive Id is the program's configuration (001 edits it, 002 reads LogKeepDays).
+    /// 系统配置: the first row with a positive Id is the program's configuration (Application.Config edits it, Application.Databases reads LogKeepDays).
     /// </summary>
     [EntityOrm]
     public class SystemConfig : EntityBaseExt
